@@ -1,0 +1,12 @@
+namespace Briraria.Platform.PrintService.Graphic.Utils
+{
+   /// <summary>
+   /// Overlay is the zero value and therefore the default when no mode is set.
+   /// </summary>
+   public enum PrintMode
+   {
+      Overlay,
+      LeftToRight,
+      TopToBottom
+   }
+}

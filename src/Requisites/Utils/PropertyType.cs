@@ -1,0 +1,21 @@
+namespace Briraria.Platform.PrintService.Requisites.Utils;
+
+/// <summary>
+/// Типы данных свойств модели
+/// </summary>
+public enum PropertyType
+{
+    /// <summary>
+    /// Data types that model properties are translated into.
+    /// </summary>
+    String,
+    Int,
+    Double,
+    Decimal,
+    Date,
+    Bool,
+    Enum,
+    HTML,
+    Image,
+    Object
+}
