@@ -139,7 +139,8 @@ public class PrintJobDescriptor
         return new PrintState
         {
             Status = Status,
-            Progress = Progress
+            Progress = Progress,
+            Error = FailInfo?.Message
         };
     }
     
@@ -312,6 +313,7 @@ public class PrintJobDescriptor
         return TrySwitchTo(PrintJobStatus.Completed, [PrintJobStatus.Running], () =>
         {
             Result = result ?? throw new ArgumentNullException(nameof(result));
+            Progress = 1;
             _tokenSource = null;
         });
     }

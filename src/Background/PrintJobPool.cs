@@ -340,7 +340,9 @@ public class PrintJobPool(
         }
         catch (OperationCanceledException ex)
         {
-            jobDescr.TrySwitchToCanceled(ex);
+            // A job already failed by timeout keeps its reason.
+            if (jobDescr.Status != PrintJobStatus.Failed)
+                jobDescr.TrySwitchToCanceled(ex);
             _logger.LogDebug("Исполнение задачи {jobId} завершилось отменой.",
                 jobDescr.Id);
         }

@@ -30,21 +30,19 @@ public abstract class PrintObject
 	}
 
 	protected static void DrawBorder(BorderSettings border, SKCanvas imageCanvas, float xBorder,
-		float yBorder)
+		float yBorder, float width, float height)
 	{
 		using var borderPaint = new SKPaint { Color = border.Color, StrokeWidth = border.Thickness };
-		float imageTop = yBorder;
-		float imageLeft = xBorder;
-		float imageBottom = yBorder + border.Thickness;
-		float imageRight = xBorder + border.Thickness;
-		var x0 = xBorder - border.Thickness * 0.5F;
-		DrawLineSafe(border.Top, x0, imageTop, imageLeft, imageBottom);
-		var x1 = x0 + (border.RightThickness() == 0 ? 0 : border.Thickness);
-		DrawLineSafe(border.Right, imageRight, imageTop, imageRight, imageBottom);
-		var x2 = x0 + border.WidthAddition();
-		DrawLineSafe(border.Bottom, x2, imageBottom, x1, imageBottom);
-		var x4 = x0 + (border.LeftThickness() == 0 ? 0 : border.Thickness);
-		DrawLineSafe(border.Left, imageLeft, imageBottom, x4, imageTop);
+		// Lines run along the box edges, each inset by half the stroke so the border stays inside the box.
+		var half = border.Thickness * 0.5F;
+		float imageTop = yBorder + half;
+		float imageLeft = xBorder + half;
+		float imageBottom = yBorder + height - half;
+		float imageRight = xBorder + width - half;
+		DrawLineSafe(border.Top, xBorder, imageTop, xBorder + width, imageTop);
+		DrawLineSafe(border.Right, imageRight, yBorder, imageRight, yBorder + height);
+		DrawLineSafe(border.Bottom, xBorder, imageBottom, xBorder + width, imageBottom);
+		DrawLineSafe(border.Left, imageLeft, yBorder, imageLeft, yBorder + height);
 
 		void DrawLineSafe(bool enabled, float x0, float y0, float x1, float y1)
 		{
@@ -69,7 +67,7 @@ public abstract class PrintObject
 				Border?.Round ?? 0, Border?.Round ?? 0), background);
 		}
 		if (Border is not null)
-			DrawBorder(Border, canvas, innerX, innerY);
+			DrawBorder(Border, canvas, innerX, innerY, innerWidth, innerHeight);
 
 		var imageWidth = innerWidth - (Border?.LeftThickness() ?? 0) - (Border?.RightThickness() ?? 0);
 		var imageHeight = innerHeight - (Border?.TopThickness() ?? 0) - (Border?.BottomThickness() ?? 0);

@@ -6,6 +6,7 @@ namespace Briraria.Platform.PrintService.Graphic.Utils
    public enum PrintMode
    {
       Overlay,
+      NoneOrientation = Overlay,
       LeftToRight,
       TopToBottom
    }

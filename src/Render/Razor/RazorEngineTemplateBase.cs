@@ -38,7 +38,7 @@ public abstract class RazorEngineTemplateBase : IDisposable
     this._initialized = true;
     this._destination = destination ?? throw new ArgumentNullException(nameof (destination));
     this.Model = model ?? throw new ArgumentNullException(nameof (model));
-    this._destinationWriter = new StreamWriter(destination, enc);
+    this._destinationWriter = new StreamWriter(destination, enc, -1, leaveOpen: true);
   }
 
   /// <summary>
@@ -180,8 +180,8 @@ public abstract class RazorEngineTemplateBase : IDisposable
   }
 
   /// <summary>
-  /// Disposing the writer flushes pending text and also closes the destination stream, since it was
-  /// created without leaveOpen.
+  /// Disposing the writer flushes pending text; the destination stream stays open for the caller,
+  /// since the writer was created with leaveOpen.
   /// </summary>
   public virtual void Dispose()
   {

@@ -16,7 +16,7 @@ public class FixedDocElementsRendered
 
     public bool IsList { get; }
 
-    public IReadOnlyDictionary<string, (string, string)> RunningTitles { get; init; }
+    public IReadOnlyDictionary<string, (string Header, string Footer)> RunningTitles { get; init; }
 
     public IReadOnlyDictionary<string, AbsolutePositionedElementRendered[]> AbsoluteElements { get; }
 
@@ -31,7 +31,7 @@ public class FixedDocElementsRendered
         // and an empty element set likewise leaves AbsoluteElements null.
         if (!string.IsNullOrWhiteSpace(header) || !string.IsNullOrWhiteSpace(footer))
         {
-            RunningTitles = new Dictionary<string, (string, string)>
+            RunningTitles = new Dictionary<string, (string Header, string Footer)>
             {
                 { SingleItemKey, (header, footer) }
             };
@@ -49,7 +49,7 @@ public class FixedDocElementsRendered
     /// The dictionaries are kept as given, including null.
     /// </summary>
     public FixedDocElementsRendered(
-        Dictionary<string, (string, string)> runningTitles = null,
+        Dictionary<string, (string Header, string Footer)> runningTitles = null,
         Dictionary<string, AbsolutePositionedElementRendered[]> absoluteElements = null)
     {
         IsList = false;

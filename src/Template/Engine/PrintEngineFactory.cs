@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Briraria.Platform.AppSettings.Abstractions;
 using Briraria.Platform.PrintService.Localization;
 
 namespace Briraria.Platform.PrintService.Template.Engine

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Briraria.Platform.PrintService.Requisites.Json.JsonConverters.PrintFormConverters;
-using Briraria.Platform.PrintService.Requisites.Json.JsonConverters.RequisiteConverters;
 using Briraria.Platform.PrintService.Template.Page;
 
 namespace Briraria.Platform.PrintService.Template.Engine

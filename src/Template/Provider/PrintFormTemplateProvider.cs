@@ -1,7 +1,6 @@
 using Briraria.Platform.PrintForm.Model;
 using Briraria.Platform.PrintService.Exceptions.PrintForm;
 using Briraria.Platform.PrintService.Localization;
-using Briraria.Platform.AppCache;
 using Briraria.Platform.Storage.Blob;
 using Briraria.Platform.Storage.Exceptions;
 using Briraria.Platform.Storage.Middleware;
@@ -21,7 +20,7 @@ namespace Briraria.Platform.PrintService.Template.Provider
 	/// <summary>
 	/// Провайдер печатных шаблонов из печатных форм.
 	/// </summary>
-	public class PrintFormTemplateProvider : IPrintTemplateProvider
+	public class PrintFormTemplateProvider
 	{
 		private readonly ILogger<PrintFormTemplateProvider> _logger;
 		private readonly IPrintFormDataContext _dataContext;

@@ -469,7 +469,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Field
 
             return indexOfStart != -1
                 ? new MethodFieldModifier(methodName, methodInfo[(indexOfStart + 1)..])
-                : new MethodFieldModifier(methodName);
+                : new MethodFieldModifier(methodName, null);
         }
 
         public static bool operator ==(DataTreeComponent x, DataTreeComponent y)

@@ -121,7 +121,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Field
                 // если процессор умеет обрабатывать указанный тип вызова, пробуем обработать
                 if (fp.ProcessesCall(context, field, type, locals))
                 {
-                    fp.BuildCall(context, field, awaitSupportive, ref callStr);
+                    fp.BuildCall(context, field, awaitSupportive, ref callStr, locals);
                 }
             }
 

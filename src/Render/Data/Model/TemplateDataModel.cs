@@ -159,7 +159,7 @@ namespace Briraria.Platform.PrintService.Render.Data.Model
 					.SelectMany(ae => ae.CalculatableStyles)
 					.Where(cs => cs.Values.Any(csv =>
 					{
-						if (csv.Type == StyleValueType.String)
+						if (csv.Type == StyleValueType.Requisite)
 						{
 							return true;
 						}
@@ -181,7 +181,7 @@ namespace Briraria.Platform.PrintService.Render.Data.Model
 						foreach (var csv in calculatableStyle.Values)
 						{
 							var path = string.Format(Errors.CalculatableStyleRequisiteNotSet, csv.Name, calculatableStyle.Name);
-							if (csv.Type == StyleValueType.String)
+							if (csv.Type == StyleValueType.Requisite)
 							{
 								CreateField(parseContext, csv.Value, path, dtc => csv.Requisite = dtc);
 							}

@@ -39,5 +39,5 @@ public interface IModelQuerySelector
     IQueryable<TKeyedEntity> ApplyFilterToRootQuery<TKeyedEntity>(IDbContext db,
         ModelsFilter filter,
         IQueryable<TKeyedEntity> toModify,
-        Model rootModelInfo) where TKeyedEntity : class, IKeyedEntity;
+        Requisites.Models.Model rootModelInfo) where TKeyedEntity : class, IKeyedEntity;
 }

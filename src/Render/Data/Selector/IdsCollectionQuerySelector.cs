@@ -64,7 +64,7 @@ public class IdsCollectionQuerySelector
 
   #region Реализация IModelSelectQueryFilter<ModelsFilter>
 
-  public IQueryable<TKeyedEntity> ApplyFilterToRootQuery<TKeyedEntity>(IDbContext db, ModelsFilter filter, IQueryable<TKeyedEntity> toModify, Model rootModelInfo)
+  public IQueryable<TKeyedEntity> ApplyFilterToRootQuery<TKeyedEntity>(IDbContext db, ModelsFilter filter, IQueryable<TKeyedEntity> toModify, Requisites.Models.Model rootModelInfo)
     where TKeyedEntity : class, IKeyedEntity
   {
     ArgumentNullException.ThrowIfNull(filter, nameof(filter));

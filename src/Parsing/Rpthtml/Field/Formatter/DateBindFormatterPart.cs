@@ -49,8 +49,8 @@ public class DateBindFormatterPart : IFieldFormatterPart {
 			var args = string.IsNullOrWhiteSpace(argsRaw)
 				? DefaultFormatValue
 				: argsRaw;
-			// Single throws unless the tag declares exactly one Date field.
-			var ptc = model.ParseContext.Structure[tagOrder].DeclaredFields.Single(f => f.Type == PropertyType.Date) as DataTreeComponent;
+			// The first Date field declared by the tag decides; with none the pattern is kept as is.
+			var ptc = model.ParseContext.Structure[tagOrder].DeclaredFields?.FirstOrDefault(f => f.Type == PropertyType.Date) as DataTreeComponent;
 			if (ptc is {PropertyInfo.StorageType: DataType.Date}) {
 				// Strips hour, minute and second tokens with their colons when the data is stored
 				// as a date only, so "dd.MM.yyyy HH:mm" becomes "dd.MM.yyyy".

@@ -12,6 +12,7 @@ using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure;
+using Briraria.Platform.Storage;
 
 namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Formatter;
 
@@ -148,7 +149,7 @@ public partial class FieldFormatter : IFieldProcessor {
 				end = $@", ""{part.Descriptor.Id}"", {(itm.Args ?? "null")}{end}";
 			}
 		}
-		callString = $@"Model.CallManager.{nameof(IFieldProcessorCallManager.InvokeAsync)}(" +
+		callString = $@"Model.CallManager.{nameof(IFieldCallManager.InvokeAsync)}(" +
 			$@"""{InvokationKey}"", Model, {callString}, {context.Structure.Current.Order}{end}";
 		// In a synchronous context the task is blocked on, because await cannot be emitted there.
 		callString = awaitSupportive
@@ -183,4 +184,10 @@ public partial class FieldFormatter : IFieldProcessor {
 			: await part.Value.InvokeAsync(model, fieldValue, tagOrder, null);
 		return val;
 	}
+
+	/// <summary>
+	/// Форматер оборачивает только одиночные значения (см. <see cref="ProcessesCall"/>), коллекции он не обрабатывает.
+	/// </summary>
+	public Task<List<IKeyedEntity>> InvokeCollectionAsync(TemplateDataModel model, object collection, int tagOrder, params object[] args) =>
+		throw new NotSupportedException();
 }

@@ -73,7 +73,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Initializer
 
 			if (field is Variable)
 			{
-				return context.Variables[field.Name];
+				return context.Variables?[field.Name].Value;
 			}
 
 			return null;
@@ -106,7 +106,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Initializer
 				return null;
 			}
 			
-			var list = (List<IKeyedEntity>)await InvokeVariableAsync(fieldValue, model, tagOrder);
+			var list = await InvokeVariableAsync(fieldValue, model, tagOrder) is IEnumerable<IKeyedEntity> entities ? entities.ToList() : null;
 			return list;
 		}
 
@@ -345,7 +345,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Initializer
 			// segments.
 			var pathElements = call == rootStr
 				? new List<string> { }
-				: call.Replace(rootStr + ".", string.Empty).Split(".").ToList();
+				: call[(rootStr.Length + 1)..].Split(".").ToList();
 
 			var result = hidingVar.Getter();
 			if (result is not null && !pathElements.Any())

@@ -64,6 +64,11 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Method
         }
 
         /// <summary>
+        /// Результат метода остаётся коллекцией (Take, Skip, Where).
+        /// </summary>
+        private bool KeepsCollection => MethodName is "Take" or "Skip" or "Where";
+
+        /// <summary>
         /// Попытка получить ModelProperty для вызываемого метода.
         /// </summary>
         /// <param name="field">Поле-указатель на который вызывается метод.</param>
@@ -84,13 +89,14 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Method
             if (field is DataTreeComponent dtc)
             {
                 // The id gets the method name appended, so "Items" with First becomes
-                // "ItemsFirst". IsArray is false because the method picks a single element.
+                // "ItemsFirst". IsArray is false for First and Last, which pick a single element;
+                // Take, Skip and Where keep the source's collection.
                 return new ModelProperty
                 {
                     Id = dtc.PropertyInfo.Id + MethodName,
                     Type = dtc.PropertyInfo.Type,
                     ObjectId = dtc.PropertyInfo.ObjectId,
-                    IsArray = false
+                    IsArray = KeepsCollection && dtc.IsArray
                 };
             }
 
@@ -101,7 +107,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Method
                     Id = variable.Name + MethodName,
                     Type = variable.Type,
                     ObjectId = variable.ObjectId,
-                    IsArray = false
+                    IsArray = KeepsCollection && variable.IsArray
                 };
             }
 

@@ -57,6 +57,12 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Method
         /// <inheritdoc />
         public ModelProperty TryGetFieldInfo(IFieldPointer field)
         {
+            // Only the last modifier decides the result type, so Length answers only when it is last.
+            if (field.Modifiers[^1].Key != MethodName)
+            {
+                return null;
+            }
+
             // A random file name serves as a fresh id on each call, so two Length results never
             // share an id. The type is Int whatever the source field is.
             return new ModelProperty

@@ -69,7 +69,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Method
 			// render time, wrapping the current callString as the collection.
 			var invokeCall =
 				$"Model.ParseContext.{nameof(DocumentParseContext.Expressions)}[\"{expressionId}\"].Value" +
-				$".{nameof(ExpressionContainer.EvaluateWhereAsync)}({callString}, Model, {context.Structure.Current.Order})";
+				$".{nameof(Expression.EvaluateWhereAsync)}({callString}, Model, {context.Structure.Current.Order})";
 
 			// Where awaiting is not supported, the task is blocked on synchronously in the
 			// generated code.

@@ -59,7 +59,7 @@ namespace Briraria.Platform.PrintService.Render.Data.Model.Builder
             _logger.LogInformation(
                 "Подготовка запроса для загрузки сущностей по модели {modelName}.",
                 componentToLoad.Name);
-            var tableName = dbAdapter.Model.GetTableDbNameByEntityName(componentToLoad.Name);
+            var tableName = dbAdapter.Model.GetTableDbNameByEntityName(componentToLoad.IsRoot ? componentToLoad.Name : componentToLoad.PropertyInfo.ObjectId);
             var modelType = dbAdapter.Model.GetTableInterfaceByName(tableName);
 
             _logger.LogDebug(

@@ -82,7 +82,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Formatter.Double
 
             // Float and double values take this double branch; decimal values take the decimal
             // branch below so that no precision is lost.
-            if (fieldValue is float or decimal)
+            if (fieldValue is float or double)
             {
                 var val = Convert.ToDouble(fieldValue);
                 // With 2 digits, 3.14159 gives intPart 3 and floatingPoints 14.159, so ToLower

@@ -19,7 +19,7 @@ public class SubstringBindFormatterPart : IFieldFormatterPart {
 	public CustomFormatter Descriptor =>
 		new() {
 			Id = Key,
-			Name = RequisitesText.StringSubstringFormatter_Length_Title,
+			Name = RequisitesText.StringSubstringFormatter_Title,
 			Description = RequisitesText.StringSubstringFormatter_Description,
 			Arguments = new CustomFormatterArgument[] {
 				new() {
