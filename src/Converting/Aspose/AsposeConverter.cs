@@ -122,8 +122,8 @@ namespace Briraria.Platform.PrintService.Converting.Aspose
 
             CorrectTableColumnWidths(doc);
 
-            doc.BuiltInDocumentProperties.Author = "Contoso";
-			doc.BuiltInDocumentProperties.Company = "Contoso Ltd";
+            doc.BuiltInDocumentProperties.Author = AsposeHelper.BrirariaAuthorName;
+			doc.BuiltInDocumentProperties.Company = AsposeHelper.BrirariaAuthorFullName;
 			doc.BuiltInDocumentProperties.Title = arguments.FileName;
 			doc.BuiltInDocumentProperties.Subject = arguments.FileName;
 			_logger.LogTrace("Параметры документа установлены.");
@@ -264,10 +264,10 @@ namespace Briraria.Platform.PrintService.Converting.Aspose
 		private static void SetSectionSettings(Document doc, ConverterArguments arguments, out RTParams headerParams, out RTParams footerParams)
 		{
 			var pageParams = arguments.PageParameters;
-			var headerSource = pageParams.FixedElements.Header;
+			var headerSource = pageParams.FixedElements?.Header;
 			var headerContent = arguments.FixedElements.RunningTitles?.Values.FirstOrDefault(rtv => !string.IsNullOrWhiteSpace(rtv.Header)).Header;
 			headerParams = GetRTParameters(headerSource, headerContent);
-			var footerSource = pageParams.FixedElements.Footer;
+			var footerSource = pageParams.FixedElements?.Footer;
 			var footerContent = arguments.FixedElements.RunningTitles?.Values.FirstOrDefault(rtv => !string.IsNullOrWhiteSpace(rtv.Footer)).Footer;
 			footerParams = GetRTParameters(footerSource, footerContent);
 
@@ -279,14 +279,14 @@ namespace Briraria.Platform.PrintService.Converting.Aspose
 			var orientation = pageParams.Orientation == PageOrientation.Landscape ? Orientation.Landscape : Orientation.Portrait;
 
 			// Установка полей страницы
-			var marginTop = AsposeHelper.CmToPt(pageParams.Margins.Top);
+			var marginTop = AsposeHelper.CmToPt(pageParams.Margins?.Top ?? 0);
 			// The header height is added to the top margin so that body text starts below the
 			// header band. The bottom margin and the footer work the same way.
 			var topMargin = marginTop + (headerParams.Visible ? AsposeHelper.CmToPt(pageParams.FixedElements.Header?.Height ?? 0) : 0);
-			var rightMargin = AsposeHelper.CmToPt(pageParams.Margins.Right);
-			var marginBottom = AsposeHelper.CmToPt(pageParams.Margins.Bottom);
+			var rightMargin = AsposeHelper.CmToPt(pageParams.Margins?.Right ?? 0);
+			var marginBottom = AsposeHelper.CmToPt(pageParams.Margins?.Bottom ?? 0);
 			var bottomMargin = marginBottom + (footerParams.Visible ? AsposeHelper.CmToPt(pageParams.FixedElements.Footer?.Height ?? 0) : 0);
-			var leftMargin = AsposeHelper.CmToPt(pageParams.Margins.Left);
+			var leftMargin = AsposeHelper.CmToPt(pageParams.Margins?.Left ?? 0);
 
 			foreach (var section in doc.Sections.Cast<Section>())
 			{
@@ -306,13 +306,13 @@ namespace Briraria.Platform.PrintService.Converting.Aspose
 					// The header distance is measured from the page edge, so the page margin and
 					// the header's own top margin are summed. The footer distance is built the
 					// same way from the bottom values.
-					var headerDistance = AsposeHelper.CmToPt(pageParams.FixedElements.Header!.Margins!.Top + pageParams.Margins!.Top);
+					var headerDistance = AsposeHelper.CmToPt((pageParams.FixedElements.Header!.Margins?.Top ?? 0) + (pageParams.Margins?.Top ?? 0));
 					section.PageSetup.HeaderDistance = headerDistance;
 				}
 
 				if (footerParams.Visible)
 				{
-					var footerDistance = AsposeHelper.CmToPt(pageParams.FixedElements.Footer!.Margins!.Bottom + pageParams.Margins!.Bottom);
+					var footerDistance = AsposeHelper.CmToPt((pageParams.FixedElements.Footer!.Margins?.Bottom ?? 0) + (pageParams.Margins?.Bottom ?? 0));
 					section.PageSetup.FooterDistance = footerDistance;
 				}
 			}
@@ -336,7 +336,7 @@ namespace Briraria.Platform.PrintService.Converting.Aspose
 
 		private static RTParams GetRTParameters(RunningTitleParameters source, string? content)
 		{
-			if (!source.Visible || string.IsNullOrWhiteSpace(content))
+			if (source is null || !source.Visible || string.IsNullOrWhiteSpace(content))
 			{
 				return new RTParams(false, 0, 0, 0);
 			}
@@ -609,6 +609,7 @@ namespace Briraria.Platform.PrintService.Converting.Aspose
             // TIFF output is produced by first rendering to PDF in memory, then rasterizing every
             // page at 600 dpi without compression, with blank pages kept.
             AsposeToPdfConverter.Convert(source, memoryStream, arguments, disableFontLicenseVerifications, _logger);
+            memoryStream.Position = 0;
             var tiffSettings = new AsposePdfDevices::TiffSettings
             {
                 Compression = AsposePdfDevices::CompressionType.None,
