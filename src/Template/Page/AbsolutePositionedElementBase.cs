@@ -1,7 +1,6 @@
 using System;
 using Briraria.Platform.PrintService.Localization;
 using Briraria.Platform.PrintService.Parsing.HTML.Enums;
-using Briraria.Platform.PrintService.Parsing.HTML.Interfaces;
 using SkiaSharp;
 
 namespace Briraria.Platform.PrintService.Template.Page;

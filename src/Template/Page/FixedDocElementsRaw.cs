@@ -213,20 +213,20 @@ public class FixedDocElementsRaw : ICloneable
     }
 
     /// <summary>
-    /// Reverses GetCSHtmlConcat. Pieces are trimmed, empty pieces are dropped and placeholders
+    /// Reverses GetCSHtmlConcat. Pieces are trimmed, and empty pieces and placeholders
     /// become null. There must be one piece per element, in AbsoluteElements order.
     /// </summary>
     public (string Header, string Footer, Dictionary<int, string> CSHtmlList) SplitConcatenation(string concatenation, ElementsConcatKind kind)
     {
         static string[] SplitByDivider(string x)
         {
-            // Because of RemoveEmptyEntries, an element that renders to whitespace only
-            // disappears, and every later piece moves up one index.
-            string[] components = x.Split(Divider, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            // Empty pieces are kept, so an element that renders to whitespace only keeps its
+            // index and comes back as null.
+            string[] components = x.Split(Divider, StringSplitOptions.TrimEntries);
 
             for (int i = 0; i < components.Length; i++)
             {
-                if (components[i] == BlankHolder)
+                if (components[i] == BlankHolder || components[i].Length == 0)
                 {
                     components[i] = null;
                 }
@@ -254,9 +254,11 @@ public class FixedDocElementsRaw : ICloneable
 
         if (kind is ElementsConcatKind.All or ElementsConcatKind.OnlyAbsoluteElements)
         {
-            for (int i = 0; i < AbsoluteElements.Count; i++)
+            // The element pieces are the last ones; without running titles the text starts with a
+            // divider, so an empty first piece comes before them.
+            for (int i = 0, offset = sliced.Length - AbsoluteElements.Count; i < AbsoluteElements.Count; i++)
             {
-                dict.Add(AbsoluteElements[i].Id, sliced[i]);
+                dict.Add(AbsoluteElements[i].Id, sliced[offset + i]);
             }
         }
 

@@ -45,7 +45,7 @@ public class PageParameters : ICloneable
                 {
                     if (Size != Format.Value)
                     {
-                        throw new TemplateStructureException(string.Format(Errors.PageDimensionsMismatch),
+                        throw new TemplateStructureException(Errors.PageDimensionsMismatch,
                             Size.Width, Size.Height, Format);
                     }
                 }
@@ -83,6 +83,7 @@ public class PageParameters : ICloneable
             Size = (PageSize)Size?.Clone(),
             Orientation = Orientation,
             Margins = (MarginSettings)Margins?.Clone(),
+            DefaultFont = DefaultFont,
             ConditionalPageParams = ConditionalPageParams.MixedClone()?.ToList(),
             FixedElements = (FixedDocElementsRaw)FixedElements?.Clone(),
             Numeration = (NumerationParameters)Numeration?.Clone()

@@ -237,25 +237,25 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
             // The path is the count of absolute elements already added, so elements are numbered
             // 0, 1, 2 in parse order.
             var element = new AbsolutePositionedElement(
-                 path: context.PageParameters.FixedElements.AbsoluteElements?.Count ?? 0,
-                 structureOrder: structureInfo.Order,
-                 left: left ?? 0.0, 
-                 top: top ?? 0.0, 
+                 id: context.PageParameters.FixedElements.AbsoluteElements?.Count ?? 0,
+                 sourceTagOrder: structureInfo.Order,
+                 marginLeft: left ?? 0.0, 
+                 marginTop: top ?? 0.0, 
                  width: width ?? 0.0,
                  height: height ?? 0.0,
-                 pages: pages,
+                 pageSelection: pages,
                  content: content,
-                 customPageIndex: customPageIndex)
+                 customPageSelection: customPageIndex)
             {
                 ConditionId = conditionId,
-                CalculatableStyles = calculatableStyles 
+                CalculatableStyles = calculatableStyles,
+                // A missing border leaves style, thickness and colour all null together.
+                BorderStyle = border is null ? default(BorderStyle?) : border.Value.Item1,
+                BorderThickness = border is null ? default(double?) : border.Value.Item2,
+                BorderColor = border is null ? default(SKColor?) : border.Value.Item3,
+                Padding = padding,
+                BackgroundColor = backgroundColor
             };
-            // A missing border leaves style, thickness and colour all null together.
-            element.BorderStyle = border is null ? default(BorderStyle?) : border.Value.Item1;
-            element.BorderThickness = border is null ? default(double?) : border.Value.Item2;
-            element.BorderColor = border is null ? default(SKColor?) : border.Value.Item3;
-            element.Padding = padding;
-            element.BackgroundColor = backgroundColor;
 
             // The element is registered only after every check passes, so a failed tag leaves the
             // path numbering unchanged.

@@ -49,8 +49,9 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
             using var destinationContent = new MemoryStream();
 
             // The callback is dereferenced without a null check, so this parser needs the document
-            // parser to pass one.
-            await callback.Invoke(context, tagReader, destinationContent, tag.Name, cancellationToken);
+            // parser to pass one. A self-closing tag has no content to consume.
+            if (tag.IsOpened)
+                await callback.Invoke(context, tagReader, destinationContent, tag.Name, cancellationToken);
 
             // Any tag other than the page-number tag is one of the two names accepted by CanParse,
             // so it gets the page-count placeholder.
@@ -67,7 +68,8 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
 
             // The closing tag has been consumed by the callback, so the structure is closed here
             // to keep opening and closing tags balanced.
-            context.Structure.AddClosing(tag.Name);
+            if (tag.IsOpened)
+                context.Structure.AddClosing(tag.Name);
         }
     }
 }

@@ -6,7 +6,6 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
     using Briraria.Platform.PrintService.Localization;
     using Briraria.Platform.PrintService.Parsing.Rpthtml.Document;
     using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Extenders;
-    using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Internal;
     using Briraria.Platform.PrintService.Parsing.Rpthtml.Utils;
     using Briraria.Platform.PrintService.Template;
     using Briraria.Platform.PrintService.Template.Page;
@@ -62,7 +61,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
                 context.PageParameters!.Validate(); // страховка
                 context.PageParameters.Normalize(); // страховка
 
-                await ParseCommonClosingTagAsync(context, destination, contentEnding: "</style>", cancellationToken: cancellationToken);
+                await ParseCommonClosingTagAsync(context, destination, closingTag: "</style>", cancellationToken: cancellationToken);
             }
             else
             {
@@ -73,7 +72,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
                     throw new TemplateStructureException(string.Format(Errors.TagMustBeNestedInTag, tag.Name, TagName));
                 }
 
-                // Unlike the outer meta parser, this fallback also creates FixedElements, so the
+                // Like the outer meta parser, this fallback also creates FixedElements, so the
                 // fixed page parts can be filled in from style content.
                 context.PageParameters ??= new PageParameters
                 {

@@ -6,17 +6,14 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
     using Briraria.Platform.PrintService.Localization;
     using Briraria.Platform.PrintService.Parsing.Rpthtml.Document;
     using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Extenders;
-    using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Internal;
     using Briraria.Platform.PrintService.Parsing.Rpthtml.Utils;
     using Briraria.Platform.PrintService.Requisites;
-    using Briraria.Platform.PrintService.Requisites.Code;
     using Briraria.Platform.PrintService.Template;
     using Briraria.Platform.PrintService.Template.Page;
-    using Briraria.Platform.ThirdParty.Microsoft.Extensions.ObjectPool.NAOT.AspNetCore;
 
     /// <summary>
     /// Parses the outer briraria-report-meta tag into a head element and runs the registered meta
-    /// checks once the head is open.
+    /// checks once the head is closed.
     /// </summary>
     public class BrirariaReportMetaTagParser : TagParserBase
     {
@@ -64,7 +61,16 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
         {
             if (tag.IsClosing)
             {
-                await ParseCommonClosingTagAsync(context, destination, contentEnding: "</head>", cancellationToken: cancellationToken);
+                // Checks run when the head closes, so they see every meta tag parsed inside it.
+                if (_metaValidationLogicParts.NullableAny())
+                {
+                    foreach (var part in _metaValidationLogicParts!)
+                    {
+                        part.Validate(context);
+                    }
+                }
+
+                await ParseCommonClosingTagAsync(context, destination, closingTag: "</head>", cancellationToken: cancellationToken);
             }
             else
             {
@@ -80,22 +86,13 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
                 context.PageParameters ??= new PageParameters
                 {
                     Size = new PageSize(),
+                    FixedElements = new FixedDocElementsRaw(),
                     Numeration = new NumerationParameters(1, 1),
                 };
 
                 await ApplyExtendersAsync(context, destination, InjectionOrder.BeforeTag, cancellationToken);
                 await destination.WriteAsync("<head>".ToReadOnlyMemoryBytes(), cancellationToken);
                 await ApplyExtendersAsync(context, destination, InjectionOrder.BeforeContent, cancellationToken);
-
-                // Checks run after the head and the BeforeContent extenders are written. They see
-                // the context at the opening tag, before any child content has been parsed.
-                if (_metaValidationLogicParts.NullableAny())
-                {
-                    foreach (var part in _metaValidationLogicParts!)
-                    {
-                        part.Validate(context);
-                    }
-                }
             }
         }
 

@@ -2,11 +2,11 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
 {
     using Briraria.Platform.PrintService.Exceptions;
     using Briraria.Platform.PrintService.Exceptions.PrintForm;
+    using Briraria.Platform.PrintService.Extensions;
     using Briraria.Platform.PrintService.Localization;
     using Briraria.Platform.PrintService.Parsing.Rpthtml.Document;
     using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Extenders;
     using Briraria.Platform.PrintService.Parsing.Rpthtml.Utils;
-    using Briraria.Platform.ThirdParty.Microsoft.Extensions.ObjectPool.NAOT.AspNetCore;
 
     /// <summary>
     /// Parses the root briraria-report tag into the html element.
@@ -34,7 +34,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
         {
             if (tag.IsClosing)
             {
-                await ParseCommonClosingTagAsync(context, destination, contentEnding: "</html>", cancellationToken: cancellationToken);
+                await ParseCommonClosingTagAsync(context, destination, closingTag: "</html>", cancellationToken: cancellationToken);
             }
             else
             {

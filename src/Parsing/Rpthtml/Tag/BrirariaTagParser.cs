@@ -4,7 +4,6 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
     using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute;
     using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Extenders;
     using Briraria.Platform.PrintService.Parsing.Rpthtml.Utils;
-    using Briraria.Platform.ThirdParty.Microsoft.Extensions.ObjectPool.NAOT.AspNetCore;
 
     /// <summary>
     /// Binding tag that produces no element of its own. Only the bound output from the model

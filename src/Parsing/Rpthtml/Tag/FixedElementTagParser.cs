@@ -9,13 +9,12 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
     using Briraria.Platform.PrintService.Parsing.Rpthtml.RazorSyntax;
     using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute;
     using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Extenders;
-    using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Internal;
     using Briraria.Platform.PrintService.Parsing.Rpthtml.Utils;
+    using Briraria.Platform.PrintService.Render.Data.Model;
     using Briraria.Platform.PrintService.Requisites;
     using Briraria.Platform.PrintService.Requisites.Models;
     using Briraria.Platform.PrintService.Template;
     using Briraria.Platform.Storage;
-    using Briraria.Platform.ThirdParty.Microsoft.Extensions.ObjectPool.NAOT.AspNetCore;
 
     /// <summary>
     /// Base for fixed page elements. It renders their content as a separate Razor fragment bound to
@@ -111,12 +110,12 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
             // Root and RootEntity scopes are opened here and closed only by AddClosing below. The
             // two must stay paired.
             context.Structure.DeclareScope(ScopeType.Root);
-            var rootArrayVar = context.Structure.DeclareArray(context.RootModel.DataTree, $"RootElements_{context.RootModel.Name}", iterable: false);
+            var rootArrayVar = context.Structure.DeclareArray(context.RootModel.DataTree, $"RootElements_{context.RootModel.Name}");
 
             context.Structure.DeclareScope(ScopeType.RootEntity);
             var rootItemVar = context.Structure.DeclareArrayItem(context.RootModel.DataTree, context.RootModel.Name);
 
-            var rootDictionaryCall = $"Model.{nameof(ModelDto.DataInstances)}";
+            var rootDictionaryCall = $"Model.{nameof(TemplateDataModel.DataInstances)}";
 
             var razorWriter = new RazorSyntaxBuilder(current.Scope.Depth);
 
@@ -168,9 +167,9 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
                     if (model.IsStatic)
                     {
                         var modelCallVar = context.Structure.DeclareValue(
-                            fieldComponent: new DataTreeComponent(_requisitesManager, model.Id),
+                            field: new DataTreeComponent(_requisitesManager, model.Id),
                             $"CustomModel_{model.Id}",
-                            addScope: false);
+                            asLocal: false);
 
                         razorWriter.DeclareVar(modelCallVar.Name,
                             razorWriter.GetIndentedTernary(
@@ -184,8 +183,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
 
             razorWriter.LineBreak();
 
-            // Analysis is skipped because the fragment is left open for the content that follows.
-            razorWriter.CloseCSharpFragment(analyzeResult: false);
+            razorWriter.CloseCSharpFragment();
 
             using var destinationContent = new MemoryStream();
 

@@ -7,9 +7,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
     using Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Formatter;
     using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute;
     using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Extenders;
-    using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Internal;
     using Briraria.Platform.PrintService.Parsing.Rpthtml.Utils;
-    using Briraria.Platform.ThirdParty.Microsoft.Extensions.ObjectPool.NAOT.AspNetCore;
 
     /// <summary>
     /// Handles only img tags whose style mentions rotate. It rotates inline PNG data or passes the

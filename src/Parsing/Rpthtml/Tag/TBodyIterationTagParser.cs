@@ -7,7 +7,6 @@ using Briraria.Platform.PrintService.Parsing.Rpthtml.RazorSyntax;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Extenders;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Utils;
-using Briraria.Platform.PrintService.Transactions;
 using Briraria.Platform.PrintService.Extensions;
 using static Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure.Scope.ScopeType;
 

@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure.Scope;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure.Var;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.RazorSyntax;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute;
@@ -65,14 +66,14 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
 			// The root array has to be declared before the nested scope. The row item is declared
 			// inside that scope, so it resolves against the array.
 			var tagRootIterationVariables = context.Structure.DeclareArray(
-				dataTreeName: context.RootModel.DataTree,
+				field: context.RootModel.DataTree,
 				name: $"RootElements_{context.RootModel.Name}");
 
 			// объявляем вложенный скоуп
-			context.Structure.DeclareScope(Scope.ScopeType.RootEntity);
+			context.Structure.DeclareScope(ScopeType.RootEntity);
 			// объявляем переменные для итерирования в табличном итераторе
 			var tableIteratorCurrentRowVariables = context.Structure.DeclareArrayItem(
-				dataTreeName: context.RootModel.DataTree,
+				field: context.RootModel.DataTree,
 				name: context.RootModel.Name);
 
 			// установка значений переменных для корневого итератора

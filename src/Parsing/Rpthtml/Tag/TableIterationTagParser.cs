@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure.Scope;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure.Var;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.RazorSyntax;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute;
@@ -67,14 +68,14 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
 			DataBindTableIteratorAttributeParser.ParseTableIterationAttributes(tag, context);
 			// объявляем переменные
 			var rootIterationVariables = context.Structure.DeclareTabledArray(
-				dataTreeName: context.RootModel.DataTree,
+				field: context.RootModel.DataTree,
 				name: $"RootElements_{context.RootModel.Name}");
 
 			// объявляем вложенный скоуп
-			context.Structure.DeclareScope(Scope.ScopeType.RootEntity);
+			context.Structure.DeclareScope(ScopeType.RootEntity);
 			// объявляем переменные для итерирования в табличном итераторе
 			context.Structure.DeclareArrayItem(
-				dataTreeName: context.RootModel.DataTree,
+				field: context.RootModel.DataTree,
 				name: context.RootModel.Name);
 
 			// установка значений переменных для корневого итератора

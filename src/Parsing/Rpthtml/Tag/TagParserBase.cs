@@ -5,7 +5,6 @@ using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Extenders;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Utils;
-using Briraria.Platform.PrintService.Transactions;
 
 namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag;
 

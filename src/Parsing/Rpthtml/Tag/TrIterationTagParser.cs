@@ -6,7 +6,6 @@ using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure.Scope;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure.Var;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.RazorSyntax;
-using Briraria.Platform.PrintService.Parsing.Rpthtml.TagReadingStrategies;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Extenders;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Utils;
@@ -106,7 +105,7 @@ public class TrIterationTagParser : TableIterationTagParserBase
 
             arrayVariable.DeployCurrentIterationItemsIndexGetterSet(
                 builder: builder,
-                order: iteratorTag.Order);
+                fromPosition: iteratorTag.Order);
 
             // The counter is rebuilt from the start offset plus the item's own Index, not the loop
             // position, so numbering follows source order even when items are spread over rows.
@@ -114,20 +113,20 @@ public class TrIterationTagParser : TableIterationTagParserBase
             builder.LineBreak(1);
             builder.DeclareVar(
                 name: arrayVariableItem.Name,
-                valueExpression: $"{arrayVariable.CurrentIterationItems_Name}[{currentIterationItems_Index_Name}].Item");
+                value: $"{arrayVariable.CurrentIterationItems_Name}[{currentIterationItems_Index_Name}].Item");
 
             arrayVariableItem.DeployGetterSet(
             builder: builder,
-            order: iteratorTag.Order);
+            fromPosition: iteratorTag.Order);
 
             builder.LineBreak(1);
             builder.DeclareVar(
                 name: arrayVariableItem.IsNotEmptyFlagName,
-                valueExpression: "true");
+                value: "true");
 
             arrayVariableItem.DeployIsNotEmptyGetterSet(
             builder: builder,
-            order: iteratorTag.Order);
+            fromPosition: iteratorTag.Order);
 
             builder.LineBreak(1);
             if (isRootArray)

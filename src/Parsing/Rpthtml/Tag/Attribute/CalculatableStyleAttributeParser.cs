@@ -11,7 +11,7 @@ using Briraria.Platform.PrintService.Extensions;
 using Briraria.Platform.PrintService.Localization;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure.Var;
-using Briraria.Platform.PrintService.Parsing.Rpthtml.Types;
+using Briraria.Platform.PrintService.Render.Data.Model;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Field;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute.CalculatableStyles;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute.CalculatableStyles.SwitchCase;
@@ -218,8 +218,8 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
                     // it with "else if".
                     switchDeclarationString += (string.IsNullOrEmpty(switchDeclarationString) ? "if " : "else if ");
                     switchDeclarationString +=
-                        $"(await {TemplateConstants.ModelWord}.{TemplateConstants.ParseContextWord}.{nameof(context.Expressions)}[\"{condition.ExpressionId}\"].Value" +
-                        $".{nameof(IExpression.EvaluateAsync)}({TemplateConstants.ModelWord}, {context.Structure.Position})){Environment.NewLine}" +
+                        $"(await {TemplateDataModel.ModelPropertyName}.{nameof(TemplateDataModel.ParseContext)}.{nameof(context.Expressions)}[\"{condition.ExpressionId}\"].Value" +
+                        $".{nameof(Expression.EvaluateAsync)}({TemplateDataModel.ModelPropertyName}, {context.Structure.Position})){Environment.NewLine}" +
                         $"{{{Environment.NewLine}{upperValueVar.Name} = {path}";
                 }
 
@@ -237,7 +237,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
         {
             var dataTreeField = DataTreeComponent.CreateAndFind(_requisitesManager, path);
             var dataTreeCall = _callManager.BuildCall(tag, context, dataTreeField,
-                FieldCallContext.Execution);
+                FieldCallContext.Execution, true);
 
             // SingleOrDefault throws if more than one visible variable is bound to the same field.
             var dataTreeVar = context.Structure.Current.VisibleVariables.SingleOrDefault(uv => 

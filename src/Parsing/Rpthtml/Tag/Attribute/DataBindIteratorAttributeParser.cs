@@ -156,7 +156,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
                     builder
                         .AppendCode("HoldPartition()")
                         .LineBreak()
-                        .ExplicitExpression($"{nameof(DataBindIteratorAttributeParser)}.{nameof(DataBindIteratorAttributeParser.TryPrintIteratorBorderDivider)}({nameof(Model)}, {currentTag.Order})")
+                        .ExplicitExpression($"{nameof(DataBindIteratorAttributeParser)}.{nameof(DataBindIteratorAttributeParser.TryPrintIteratorBorderDivider)}({"Model"}, {currentTag.Order})")
                         .CloseCSharpFragment();
 
                     builder
@@ -214,7 +214,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
                         .LineBreak()
                         .AppendCode(arrVar.CounterName + "++")
                         .LineBreak()
-                        .OpenIf($"{nameof(Model)}.{nameof(TemplateDataModel.ParseContext)}.{nameof(IDocumentParseContext.Structure)}[{openingTag.Order}].{nameof(ITagParseInfo.ScopeHasPlainText)}({nameof(Model)}.{nameof(TemplateDataModel.ParseContext)}.{nameof(IDocumentParseContext.Structure)})")
+                        .OpenIf($"{"Model"}.{nameof(TemplateDataModel.ParseContext)}.{nameof(IDocumentParseContext.Structure)}[{openingTag.Order}].{nameof(TagParseInfoExtensions.ScopeHasPlainText)}({"Model"}.{nameof(TemplateDataModel.ParseContext)}.{nameof(IDocumentParseContext.Structure)})")
                         .AppendCode("ReleaseBuffer()")
                         .AssignVar(itemVar.IsNotEmptyFlagName, "true")
                         .CloseStatement()
@@ -296,11 +296,11 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
             // The generated check reads the tag's OutputAttributes at render time, so a divider
             // absent from the dictionary prints nothing.
             string BuildDividerCheckString(int c, DividerType e) =>
-                $"{nameof(Model)}.{nameof(TemplateDataModel.ParseContext)}.{nameof(IDocumentParseContext.Structure)}[{c}]" +
+                $"{"Model"}.{nameof(TemplateDataModel.ParseContext)}.{nameof(IDocumentParseContext.Structure)}[{c}]" +
                 $".{nameof(ITagParseInfo.OutputAttributes)}?.ContainsKey(\"{e}\") == true";
 
             builder.OpenIf(BuildDividerCheckString(tagOrder, type))
-                .ExplicitExpression($"{nameof(Model)}.{nameof(TemplateDataModel.ParseContext)}.{nameof(IDocumentParseContext.Structure)}[{tagOrder}]" + $".{nameof(ITagParseInfo.OutputAttributes)}[\"{type}\"]?.ToString()")
+                .ExplicitExpression($"{"Model"}.{nameof(TemplateDataModel.ParseContext)}.{nameof(IDocumentParseContext.Structure)}[{tagOrder}]" + $".{nameof(ITagParseInfo.OutputAttributes)}[\"{type}\"]?.ToString()")
                 .LineBreak()
                 .CloseStatement();
         }

@@ -78,7 +78,7 @@ public abstract class DataBindIteratorAttributeParserBase : DataBindAttributePar
     /// </summary>
     public static int InitializeIteratorCounterStartValue(TemplateDataModel model, string key)
     {
-        List<Func<TemplateDataModel, int>> initializers = (List<Func<TemplateDataModel, int>>)model.ParseContext.ViewData[key];
+        List<Func<TemplateDataModel, int>> initializers = model.ParseContext.ViewData.TryGetValue(key, out var stored) ? (List<Func<TemplateDataModel, int>>)stored : null;
         if (!initializers.NullableAny())
         {
             return 0;
@@ -127,7 +127,7 @@ public abstract class DataBindIteratorAttributeParserBase : DataBindAttributePar
     {
         bool hasExpression = tag.Attributes.TryGetValue("briraria-data-bind-expression", out string expressionId);
         bool hasOrderBy = tag.Attributes.TryGetValue("briraria-data-bind-iterator-orderby", out string orderByValue);
-        string text = CallManager.BuildCall(tag, context, field, FieldCallContext.Render);
+        string text = CallManager.BuildCall(tag, context, field, FieldCallContext.Render, true);
         ITagParseInfo current = context.Structure.Current;
         if (hasExpression)
         {
@@ -233,10 +233,11 @@ public abstract class DataBindIteratorAttributeParserBase : DataBindAttributePar
         {
             SortDirection direction = sortOptions[keyIndex].Direction;
             // The first key starts the ordering and later keys refine ties in option order. The
-            // ordering is lazy, so keyIndex is captured per iteration, which is valid since a
-            // for-loop variable declared inside the loop body scope is fresh each pass. Keys are
-            // compared as objects, so all keys at one index must be mutually comparable.
-            car = ((keyIndex == 0) ? ((direction == SortDirection.Asc) ? buffer.OrderBy<(TValue, object[]), object>(((TValue, object[]) x) => x.Item2[keyIndex]) : buffer.OrderByDescending<(TValue, object[]), object>(((TValue, object[]) x) => x.Item2[keyIndex])) : ((direction == SortDirection.Asc) ? car.ThenBy<(TValue, object[]), object>(((TValue, object[]) x) => x.Item2[keyIndex]) : car.ThenByDescending<(TValue, object[]), object>(((TValue, object[]) x) => x.Item2[keyIndex])));
+            // ordering is lazy and a for-loop variable is shared by all passes, so each pass
+            // captures its own copy k. Keys are compared as objects, so all keys at one index
+            // must be mutually comparable.
+            int k = keyIndex;
+            car = ((keyIndex == 0) ? ((direction == SortDirection.Asc) ? buffer.OrderBy<(TValue, object[]), object>(((TValue, object[]) x) => x.Item2[k]) : buffer.OrderByDescending<(TValue, object[]), object>(((TValue, object[]) x) => x.Item2[k])) : ((direction == SortDirection.Asc) ? car.ThenBy<(TValue, object[]), object>(((TValue, object[]) x) => x.Item2[k]) : car.ThenByDescending<(TValue, object[]), object>(((TValue, object[]) x) => x.Item2[k])));
         }
         tdm.ParseContext.Structure.Position = prevPosition;
         return car.Select<(TValue Entity, object[] SortKeys), TValue>(((TValue, object[]) x) => x.Item1).ToList();

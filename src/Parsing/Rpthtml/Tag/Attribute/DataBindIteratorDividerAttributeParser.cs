@@ -1,4 +1,5 @@
 using AngleSharp.Text;
+using Briraria.Platform.PrintService.Exceptions;
 using Briraria.Platform.PrintService.Extensions;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure;
@@ -90,10 +91,10 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
                     && ReferenceEquals(t.Scope.Parent, currentTag.Scope))
                     .LastOrDefault();
 
-                // With no iterator to attach to, the divider is dropped and no deferred action is
-                // registered, so no closing is recorded for this tag.
+                // With no iterator to attach to, the divider is misplaced: its content is already
+                // consumed and no closing would be recorded for this tag.
                 if (iteratorTag == null)
-                    return Array.Empty<ParsedAttribute>();
+                    throw new TemplateStructureException(Errors.DividerNeedToBeInsideIterator);
 
                 Task ModifyIteratorTag(HtmlTag a, IDocumentParseContext context, Stream destination, CancellationToken ct)
                 {

@@ -9,7 +9,6 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
     using System.Threading.Tasks;
     using Document;
     using Document.Structure;
-    using Document.Structure.Fields;
     using Document.Structure.Scope;
     using Document.Structure.Var;
     using Briraria.Platform.PrintService.Exceptions;

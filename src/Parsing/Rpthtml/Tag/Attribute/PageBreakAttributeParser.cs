@@ -40,8 +40,8 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
         {
             // The attribute is removed so it does not appear in the rendered markup.
             tag.RemoveAttribute(PageBreakAttributeName);
-            // Marked exclusive, so the break is emitted as a separate action and not merged with
-            // other attributes on the same tag.
+            // Not exclusive, so the tag itself and its other attributes are still written after
+            // the break.
             var result = new[]
             {
                 new ParsedAttribute(
@@ -50,7 +50,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
                     await destination.WriteAsync(pageBreakDiv.ToReadOnlyMemoryBytes(), ct);
                     },
                     position: OutputPosition.Indiffirent,
-                    executeExclusive: true)
+                    executeExclusive: false)
             };
 
             return Task.FromResult<IEnumerable<IParsedAttribute>>(result);

@@ -3,7 +3,6 @@ using Briraria.Platform.PrintService.Localization;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Extenders;
-using Briraria.Platform.PrintService.Parsing.Rpthtml.TagReadingStrategies;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Utils;
 using Briraria.Platform.PrintService.Exceptions;
 using Briraria.Platform.PrintService.Exceptions.PrintForm;

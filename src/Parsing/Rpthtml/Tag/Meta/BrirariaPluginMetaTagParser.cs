@@ -4,7 +4,6 @@ using Briraria.Platform.PrintService.Localization;
 using Briraria.Platform.PrintService.Parsing.Rpthtml;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure;
-using Briraria.Platform.PrintService.Parsing.Rpthtml.Exceptions;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Extenders;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Utils;
@@ -59,8 +58,8 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Meta
         protected override async Task ApplyInnerLogicAsync(HtmlTag tag, IDocumentParseContext context, HtmlTagReader tagReader, Stream destination,
             DocumentParserCallback callback = null, CancellationToken cancellationToken = default)
         {
-            // Closing tags and calls without a callback write nothing.
-            if (callback != null && !tag.IsClosing)
+            // Closing and self-closing tags and calls without a callback write nothing.
+            if (callback != null && tag.IsOpened)
             {
                 // The current tag is marked closed before its inner content is parsed through the
                 // callback.

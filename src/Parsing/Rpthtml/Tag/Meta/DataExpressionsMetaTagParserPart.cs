@@ -65,7 +65,7 @@ public class DataExpressionsMetaTagParserPart : IMetaTagParserPart, IMetaValidat
             expForBinding.Value.Validate(
                 callManager: _callManager,
                 requisitesManager: _requisitesManager,
-                context: context);
+                parseContext: context);
         }
     }
 }

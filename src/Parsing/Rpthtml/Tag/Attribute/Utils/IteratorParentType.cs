@@ -7,6 +7,8 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute.Utils
    {
       Container,
       Previous,
-      Next
+      Next,
+      NearestParent = Container,
+      PreviousSibling = Previous
    }
 }

@@ -2,7 +2,6 @@ using Briraria.Platform.PrintService.Extensions;
 using Briraria.Platform.PrintService.Localization;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Utils;
-using Briraria.Platform.PrintService.Template.Expression;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -46,7 +45,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Meta.Layout
             {
                 // Every conditional layout must name an expression already registered in the
                 // context; the first missing id stops parsing.
-                if (!context.Expressions.ContainsKey(pageConditionalParam.ExpressionId))
+                if (context.Expressions?.ContainsKey(pageConditionalParam.ExpressionId) != true)
                 {
                     throw new InvalidOperationException(string.Format(Errors.ExpressionWithIdNotFound, pageConditionalParam.ExpressionId));
                 }

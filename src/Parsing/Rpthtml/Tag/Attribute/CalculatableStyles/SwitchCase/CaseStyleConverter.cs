@@ -14,11 +14,10 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute.Calculata
 	{
 		/// <inheritdoc/>
 		protected override CaseStyleContainer ApplyReadJsonLogic(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
-			=> new()
-			{
-				Value = DeserializeProperty<CaseStyleValue>(ref reader, nameof(CaseStyleContainer.Value), options),
-				ExpressionId = ReadAndDeserializeProperty<string>(ref reader, nameof(CaseStyleContainer.ExpressionId), options),
-			};
+			=> new(
+				DeserializeProperty<CaseStyleValue>(ref reader, nameof(CaseStyleContainer.Value), options),
+				ReadAndDeserializeProperty<string>(ref reader, nameof(CaseStyleContainer.ExpressionId), options)
+			);
 	}
 	#endregion
 }

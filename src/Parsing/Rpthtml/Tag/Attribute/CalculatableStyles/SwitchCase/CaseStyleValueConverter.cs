@@ -14,11 +14,10 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute.Calculata
 	{
 		/// <inheritdoc/>
 		protected override CaseStyleValue ApplyReadJsonLogic(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
-			=> new()
-			{
-				Type = DeserializeProperty<CaseStyleValueType>(ref reader, nameof(CaseStyleValue.Type), options),
-				Value = ReadAndDeserializeProperty<string>(ref reader, nameof(CaseStyleValue.Value), options),
-			};
+			=> new(
+				DeserializeProperty<CaseStyleValueType>(ref reader, nameof(CaseStyleValue.Type), options),
+				ReadAndDeserializeProperty<string>(ref reader, nameof(CaseStyleValue.Value), options)
+			);
 	}
 	#endregion
 }
