@@ -1502,5 +1502,17 @@ namespace Briraria.Platform.PrintService.Localization {
                 return ResourceManager.GetString("CalculatableStyleRequisiteNotSet", resourceCulture);
             }
         }
+        
+        public static string SupportedFontNotFound {
+            get {
+                return ResourceManager.GetString("SupportedFontNotFound", resourceCulture);
+            }
+        }
+        
+        public static string JsonPropertyNotFoundOrReadEndedUnexpectedly {
+            get {
+                return ResourceManager.GetString("JsonPropertyNotFoundOrReadEndedUnexpectedly", resourceCulture);
+            }
+        }
     }
 }
