@@ -8,7 +8,7 @@ namespace Briraria.Platform.PrintService.Expressions
     /// <summary>
     /// Представляет константу, используемую в выражении <see cref="Expression"/>.
     /// </summary>
-    [JsonConverter(typeof(DefaultJsonConverter<ExpressionConstant>))]
+    [JsonConverter(typeof(ExpressionConstantConverter))]
     public class ExpressionConstant
     {
         /// <summary>

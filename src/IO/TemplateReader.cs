@@ -16,13 +16,13 @@ namespace Briraria.Platform.PrintService.IO {
             UnicodeCategory.OtherNotAssigned,// - Cn
 			UnicodeCategory.Surrogate,// - Cs
 		];
-        private Queue<byte> _readBuffer = new();
-        private Queue<char> _charBuffer = new();
+        private readonly StreamReader _reader;
 
         public TemplateReader(Stream template, Encoding? enc = null)
         {
             this.TemplateEncoding = enc ?? Encoding.UTF8;
             _template = template;
+            _reader = new StreamReader(template, TemplateEncoding, detectEncodingFromByteOrderMarks: true);
             if (template.CanSeek && template.Position != 0)
                 Line = -1;// Reliable line counting not known
             else
@@ -33,51 +33,8 @@ namespace Briraria.Platform.PrintService.IO {
 		/// Reads one Unicode char
 		/// </summary>
 		public char? Read() {
-			char? result = null;
-            if (_charBuffer.Any()) {
-                result = _charBuffer.Dequeue();
-            }
-            else {
-                int bytesToRead = 4 - _readBuffer.Count;
-                byte[] buffer = new byte[bytesToRead];
-                int readLen = _template!.Read(buffer, 0, bytesToRead);
-                if (readLen == 0) {//EOF
-                    if (_readBuffer.Any()) {
-                        _charBuffer = new Queue<char>(TemplateEncoding.GetChars(_readBuffer.ToArray()));
-                        _readBuffer = new Queue<byte>();
-                        result = _charBuffer.Dequeue();
-                    }
-                    else
-                        return null;
-                }
-                else {
-                    for (int i = 0; i < readLen; i++)
-                        _readBuffer.Enqueue(buffer[i]);
-                    if (Position == 0) {
-                        byte[] preamble = TemplateEncoding.GetPreamble();
-                        for (int i = 0; i < preamble.Length && i < bytesToRead; i++)
-                        {
-                            if (buffer[i] != preamble[i])
-                                break;// Preamble not found
-                            _readBuffer.Dequeue();
-                        }
-                    }
-                    char[]? newChars = TemplateEncoding.GetChars(_readBuffer.ToArray());
-                    if (newChars.Any()) {
-                        var processedBytes = TemplateEncoding.GetByteCount(newChars[..1]);
-                        for (int i = 0; i < processedBytes; i++)
-                            _readBuffer.Dequeue();
-                        if (readLen < bytesToRead) {
-                            _charBuffer = new Queue<char>(newChars!);
-                            _readBuffer = new Queue<byte>();//Všechny bajty byly zpracované
-                        }
-                        else
-                            _charBuffer.Enqueue(newChars![0]);
-
-                        result = _charBuffer.Dequeue();
-                    }
-                }
-            }
+			var read = _reader.Read();
+			char? result = read < 0 ? null : (char)read;
             if (result!=null) {
                 if (result != 13 && result != 10 ) {
                     if (char.IsWhiteSpace(result.Value)) {

@@ -87,9 +87,9 @@ public static class ColorHelper
         // only in the number of components.
         if (rgb || argb)
         {
-            // The percentage alternative comes before the byte alternative in the pattern, so
-            // "50%" is taken whole and not read as the byte 50.
-            var array = CssRegexCollection.ByteOrPercentageRecord().Matches(input).Select(m => m.Value).ToArray();
+            // The arguments between the brackets are split on spaces, commas and "/", so "0,0,0"
+            // gives three components and "50%" stays whole.
+            var array = input[(input.IndexOf('(') + 1)..input.LastIndexOf(')')].Split([' ', '\t', ',', '/'], StringSplitOptions.RemoveEmptyEntries);
             var size = argb ? 4 : 3;
 
             var result = new byte[size];

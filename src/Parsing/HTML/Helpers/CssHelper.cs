@@ -125,7 +125,7 @@ namespace Briraria.Platform.PrintService.Parsing.HTML.Helpers
                 // are rejected.
                 if (TryParseNumericAsCM(values[i], out var result))
                 {
-                    paddings[i] = result!.Value;
+                    paddings[i] = result ?? 0; // "unset" has no number and counts as 0
                 }
                 else
                 {
@@ -205,7 +205,8 @@ namespace Briraria.Platform.PrintService.Parsing.HTML.Helpers
             {
                 // Order matters: a token is tried as a style, then a width, then a colour. The
                 // first match wins, and a later token of the same kind overwrites an earlier one.
-                if (Enum.TryParse(part, true, out BorderStyle parsedStyle))
+                // Enum.TryParse also takes numbers, so a number other than "0" is not a style.
+                if ((part == "0" || !part.All(char.IsAsciiDigit)) && Enum.TryParse(part, true, out BorderStyle parsedStyle))
                 {
                     style = parsedStyle;
                     continue;

@@ -190,7 +190,7 @@ public class DocumentParser : IDocumentParser
                 // current parser, or "After" from the other one, puts the current parser in front.
                 if (currentParsersListIsElemental)
                 {
-                    if (firstLinkType is { Value.Type: ActivationType.Before } or { Value.ReverseType: ActivationType.After })
+                    if (firstLinkType is { Type: ActivationType.Before } or { ReverseType: ActivationType.After })
                     {
                         leftLinks.Add((i, ActivationType.Before));
                         continue;

@@ -46,20 +46,22 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.RazorSyntax
 
         #region Public Methods
 
-        public void OpenTextFragment()
+        public RazorSyntaxBuilder OpenTextFragment()
         {
             _text.Append("<text>");
 
             _isWritingText = true;
+            return this;
         }
-        public void CloseTextFragment()
+        public RazorSyntaxBuilder CloseTextFragment()
         {
             _text.Append("</text>");
 
             _isWritingText = false;
+            return this;
         }
 
-        public void AppendText(string text, bool wrapWithTextTags = false)
+        public RazorSyntaxBuilder AppendText(string text, bool wrapWithTextTags = false)
         {
             ArgumentNullException.ThrowIfNull(text);
 
@@ -77,17 +79,19 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.RazorSyntax
             {
                 _text.Append(text);
             }
+            return this;
         }
 
         #region C#-block
 
-        public void OpenCSharpFragment()
+        public RazorSyntaxBuilder OpenCSharpFragment()
         {
             _text.AppendLine("@{");
 
             _isWritingText = false;
+            return this;
         }
-        public void CloseCSharpFragment(bool withLineBreak = false)
+        public RazorSyntaxBuilder CloseCSharpFragment(bool withLineBreak = false)
         {
             if (withLineBreak)
             {
@@ -99,6 +103,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.RazorSyntax
             }
 
             _isWritingText = true;
+            return this;
         }
 
         #endregion
@@ -107,7 +112,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.RazorSyntax
 
         #region If Statements
 
-        public void OpenIf(string condition, bool allowIndent = false)
+        public RazorSyntaxBuilder OpenIf(string condition, bool allowIndent = false)
         {
             ArgumentException.ThrowIfNullOrWhiteSpace(condition);
 
@@ -120,18 +125,20 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.RazorSyntax
             // Depth rises after the brace is written, so the brace lines up with its statement and
             // the body sits one level deeper.
             _depth++;
+            return this;
         }
 
-        public void OpenElse()
+        public RazorSyntaxBuilder OpenElse()
         {
             AppendLineWithIndent("else");
             AppendLineWithIndent("{");
 
             _isWritingText = false;
             _depth++;
+            return this;
         }
 
-        public void OpenElseIf(string condition)
+        public RazorSyntaxBuilder OpenElseIf(string condition)
         {
             ArgumentException.ThrowIfNullOrWhiteSpace(condition);
 
@@ -140,13 +147,14 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.RazorSyntax
 
             _isWritingText = false;
             _depth++;
+            return this;
         }
 
         #endregion
 
         #region Cycle Statements
 
-        public void OpenForeach(string itemName, string arrayName, bool allowIndent = false)
+        public RazorSyntaxBuilder OpenForeach(string itemName, string arrayName, bool allowIndent = false)
         {
             ArgumentException.ThrowIfNullOrWhiteSpace(itemName);
             ArgumentException.ThrowIfNullOrWhiteSpace(arrayName);
@@ -158,9 +166,10 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.RazorSyntax
 
             _isWritingText = false;
             _depth++;
+            return this;
         }
 
-        public void OpenFor(
+        public RazorSyntaxBuilder OpenFor(
             string initializer,
             string breakCondition,
             string shiftIndex,
@@ -177,9 +186,10 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.RazorSyntax
 
             _isWritingText = false;
             _depth++;
+            return this;
         }
 
-        public void OpenWhile(string breakCondition, bool allowIndent = false)
+        public RazorSyntaxBuilder OpenWhile(string breakCondition, bool allowIndent = false)
         {
             ArgumentException.ThrowIfNullOrWhiteSpace(breakCondition);
 
@@ -188,11 +198,12 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.RazorSyntax
 
             _isWritingText = false;
             _depth++;
+            return this;
         }
 
         #endregion
 
-        public void CloseStatement(
+        public RazorSyntaxBuilder CloseStatement(
             bool withLineBreak = false,
             bool startText = true,
             bool prohibitIndent = false)
@@ -214,51 +225,56 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.RazorSyntax
             // By default the builder returns to markup mode, which suits a statement opened from
             // markup; pass false when nested inside C#.
             _isWritingText = startText;
+            return this;
         }
 
         #endregion
 
         #region Code reference
 
-        public void AppendCode(string code)
+        public RazorSyntaxBuilder AppendCode(string code)
         {
             ArgumentException.ThrowIfNullOrWhiteSpace(code);
 
             AppendLineWithIndent(code + ';');
+            return this;
         }
-        public void AppendComment(string comment)
+        public RazorSyntaxBuilder AppendComment(string comment)
         {
             ArgumentException.ThrowIfNullOrWhiteSpace(comment);
 
             AppendLineWithIndent("// " + comment);
+            return this;
         }
 
         #endregion
 
         #region Variables
 
-        public void AssignVar(string name, string value, string op = "=")
+        public RazorSyntaxBuilder AssignVar(string name, string value, string op = "=")
         {
             ArgumentException.ThrowIfNullOrWhiteSpace(name);
             ArgumentException.ThrowIfNullOrWhiteSpace(value);
             ArgumentException.ThrowIfNullOrWhiteSpace(op);
 
             AppendLineWithIndent($"{name} {op} {value};");
+            return this;
         }
 
-        public void DeclareVar(string name, string value)
+        public RazorSyntaxBuilder DeclareVar(string name, string value)
         {
             ArgumentException.ThrowIfNullOrWhiteSpace(name);
             ArgumentException.ThrowIfNullOrWhiteSpace(value);
 
             AppendLineWithIndent($"var {name} = {value};");
+            return this;
         }
 
         #endregion
 
         #region Expressions
 
-        public void ExplicitExpression(string expression, bool wrapWithTextTags = false)
+        public RazorSyntaxBuilder ExplicitExpression(string expression, bool wrapWithTextTags = false)
         {
             ArgumentException.ThrowIfNullOrWhiteSpace(expression);
 
@@ -274,6 +290,8 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.RazorSyntax
                 Execute();
             }
 
+            return this;
+
             void Execute()
             {
                 // The expression sits on its own indented line between "@(" and ")".
@@ -287,12 +305,13 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.RazorSyntax
 
         #region Formatting
 
-        public void LineBreak(int count = 1)
+        public RazorSyntaxBuilder LineBreak(int count = 1)
         {
             for (int i = 0; i < count; i++)
             {
                 _text.AppendLine();
             }
+            return this;
         }
 
         #endregion

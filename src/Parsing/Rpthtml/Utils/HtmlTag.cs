@@ -423,7 +423,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Utils
             enc ??= Encoding.UTF8;
             // The reader receives the bytes in enc, which defaults to UTF-8.
             using var memStream = new MemoryStream(enc.GetBytes(tag));
-            return Build(new TemplateReader(memStream));
+            return Build(new TemplateReader(memStream, enc));
         }
 
         /// <summary>
@@ -474,13 +474,13 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Utils
             string addSpace = _attributes.Count == 1 ? string.Empty : " ";
             if (_attributes[attributeKey] != null)
             {
-                SourceString = regex.Replace(SourceString, addSpace);
+                SourceString = regex.Replace(SourceString, addSpace, 1);
             }
             else
             {
                 // A bare key's pattern also consumes the following '/' or '>', so that character
                 // is put back unless it was whitespace.
-                SourceString = regex.Replace(SourceString, m => addSpace + (m.Value.Last() == ' ' ? string.Empty : m.Value.Last()));
+                SourceString = regex.Replace(SourceString, m => addSpace + (m.Value.Last() == ' ' ? string.Empty : m.Value.Last()), 1);
             }
 
             _attributes.Remove(attributeKey);
@@ -507,13 +507,13 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Utils
             {
                 // The value pattern eats surrounding whitespace and both quotes, so one leading
                 // space is restored, plus a trailing space if one was consumed.
-                SourceString = regex.Replace(SourceString, m => " " + newAttributeString + (m.Value.Last() == ' ' ? ' ' : string.Empty));
+                SourceString = regex.Replace(SourceString, m => " " + newAttributeString + (m.Value.Last() == ' ' ? ' ' : string.Empty), 1);
             }
             else
             {
                 // A bare key's match ends with whitespace, '/' or '>'. A trailing '/' or '>' is
                 // put back after a space.
-                SourceString = regex.Replace(SourceString, m => " " + newAttributeString + (m.Value.Last() == ' ' ? " " : " " + m.Value.Last()));
+                SourceString = regex.Replace(SourceString, m => " " + newAttributeString + (m.Value.Last() == ' ' ? " " : " " + m.Value.Last()), 1);
             }
 
             _attributes[attributeKey] = newValue;
@@ -548,10 +548,9 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Utils
                 throw new InvalidOperationException(string.Format(Errors.ClosingTagMustntHaveAttributes, Name));
             }
 
-            // Replaces every ">" (or "/>") in SourceString, not only the last one. Dictionary.Add
-            // then throws if the key already exists, but by then SourceString has already been
-            // changed.
-            SourceString = IsOpened ? SourceString.Replace(">", $" {key}='{value}' >") : SourceString.Replace("/>", $" {key}='{value}' />");
+            // Only the final ">" (or "/>") of SourceString is replaced. Dictionary.Add then throws
+            // if the key already exists, but by then SourceString has already been changed.
+            SourceString = IsOpened ? SourceString[..^1] + $" {key}='{value}' >" : SourceString[..^2] + $" {key}='{value}' />";
             _attributes.Add(key, value);
         }
 
@@ -573,15 +572,15 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Utils
         {
             if (_attributes[attrKey] != null)
             {
-                // The value is matched literally with optional quotes of any kind on either side.
-                // It matches the first occurrence anywhere in SourceString, and Regex.Replace
-                // changes every match.
-                return new Regex($"\\s*{Regex.Escape(attrKey)}\\s*=\\s*('|`|\")?{Regex.Escape(_attributes[attrKey])}('|`|\")?\\s*");
+                // The value is matched literally, in the same quotes (or none) on both sides. The
+                // name must follow whitespace, so "id" does not match inside "grid"; callers
+                // replace the first match only.
+                return new Regex($"\\s+{Regex.Escape(attrKey)}\\s*=\\s*(?<q>'|`|\"|){Regex.Escape(_attributes[attrKey])}\\k<q>\\s*");
             }
 
-            // Bare key: the name must be followed by whitespace, '/' or '>', so "x" does not match
-            // inside "xy".
-            return new Regex("\\s*" + Regex.Escape(attrKey) + @"(\s+|/|>)");
+            // Bare key: the name must follow whitespace and be followed by whitespace, '/' or '>',
+            // so "x" does not match inside "xy" or "yx".
+            return new Regex("\\s+" + Regex.Escape(attrKey) + @"(\s+|/|>)");
         }
 
         private static void ThrowIfNull(char? read, IEnumerable<char> tagString = null)

@@ -1,13 +1,12 @@
 using Briraria.Platform.PrintService.Exceptions;
 using Briraria.Platform.PrintService.Localization;
-using Briraria.Platform.PrintService.Models;
+using Briraria.Platform.PrintService.Render.Data.Model;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure.Scope;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure.Var;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Field;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Utils;
 using Briraria.Platform.PrintService.Requisites;
 using Briraria.Platform.PrintService.Requisites.Models;
-using Briraria.Platform.PrintService.Utils.EmbeddedAdapters;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -824,7 +823,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure
             protected void DeployGetterSet(
                 RazorSyntaxBuilder builder, string getterName, string varName, string interfaceName, int fromPosition)
             {
-                var cast = $"Model.{nameof(eModelData.ParseContext)}.{nameof(DocumentParseContext.Structure)}.{nameof(DocumentStructure.FindParseVariable)}<{interfaceName}>(\"{Name}\", {fromPosition})";
+                var cast = $"Model.{nameof(TemplateDataModel.ParseContext)}.{nameof(DocumentParseContext.Structure)}.{nameof(DocumentStructure.FindParseVariable)}<{interfaceName}>(\"{Name}\", {fromPosition})";
                 builder.AssignVar(
                     $"{cast}.{getterName}",
                     $"() => {varName}");

@@ -13,6 +13,8 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure.Scop
 
       int Depth { get; }
 
+      int Order { get; }
+
       ScopeType Type { get; }
 
       IScopeInfo Parent { get; }

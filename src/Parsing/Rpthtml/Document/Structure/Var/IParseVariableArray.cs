@@ -4,7 +4,6 @@ using Briraria.Platform.PrintService.Exceptions.PrintForm;
 using Briraria.Platform.PrintService.Exceptions;
 using Briraria.Platform.PrintService.Localization;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.RazorSyntax;
-using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Interfaces;
 namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure.Var
 {
     /// <summary>
