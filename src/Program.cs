@@ -105,7 +105,7 @@ api.MapGet("/{id:guid}/result", (Guid id, PrintJobRepository repository) =>
 api.MapGet("/models", (IRequisitesManager requisites, CancellationToken ct) => requisites.GetModelsTypesAsync(ct));
 
 api.MapGet("/binding/{type}", (string type, IRequisitesManager requisites, CancellationToken ct) =>
-    requisites.GetBindingAsync(type, ct));
+    requisites.GetBindingAsync(type, false, ct));
 
 app.Run();
 

@@ -8,7 +8,7 @@ namespace Briraria.Platform.PrintService.Expressions
     /// <summary>
     /// Представляет константу, используемую в выражении <see cref="Expression"/>.
     /// </summary>
-    [JsonConverter(typeof(ExpressionConstantConverter))]
+    [JsonConverter(typeof(DefaultJsonConverter<ExpressionConstant>))]
     public class ExpressionConstant
     {
         /// <summary>

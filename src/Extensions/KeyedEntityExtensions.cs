@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using Briraria.Platform.PrintService.Loc;
 using Briraria.Platform.PrintService.Localization;
 using Briraria.Platform.PrintService.Parsing.Rpthtml;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure;

@@ -1,5 +1,4 @@
 using Briraria.Platform.PrintService.Expressions;
-using Briraria.Platform.PrintService.Loc;
 using Briraria.Platform.PrintService.Localization;
 using System;
 namespace Briraria.Platform.PrintService.Extensions;

@@ -2,7 +2,6 @@ using Briraria.Platform.Settings.Abstractions;
 using System;
 using System.Runtime.InteropServices;
 using System.IO;
-using Briraria.Platform.PrintService.AppSettingsOptions;
 using Microsoft.Extensions.Configuration;
 
 namespace Briraria.Platform.PrintService.Extensions;

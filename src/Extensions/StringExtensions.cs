@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Briraria.Platform.PrintService.Loc;
 
 namespace Briraria.Platform.PrintService.Extensions;
 

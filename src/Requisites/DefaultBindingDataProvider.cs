@@ -86,7 +86,7 @@ namespace Briraria.Platform.PrintService.Requisites
             // type, so later calls with changed customizations or parts get the first result until
             // the entry expires. The delegate throws rather than caching an empty result, so a
             // failing build is retried on the next call.
-            var common = _lazyCache.GetOrAdd(CommonDataCacheKey + modelType, () =>
+            var common = (BindingData)_lazyCache.GetOrAdd(CommonDataCacheKey + modelType, () =>
             {
                 // SingleOrDefault is only reliable here because the duplicate check above already
                 // ran. A part that adds a second null-keyed entry beside a blank-keyed one would
@@ -111,8 +111,6 @@ namespace Briraria.Platform.PrintService.Requisites
 
                 return commonBindingData;
             }).Clone();
-            var additionalStaticModels = common.Models.OfType<ExtendedModel>()
-                                               .Where(m => m.IsStatic).ToArray();
 
             var modelCustomizer = customization.SingleOrDefault(c => string.Equals(c.CustomizationForModelType,
                 modelType, StringComparison.InvariantCultureIgnoreCase));
@@ -132,6 +130,10 @@ namespace Briraria.Platform.PrintService.Requisites
                 modelCustomizer.Models = modelCustomizer.Models.Concat(derivedVirtuals).ToArray();
                 common2 = RequisitesMerger.Merge(modelCustomizer, common, modelCustomizer.ExcludeModelTypes);
             }
+
+            // Static models are taken after the per-type merge, so statics added or changed by it count.
+            var additionalStaticModels = common2.Models.OfType<ExtendedModel>()
+                                                .Where(m => m.IsStatic).ToArray();
 
             // Rechecked after the merge, because ExcludeModelTypes can remove every allowed model.
             if (!(_options.AllowedModelTypes.NullableAny()

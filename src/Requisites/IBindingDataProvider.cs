@@ -21,6 +21,6 @@ public interface IBindingDataProvider
     /// </summary>
     /// <param name="modelType">Заголовок модели</param>
     /// <param name="cancellationToken">Токен отмены</param>
-    Task<(BindingData binding, ExtendedModel[] extendedModels)> GetRequisitesAsync(string modelType,
+    Task<(BindingData? RootBindingData, ExtendedModel[] UnclaimedStaticModels)> GetRequisitesAsync(string modelType,
         CancellationToken cancellationToken = default);
 }

@@ -154,7 +154,7 @@ public class RequisitesManager : IRequisitesManager
         return modelInfo;
     }
 
-    public bool TryGetDataPathRequisites(string dataPath, out (Model model, ModelProperty[] propTree)? requisites)
+    public bool TryGetDataPathRequisites(string dataPath, out (Model model, ModelProperty[] props)? requisites)
     {
         requisites = default;
 
@@ -224,7 +224,7 @@ public class RequisitesManager : IRequisitesManager
         return true;
     }
 
-    public (Model model, ModelProperty[] propTree) GetDataPathRequisites(string dataPath)
+    public (Model model, ModelProperty[] props) GetDataPathRequisites(string dataPath)
     {
         if (!TryGetDataPathRequisites(dataPath, out var requisites))
             throw new InvalidOperationException(string.Format(Errors.UnknownModelProperty, dataPath));

@@ -17,5 +17,10 @@ public enum PropertyType
     Enum,
     HTML,
     Image,
-    Object
+    Object,
+
+    /// <summary>
+    /// Модель данных шаблона (TemplateDataModel); принимается там, где ожидается массив.
+    /// </summary>
+    Tdm
 }

@@ -1,5 +1,6 @@
 using System;
 using Briraria.Platform.PrintService.Localization;
+using Briraria.Platform.PrintService.Render.Data.Model;
 
 namespace Briraria.Platform.PrintService.Requisites.Utils
 {
@@ -22,6 +23,7 @@ namespace Briraria.Platform.PrintService.Requisites.Utils
                 PropertyType.Object => typeof(object),
                 PropertyType.Image => typeof(byte[]),
                 PropertyType.HTML => typeof(string),
+                PropertyType.Tdm => typeof(TemplateDataModel),
                 _ => throw new IndexOutOfRangeException(string.Format(Errors.DeserializationOfPropertyTypeNotSupported, type))
             };
     }

@@ -41,7 +41,7 @@ namespace Briraria.Platform.PrintService.Requisites.Utils
             res.Properties = MergeCollection(main.Properties, secondary.Properties, e => e.Id, Merge);
             // Properties whose ObjectId names an excluded model are removed.
             res.Properties = res.Properties.NullableAny() && excludeModels.NullableAny()
-                ? res.Properties.ExceptBy(excludeModels, p => p.ObjectId, StringComparer.InvariantCultureIgnoreCase).ToArray()
+                ? res.Properties.Where(p => p.ObjectId == null || !excludeModels.Contains(p.ObjectId, StringComparer.InvariantCultureIgnoreCase)).ToArray()
                 : res.Properties;
 
             return res;

@@ -4,8 +4,8 @@ namespace Briraria.Platform.Storage.Extensions;
 public static class TypeExtensions
 {
     /// <summary>
-    /// Допускает ли тип значение null: ссылочные типы и <see cref="Nullable{T}"/>.
+    /// Является ли тип <see cref="Nullable{T}"/> (значимым типом, допускающим null).
     /// </summary>
     public static bool IsNullable(this Type type)
-        => !type.IsValueType || Nullable.GetUnderlyingType(type) != null;
+        => Nullable.GetUnderlyingType(type) != null;
 }

@@ -1,0 +1,26 @@
+namespace Briraria.Platform.PrintService.Requisites.Models.Parts;
+
+/// <summary>
+/// Часть расширенной модели <see cref="ExtendedModel"/>, поставляемая частью поставщика кастомизации.
+/// </summary>
+public class ExtendedModelPart : ExtendedModel, IModelPart
+{
+    /// <inheritdoc/>
+    public bool Override { get; set; }
+
+    public ExtendedModelPart()
+    {
+    }
+
+    public ExtendedModelPart(string id) : base(id)
+    {
+    }
+
+    /// <inheritdoc/>
+    public override ExtendedModelPart Clone()
+    {
+        var clone = CopyExtendedTo(new ExtendedModelPart());
+        clone.Override = Override;
+        return clone;
+    }
+}

@@ -1,0 +1,26 @@
+namespace Briraria.Platform.PrintService.Requisites.Models.Parts;
+
+/// <summary>
+/// Часть виртуальной модели <see cref="VirtualModel"/>, поставляемая частью поставщика кастомизации.
+/// </summary>
+public class VirtualModelPart : VirtualModel, IModelPart
+{
+    /// <inheritdoc/>
+    public bool Override { get; set; }
+
+    public VirtualModelPart()
+    {
+    }
+
+    public VirtualModelPart(string id) : base(id)
+    {
+    }
+
+    /// <inheritdoc/>
+    public override VirtualModelPart Clone()
+    {
+        var clone = CopyVirtualTo(new VirtualModelPart());
+        clone.Override = Override;
+        return clone;
+    }
+}
