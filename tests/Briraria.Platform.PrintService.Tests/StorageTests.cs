@@ -1,0 +1,195 @@
+using System.Text;
+using Briraria.Platform.AppCache.Model;
+using Briraria.Platform.BusinessModel;
+using Briraria.Platform.Metadata;
+using Briraria.Platform.PrintForm.Model;
+using Briraria.Platform.PrintService.Background;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Field;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Formatter;
+using Briraria.Platform.PrintService.Render.Data;
+using Briraria.Platform.PrintService.Render.Data.Filter;
+using Briraria.Platform.PrintService.Render.Data.Model.Builder;
+using Briraria.Platform.PrintService.Render.Data.Selector;
+using Briraria.Platform.PrintService.Requisites;
+using Briraria.Platform.PrintService.Requisites.Utils;
+using Briraria.Platform.PrintService.Template.Provider;
+using Briraria.Platform.Storage;
+using Briraria.Platform.Storage.Blob;
+using Briraria.Platform.Storage.Exceptions;
+using Briraria.Platform.Storage.Middleware;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+
+namespace Briraria.Platform.PrintService.Tests;
+
+/// <summary>
+/// Правила хранилища (EF Core + SQLite), на которые опирается код проекта: привязка модели по отображению
+/// EF Core, загрузка сущностей под контекстом пользователя, чтение шаблона печатной формы.
+/// </summary>
+public class StorageTests
+{
+    private sealed class CtxConfig(string userId) : MiddlewareCtxConfigBase(userId, "session-1", null);
+
+    private sealed class DbAdapter(IDbContext db, DbModel model) : ITargetDbAdapter
+    {
+        public IDbContext Db => db;
+        public DbModel Model => model;
+        public string TryLocalizeName(string tableName, string? columnName = null) => columnName ?? tableName;
+        public string? TryGetDescription(string tableName, string? columnName = null) => null;
+    }
+
+    private sealed class CtxAdapter : IMiddlewareContextAdapter
+    {
+        public Task<MiddlewareCtxConfigBase> CreateConfigDataAsync(HttpContext httpContext, PrintBody printBody, CancellationToken cancellationToken = default)
+            => throw new NotSupportedException();
+
+        public Task ConfigureMiddlewareContextAsync(IMiddlewareContext contextToConfig, MiddlewareCtxConfigBase data, CancellationToken cancellationToken = default)
+        {
+            contextToConfig.RequestSession = new RequestSession { UserId = data.UserId, BrirariaSessionId = data.BrirariaSessionId, UserName = data.UserName };
+            return Task.CompletedTask;
+        }
+
+        public Task<string> SerializeAsync(MiddlewareCtxConfigBase config, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+
+        public Task<MiddlewareCtxConfigBase> DeserializeAsync(string json, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+    }
+
+    /// <summary>
+    /// Временная база: пользователь 1, покупатель, заказы 10 и 11 со строками, печатная форма 7 с шаблоном.
+    /// </summary>
+    private static async Task<IServiceScope> CreateScopeAsync()
+    {
+        var file = Path.Combine(Path.GetTempPath(), "storage-tests", Guid.NewGuid() + ".db");
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(
+            [KeyValuePair.Create("ConnectionStrings:Briraria", (string?)$"Data Source={file};Pooling=False")]).Build();
+        var services = new ServiceCollection().AddLogging().AddLazyCache().AddPlatformStorage(configuration);
+        services.AddScoped<ITargetDbAdapter>(sp => new DbAdapter(sp.GetRequiredService<IDbContext>(), sp.GetRequiredService<DbModel>()));
+        services.AddScoped<IMiddlewareContextAdapter, CtxAdapter>();
+        services.AddSingleton<IHbmTypeTranslator, HbmTypeTranslator>();
+        services.AddSingleton(new FieldFormatter());
+        services.Configure<RequisitesGenerationOptions>(o => o.AllowedModelTypes = ["Order"]);
+        services.AddScoped<IBindingDataProvider, DefaultBindingDataProvider>();
+        services.AddScoped<IRequisitesManager, RequisitesManager>();
+        services.AddScoped<IModelQuerySelector, IdsCollectionQuerySelector>();
+        services.AddScoped<IModelQuerySelectorFactory, ModelQuerySelectorFactory>();
+        services.AddScoped<DefaultKeyedEntityLoader>();
+        services.AddScoped<DefaultPrintTemplateProvider>();
+        var provider = services.BuildServiceProvider();
+        foreach (var hostedService in provider.GetServices<IHostedService>())
+        {
+            await hostedService.StartAsync(default);
+        }
+
+        var scope = provider.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<StorageDbContext>();
+        var customer = new Customer { Id = 1, Name = "ООО Ромашка" };
+        db.Users.Add(new BusinessModel.User { Id = 1, Name = "Иванов" });
+        db.Orders.AddRange(
+            new Order { Id = 10, Number = "A-10", Date = new DateTime(2024, 5, 1), Amount = 7m, Status = OrderStatus.Paid, Customer = customer,
+                Lines = [new OrderLine { Id = 100, Product = "Чай", Quantity = 2, Price = 3.5m }] },
+            new Order { Id = 11, Number = "A-11", Date = new DateTime(2024, 5, 2), Amount = 1m, Customer = customer,
+                Lines = [new OrderLine { Id = 110, Product = "Сахар", Quantity = 1, Price = 1m }] });
+        db.Blobs.Add(new BlobRecord { Id = 5, Content = Encoding.UTF8.GetBytes("<html>шаблон</html>") });
+        db.PrintForms.Add(new PrintFormRecord { Id = 7, Name = "Акт.rpthtml", TemplateFile = 5 });
+        await db.SaveChangesAsync();
+        db.ChangeTracker.Clear();
+        return scope;
+    }
+
+    [Theory]
+    [InlineData("Id", PropertyType.Int, DataType.Int, null, false)]
+    [InlineData("Date", PropertyType.Date, DataType.Date, null, false)]
+    [InlineData("ShippedAt", PropertyType.Date, DataType.DateTime_nullable, null, false)]
+    [InlineData("Amount", PropertyType.Double, DataType.Decimal, null, false)]
+    [InlineData("Status", PropertyType.Enum, null, "OrderStatus", false)]
+    [InlineData("Customer", PropertyType.Object, null, "Customer", false)]
+    [InlineData("Lines", PropertyType.Object, null, "OrderLine", true)]
+    public async Task Binding_DescribesEntityOfEfModel(string id, PropertyType type, DataType? storageType, string? objectId, bool isArray)
+    {
+        using var scope = await CreateScopeAsync();
+        var requisites = scope.ServiceProvider.GetRequiredService<IRequisitesManager>();
+        await requisites.InitializeAsync("Order");
+
+        var model = requisites.GetModelInfo("Order");
+
+        Assert.Equal("Orders", model.PluralName);
+        // Внешний ключ связи скрыт самой связью (ExcludeForeginKeys).
+        Assert.DoesNotContain(model.Properties, p => p.Id == "CustomerId");
+        var property = Assert.Single(model.Properties, p => p.Id == id);
+        Assert.Equal(((PropertyType?)type, objectId, isArray, id == "Id"), (property.Type, property.ObjectId, property.IsArray, property.IsId == true));
+        if (storageType != null)
+        {
+            Assert.Equal(storageType, property.StorageType);
+        }
+    }
+
+    [Fact]
+    public async Task Binding_DescribesEnumValuesOfEfModel()
+    {
+        using var scope = await CreateScopeAsync();
+        var requisites = scope.ServiceProvider.GetRequiredService<IRequisitesManager>();
+
+        var binding = await requisites.GetBindingAsync("Order", false);
+
+        var status = Assert.Single(binding.Enums, e => e.Id == "OrderStatus");
+        Assert.Equal(["New:0", "Paid:1", "Shipped:2", "Cancelled:3"], status.Values.Select(v => $"{v.Value}:{v.Id}"));
+    }
+
+    [Theory]
+    [InlineData(new long[] { 11, 10, 99 }, new long[] { 10, 11 })] // видимых ключей меньше запрошенных: отбор по ним
+    [InlineData(new long[] { 10 }, new long[] { 10 })]
+    [InlineData(new long[] { 99 }, new long[0])]
+    public async Task Loader_LoadsRowsWithNavigationsUnderUserContext(long[] requested, long[] expected)
+    {
+        using var scope = await CreateScopeAsync();
+        var services = scope.ServiceProvider;
+        var requisites = services.GetRequiredService<IRequisitesManager>();
+        await requisites.InitializeAsync("Order");
+        var root = new DataTreeComponent(requisites, "Order");
+        root.GetOrAddComponentIgnoreMethods(requisites, "Order.Lines.Product");
+        root.GetOrAddComponentIgnoreMethods(requisites, "Order.Customer.Name");
+        var config = new CtxConfig("1");
+
+        var loaded = await services.GetRequiredService<DefaultKeyedEntityLoader>().LoadAsync(services.GetRequiredService<ITargetDbAdapter>(),
+            new IdCollectionFilter { ObjectIds = requested.ToList() }, config.GetPrincipal(), root, config);
+
+        Assert.Equal(expected, loaded.Select(e => (long)e.KeyValues[0]).Order());
+        Assert.All(loaded, order =>
+        {
+            Assert.Equal("ООО Ромашка", ((Customer)order["Customer"]).Name);
+            Assert.Single((IEnumerable<OrderLine>)order["Lines"]);
+        });
+    }
+
+    [Fact]
+    public async Task Loader_RefusesUserMissingFromUsersTable()
+    {
+        using var scope = await CreateScopeAsync();
+        var services = scope.ServiceProvider;
+        var requisites = services.GetRequiredService<IRequisitesManager>();
+        await requisites.InitializeAsync("Order");
+        var config = new CtxConfig("42");
+
+        await Assert.ThrowsAsync<BusinessLogicException>(() => services.GetRequiredService<DefaultKeyedEntityLoader>().LoadAsync(
+            services.GetRequiredService<ITargetDbAdapter>(), new IdCollectionFilter { ObjectIds = [10] }, config.GetPrincipal(),
+            new DataTreeComponent(requisites, "Order"), config));
+    }
+
+    [Theory]
+    [InlineData(7L, "<html>шаблон</html>")]
+    [InlineData(99L, null)]
+    public async Task TemplateProvider_ReadsTemplateBlobOfPrintForm(long templateId, string? expected)
+    {
+        using var scope = await CreateScopeAsync();
+        var provider = scope.ServiceProvider.GetRequiredService<DefaultPrintTemplateProvider>();
+
+        var template = await provider.GetPrintTemplateAsync(new DefaultPrintBody(templateId, new IdCollectionFilter { ObjectIds = [10] }),
+            new CtxConfig("1"), default);
+
+        Assert.Equal(expected, template is null ? null : new StreamReader(await template.GetContentsAsync()).ReadToEnd());
+        // Без сохраненного расширения оно берется из имени печатной формы.
+        Assert.Equal(expected is null ? null : ".rpthtml", template?.Extension);
+    }
+}
