@@ -1,6 +1,7 @@
 // Замена бизнес-модели целевой базы платформы: небольшая модель заказов (заказы, покупатели, строки
 // заказов) и пользователи.
 using System.ComponentModel.DataAnnotations.Schema;
+using Briraria.Platform.Storage;
 
 namespace Briraria.Platform.BusinessModel;
 
@@ -18,7 +19,7 @@ public enum OrderStatus
 /// <summary>
 /// Покупатель.
 /// </summary>
-public class Customer : KeyedEntity
+public class Customer : KeyedEntity, ICustomer
 {
     public string Name { get; set; }
 
@@ -30,7 +31,7 @@ public class Customer : KeyedEntity
 /// <summary>
 /// Заказ.
 /// </summary>
-public class Order : KeyedEntity
+public class Order : KeyedEntity, IOrder
 {
     public string Number { get; set; }
 
@@ -60,7 +61,7 @@ public class Order : KeyedEntity
 /// <summary>
 /// Строка заказа.
 /// </summary>
-public class OrderLine : KeyedEntity
+public class OrderLine : KeyedEntity, IOrderLine
 {
     public string Product { get; set; }
 
@@ -76,7 +77,7 @@ public class OrderLine : KeyedEntity
 /// <summary>
 /// Пользователь платформы.
 /// </summary>
-public class User : KeyedEntity
+public class User : KeyedEntity, IUser
 {
     public string Name { get; set; }
 
@@ -85,3 +86,12 @@ public class User : KeyedEntity
     /// </summary>
     public string? TimeZone { get; set; }
 }
+
+// Интерфейсы сущностей, которыми типизирует элементы созданный код шаблонов (I{Модель}).
+public interface ICustomer : IKeyedEntity;
+
+public interface IOrder : IKeyedEntity;
+
+public interface IOrderLine : IKeyedEntity;
+
+public interface IUser : IKeyedEntity;
