@@ -89,7 +89,7 @@ public class IdsCollectionQuerySelector
 
     // Строим запрос
     var modifiedQuery = toModify
-      .Where(e => tempIdsCollection.Any(q => q.Item1 == (long)e[primaryKeyName]));
+      .Where(e => tempIdsCollection.Any(q => q.Item1 == EF.Property<long>(e, primaryKeyName)));
 
     return modifiedQuery;
   }

@@ -136,7 +136,7 @@ namespace Briraria.Platform.PrintService.Render.Data.Model.Builder
                 // come back. Each key is parsed as a long, so the primary key must be a whole
                 // number.
                 var ids = await query.ToListAsync(_ => _
-                    .Select(pp => pp[primaryKeyName]), _serviceProvider, ctx);
+                    .Select(pp => (object)EF.Property<long>(pp, primaryKeyName)), _serviceProvider, ctx);
                 var keyRecords = ids.Select(i => new Storage
                     .EntityFrameworkCore
                     .TvpOperations
@@ -155,7 +155,7 @@ namespace Briraria.Platform.PrintService.Render.Data.Model.Builder
 
                     query = query
                         .Where(e => queryable
-                        .Any(q => q.Item1 == (long)e[primaryKeyName]));
+                        .Any(q => q.Item1 == EF.Property<long>(e, primaryKeyName)));
                 }
 
                 // Nothing visible means an empty result, and no include queries are run.

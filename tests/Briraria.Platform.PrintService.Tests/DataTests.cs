@@ -1,0 +1,280 @@
+using System.Globalization;
+using System.Reflection;
+using System.Text.Json;
+using Briraria.Platform.BusinessModel;
+using Briraria.Platform.PrintService.Background;
+using Briraria.Platform.PrintService.Exceptions;
+using Briraria.Platform.PrintService.Extensions;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Document;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure.Scope;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Field;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Formatter;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Formatter.Double;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Method;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Utils;
+using Briraria.Platform.PrintService.Render.Data;
+using Briraria.Platform.PrintService.Render.Data.Filter;
+using Briraria.Platform.PrintService.Render.Data.Model;
+using Briraria.Platform.PrintService.Requisites;
+using Briraria.Platform.PrintService.Requisites.Models;
+using Briraria.Platform.PrintService.Requisites.Utils;
+using Briraria.Platform.PrintService.Template.Page;
+using Briraria.Platform.PrintService.User;
+using Briraria.Platform.Storage;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Xunit;
+
+namespace Briraria.Platform.PrintService.Tests;
+
+/// <summary>
+/// Данные печати: модель данных шаблона из строк базы, фильтр объектов, форматеры и методы полей.
+/// </summary>
+public class DataTests
+{
+    private static readonly MiddlewareCtxConfig Config = new("1", "session-1", "Иванов");
+
+    /// <summary>
+    /// Временная база с заказами 10, 11, 12 (покупатели и строки) и службами печати, как их регистрирует служба.
+    /// </summary>
+    private static async Task<IServiceScope> CreateScopeAsync()
+    {
+        var file = Path.Combine(Path.GetTempPath(), "data-tests", Guid.NewGuid() + ".db");
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection([
+            KeyValuePair.Create("ConnectionStrings:Briraria", (string?)$"Data Source={file};Pooling=False"),
+            KeyValuePair.Create("RequisitesGenerationOptions:AllowedModelTypes:0", (string?)"Order")]).Build();
+        var services = new ServiceCollection().AddLogging().AddPlatformStorage(configuration).AddRequisitesServices(configuration)
+            .AddPrintDataServices().AddScoped<IMiddlewareContextAdapter, DefaultMiddlewareContextAdapter>();
+        services.AddBrirariaHtmlParsingServices();
+        var provider = services.BuildServiceProvider();
+        foreach (var hostedService in provider.GetServices<IHostedService>())
+        {
+            await hostedService.StartAsync(default);
+        }
+
+        var scope = provider.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<StorageDbContext>();
+        var alpha = new Customer { Id = 1, Name = "Альфа" };
+        var beta = new Customer { Id = 2, Name = "Бета" };
+        db.Users.Add(new BusinessModel.User { Id = 1, Name = "Иванов" });
+        db.Orders.AddRange(
+            new Order { Id = 10, Number = "A-10", Date = new DateTime(2024, 5, 1), Amount = 7m, Customer = alpha,
+                Lines = [new OrderLine { Id = 100, Product = "Чай", Quantity = 2, Price = 3.5m }, new OrderLine { Id = 101, Product = "Мёд", Quantity = 1, Price = 5m }] },
+            new Order { Id = 11, Number = "A-11", Date = new DateTime(2024, 5, 2), Amount = 1m, Customer = alpha },
+            new Order { Id = 12, Number = "A-12", Date = new DateTime(2024, 5, 3), Amount = 2m, Customer = beta,
+                Lines = [new OrderLine { Id = 120, Product = "Сахар", Quantity = 1, Price = 2m }] });
+        await db.SaveChangesAsync();
+        db.ChangeTracker.Clear();
+        return scope;
+    }
+
+    /// <summary>
+    /// Модель данных шаблона с корнем Order и переменными-реквизитами по путям, построенная по фильтру <paramref name="ids"/>.
+    /// </summary>
+    private static async Task<TemplateDataModel> BuildModelAsync(IServiceProvider services, long[] ids, params string[] paths)
+    {
+        var requisites = services.GetRequiredService<IRequisitesManager>();
+        await requisites.InitializeAsync("Order");
+        var context = new DocumentParseContext
+        {
+            User = new PrintServiceUser(Config.GetPrincipal(), new BusinessModel.User { Id = 1, Name = "Иванов" }, "Иванов", TimeZoneInfo.Utc),
+            RootModel = new BindModelData { Name = "Order", DataTree = new DataTreeComponent(requisites, "Order") },
+            PageParameters = new PageParameters(),
+        };
+        if (paths.Length > 0)
+        {
+            context.Structure.DeclareTemplateVariables(paths.Select((p, i) => new Variable { Name = "v" + i, IsRequisite = true, Value = p }).ToArray());
+        }
+        var model = new TemplateDataModel(new DefaultPrintBody(1, new IdCollectionFilter { ObjectIds = ids.ToList() }),
+            services.GetRequiredService<IFieldCallManager>(), requisites, services);
+
+        await model.InitAsync(context, Config);
+
+        return model;
+    }
+
+    [Fact]
+    public async Task TemplateDataModel_HoldsRootsInRequestedOrder_WithNavigationAndCollection()
+    {
+        using var scope = await CreateScopeAsync();
+
+        var model = await BuildModelAsync(scope.ServiceProvider, [12, 99, 10], "Order.Customer.Name", "Order.Lines.Product");
+
+        var orders = model.GetRootEntities<Order>();
+        Assert.Equal([12L, 10L], orders.Select(o => o.Id));
+        Assert.Equal(["Бета", "Альфа"], orders.Select(o => o.Customer?.Name));
+        Assert.Equal(["Сахар", "Мёд,Чай"], orders.Select(o => string.Join(",", o.Lines.Select(l => l.Product).Order())));
+    }
+
+    [Fact]
+    public async Task TemplateDataModel_NoRowsForFilter_FailsAsNotFound()
+    {
+        using var scope = await CreateScopeAsync();
+
+        var e = await Assert.ThrowsAsync<PrintFailureException>(() => BuildModelAsync(scope.ServiceProvider, [99]));
+
+        Assert.IsType<InvalidOperationException>(e.InnerException);
+        Assert.Contains("99", e.InnerException.Message);
+    }
+
+    [Fact]
+    public async Task FieldInitializer_GivesValuesOfVariables()
+    {
+        using var scope = await CreateScopeAsync();
+        var model = await BuildModelAsync(scope.ServiceProvider, [10], "Order.Lines");
+        var structure = model.ParseContext.Structure;
+        structure.DeclareTemplateVariables(new Variable { Name = "title", Value = "Счёт" });
+        structure.AddOpened("div", blockType: DocumentBlockType.Root);
+        structure.DeclareScope(ScopeType.Root);
+        // Перебор строк заказа: реквизит-массив "Order.Lines" берется из его переменной как есть.
+        var lines = structure.DeclareArray(model.ParseContext.RootModel.DataTree.Find("Order.Lines"), "lines");
+        lines.Getter = () => model.GetRootEntities<Order>()[0].Lines;
+
+        var title = await model.CallManager.GetFieldValueAsync(model.ParseContext.Variables["title"], model);
+        var requisite = await model.CallManager.InvokeCollectionAsync("BRIRARIAPrintService_DefaultFieldInitializer", model, "v0", 0, 1);
+
+        Assert.Equal("Счёт", title);
+        Assert.Equal(["Мёд", "Чай"], requisite.Cast<OrderLine>().Select(l => l.Product).Order());
+    }
+
+    [Theory]
+    [InlineData("Order.Date", "03.05.2024")] // дата без времени: часы и минуты убираются из формата
+    [InlineData("Order.ShippedAt", "03.05.2024 14:30")]
+    [InlineData(null, "03.05.2024 14:30")] // тег без объявленных полей
+    public async Task DateFormatter_DropsTimeOnlyForDateStoredField(string? declaredPath, string expected)
+    {
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        using var scope = await CreateScopeAsync();
+        var model = await BuildModelAsync(scope.ServiceProvider, [12]);
+        var structure = new DocumentStructure();
+        structure.AddOpened("span", blockType: DocumentBlockType.Root);
+        structure.DeclareScope(ScopeType.Root);
+        if (declaredPath != null)
+        {
+            structure.DeclareValue(model.ParseContext.RootModel.DataTree.GetOrAddComponentIgnoreMethods(
+                scope.ServiceProvider.GetRequiredService<IRequisitesManager>(), declaredPath), "d");
+        }
+        model.ParseContext.Structure = structure;
+
+        var text = await new DateBindFormatterPart().InvokeAsync(model, new DateTime(2024, 5, 3, 14, 30, 0), 0, null);
+
+        Assert.Equal(expected, text);
+    }
+
+    [Theory]
+    [InlineData("0.29", true, "ToLower", 2, "0.29")] // decimal считается точно: 0.29 * 100 = 29, а не 28.999...
+    [InlineData("1.005", true, "Math", 2, "1.01")]
+    [InlineData("3.14159", false, "ToUpper", 2, "3.15")]
+    public async Task DoubleFormatter_RoundsAsArgumentsSay(string value, bool isDecimal, string round, int digits, string expected)
+    {
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        object fieldValue = isDecimal ? decimal.Parse(value, CultureInfo.InvariantCulture) : double.Parse(value, CultureInfo.InvariantCulture);
+
+        var text = await new DoubleBindFormatterPart().InvokeAsync(null, fieldValue, 0, $"{{\"Round\":\"{round}\",\"Digits\":{digits}}}");
+
+        Assert.Equal(expected, text);
+    }
+
+    [Theory]
+    [InlineData("Take", "2", "a,b")]
+    [InlineData("Take", "9", "a,b,c")]
+    [InlineData("Skip", "1", "b,c")]
+    [InlineData("First", null, "a")]
+    [InlineData("Last", null, "c")]
+    [InlineData("Length", null, "3")]
+    public async Task MethodParts_ProcessCollectionValue(string method, string? args, string expected)
+    {
+        var field = new PrecodedFieldPointer("items", PropertyType.String, "items", [new MethodFieldModifier(method, args)]);
+        var part = MethodParts().OfType<IFieldModifierProcessor>().Single(p => p.CanProcess(field, 0));
+
+        var result = await part.ProcessAsync(new List<string> { "a", "b", "c" }, field, 0, null!);
+
+        Assert.Equal(expected, result is IEnumerable<object> items ? string.Join(",", items) : Convert.ToString(result));
+        Assert.Null(await part.ProcessAsync(null, field, 0, null!));
+    }
+
+    [Theory]
+    [InlineData("Take", "2", PropertyType.Object, true)]
+    [InlineData("Skip", "1", PropertyType.Object, true)]
+    [InlineData("Where", "e1", PropertyType.Object, true)]
+    [InlineData("First", null, PropertyType.Object, false)]
+    [InlineData("Last", null, PropertyType.Object, false)]
+    [InlineData("Length", null, PropertyType.Int, false)]
+    public void MethodProcessor_FieldInfo_FollowsLastMethod(string method, string? args, PropertyType type, bool isArray)
+    {
+        var lines = new Variable { Name = "lines", Type = PropertyType.Object, ObjectId = "OrderLine", IsArray = true };
+        lines.AddModifier(new MethodFieldModifier(method, args));
+
+        var info = new MethodFieldProcessor(MethodParts()).TryGetFieldInfo(lines);
+
+        Assert.Equal((type, isArray), (info.Type, info.IsArray));
+    }
+
+    [Theory]
+    [InlineData("Take", "3", "src?.Take(3)")]
+    [InlineData("First", null, "src?.Take(1)")]
+    [InlineData("Length", null, "src?.Count()")]
+    [InlineData("Where", "e1", "(await Model.ParseContext.Expressions[\"e1\"].Value.EvaluateWhereAsync(src, Model, 0))")]
+    public void MethodParts_BuildCall(string method, string? args, string expected)
+    {
+        var context = new DocumentParseContext { Expressions = new() { ["e1"] = new() { Id = "e1" } } };
+        context.Structure.AddOpened("span", blockType: DocumentBlockType.Root);
+        var field = new PrecodedFieldPointer("src", null, "src", [new MethodFieldModifier(method, args)]);
+        var call = "src";
+
+        MethodParts().Single(p => p.MethodName == method).BuildCall(context, field, 0, true, ref call);
+
+        Assert.Equal(expected, call);
+    }
+
+    [Fact]
+    public void IdCollectionFilter_OrdersByObjectIds_UnknownFirst()
+    {
+        var filter = new IdCollectionFilter { ObjectIds = [3, 1, 2] };
+
+        var ordered = filter.OrderByFilter([new Order { Id = 1 }, new Order { Id = 2 }, new Order { Id = 4 }, new Order { Id = 3 }]);
+
+        Assert.Equal([4L, 3L, 1L, 2L], ordered.Select(e => (long)e.KeyValues[0]));
+    }
+
+    [Theory]
+    [InlineData("{\"templateId\":5,\"modelsFilter\":{\"typeName\":\"IdCollectionFilter\",\"objectIds\":[3,1]}}", "3,1")]
+    [InlineData("{\"TemplateId\":5,\"ModelsFilter\":{\"ObjectIds\":[3,1],\"TypeName\":\"IdCollectionFilter\"}}", "3,1")]
+    [InlineData("{\"templateId\":5,\"modelsFilter\":{\"typeName\":\"NoSuchFilter\",\"objectIds\":[3]}}", null)]
+    [InlineData("{\"templateId\":5,\"modelsFilter\":{\"objectIds\":[3]}}", null)]
+    public void PrintBody_ReadsModelsFilterByTypeName(string json, string? ids)
+    {
+        var options = new JsonSerializerOptions(JsonSerializerDefaults.Web);
+
+        if (ids == null)
+        {
+            Assert.Throws<JsonException>(() => JsonSerializer.Deserialize<DefaultPrintBody>(json, options));
+            return;
+        }
+
+        var body = JsonSerializer.Deserialize<DefaultPrintBody>(json, options)!;
+        Assert.Equal(ids, Assert.IsType<IdCollectionFilter>(body.ModelsFilter).ToString());
+        Assert.Contains("\"modelsFilter\":{\"typeName\":\"IdCollectionFilter\",\"objectIds\":[3,1]}", JsonSerializer.Serialize(body, options));
+    }
+
+    /// <summary>
+    /// Части метода поля в порядке их регистрации в службе.
+    /// </summary>
+    private static IMethodFieldProcessorPart[] MethodParts()
+    {
+        var requisites = DispatchProxy.Create<IRequisitesManager, NotUsed>();
+        return
+        [
+            new TakeMethodFieldProcessorPart(requisites), new SkipMethodFieldProcessorPart(requisites), new LengthMethodFieldProcessorPart(),
+            new FirstOrDefaultMethodFieldProcessorPart(requisites), new LastOrDefaultMethodFieldProcessorPart(requisites),
+            new WhereMethodFieldProcessorPart(requisites),
+        ];
+    }
+
+    public class NotUsed : DispatchProxy
+    {
+        protected override object Invoke(MethodInfo? targetMethod, object?[]? args) => throw new NotSupportedException(targetMethod?.Name);
+    }
+}
