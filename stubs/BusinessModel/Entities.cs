@@ -26,6 +26,8 @@ public class Customer : KeyedEntity, ICustomer
     public string? Phone { get; set; }
 
     public ICollection<Order> Orders { get; set; } = new List<Order>();
+
+    IEnumerable<IOrder> ICustomer.Orders => Orders;
 }
 
 /// <summary>
@@ -56,6 +58,10 @@ public class Order : KeyedEntity, IOrder
     public Customer Customer { get; set; }
 
     public ICollection<OrderLine> Lines { get; set; } = new List<OrderLine>();
+
+    ICustomer IOrder.Customer => Customer;
+
+    IEnumerable<IOrderLine> IOrder.Lines => Lines;
 }
 
 /// <summary>
@@ -72,6 +78,8 @@ public class OrderLine : KeyedEntity, IOrderLine
     public long OrderId { get; set; }
 
     public Order Order { get; set; }
+
+    IOrder IOrderLine.Order => Order;
 }
 
 /// <summary>
@@ -88,10 +96,36 @@ public class User : KeyedEntity, IUser
 }
 
 // Интерфейсы сущностей, которыми типизирует элементы созданный код шаблонов (I{Модель}).
-public interface ICustomer : IKeyedEntity;
+public interface ICustomer : IKeyedEntity
+{
+    string Name { get; }
+    string? Phone { get; }
+    IEnumerable<IOrder> Orders { get; }
+}
 
-public interface IOrder : IKeyedEntity;
+public interface IOrder : IKeyedEntity
+{
+    string Number { get; }
+    DateTime Date { get; }
+    decimal Amount { get; }
+    OrderStatus Status { get; }
+    bool IsUrgent { get; }
+    DateTime? ShippedAt { get; }
+    string? Comment { get; }
+    ICustomer Customer { get; }
+    IEnumerable<IOrderLine> Lines { get; }
+}
 
-public interface IOrderLine : IKeyedEntity;
+public interface IOrderLine : IKeyedEntity
+{
+    string Product { get; }
+    int Quantity { get; }
+    decimal Price { get; }
+    IOrder Order { get; }
+}
 
-public interface IUser : IKeyedEntity;
+public interface IUser : IKeyedEntity
+{
+    string Name { get; }
+    string? TimeZone { get; }
+}
