@@ -28,12 +28,6 @@ public static class ClaimsPrincipalExtensions
         => principal?.FindFirst(BrirariaClaimTypes.UserId)?.Value;
 
     /// <summary>
-    /// То же, что <see cref="GetUserIdRegular"/>.
-    /// </summary>
-    public static string GetUserId(this ClaimsPrincipal principal)
-        => principal.GetUserIdRegular();
-
-    /// <summary>
     /// Идентификатор сессии (утверждение <see cref="BrirariaClaimTypes.SessionId"/>), или null.
     /// </summary>
     public static string GetBrirariaSessionId(this ClaimsPrincipal principal)
