@@ -59,13 +59,12 @@ namespace Briraria.Platform.PrintService.Template
         {
             ArgumentNullException.ThrowIfNull(cfg, nameof(cfg));
 
-            // The map is replaced before the early return, so an update with no substitutions
+            // Both are reset before the early return, so an update with no substitutions
             // clears entries from earlier updates.
             var substitutions = new Dictionary<string, string[]>(StringComparer.InvariantCultureIgnoreCase);
             Substitutions = substitutions;
+            OverallSubstitutions = null;
 
-            // OverallSubstitutions is left untouched on this path and keeps any value from an
-            // earlier update.
             if (!cfg.FontFamilySubstitutions.NullableAny())
             {
                 return;

@@ -3,6 +3,7 @@ using Briraria.Platform.PrintService.Background;
 using Briraria.Platform.PrintService.Localization;
 using Briraria.Platform.PrintService.Render.Data;
 using Briraria.Platform.PrintService.Render.Data.Filter;
+using Briraria.Platform.PrintService.Template;
 using Briraria.Platform.Settings.PrintService;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -120,5 +121,17 @@ public class BackgroundTests
         Assert.True(repository.TryGet(fresh.Id, out _));
         Assert.Equal([Path.Combine(storage, fresh.Id + ".html")], Directory.GetFiles(storage));
         Directory.Delete(storage, true);
+    }
+
+    [Fact]
+    public void FontManager_ReloadWithoutSubstitutions_DropsEarlierOnes()
+    {
+        var fonts = new FontManager();
+        fonts.Update(new PrintHostCfg { FontFamilySubstitutions = [new FontFamilySubstitution { Substituted = "*", Substitutes = "DejaVu Sans" }] });
+        Assert.Equal("DejaVu Sans", fonts.GetInstalledFontFamily("Нет такого шрифта"));
+
+        fonts.Update(new PrintHostCfg { FontFamilySubstitutions = [] });
+
+        Assert.Null(fonts.OverallSubstitutions);
     }
 }
