@@ -41,20 +41,7 @@ public class DataTests
     /// </summary>
     private static async Task<IServiceScope> CreateScopeAsync()
     {
-        var file = Path.Combine(Path.GetTempPath(), "data-tests", Guid.NewGuid() + ".db");
-        var configuration = new ConfigurationBuilder().AddInMemoryCollection([
-            KeyValuePair.Create("ConnectionStrings:Briraria", (string?)$"Data Source={file};Pooling=False"),
-            KeyValuePair.Create("RequisitesGenerationOptions:AllowedModelTypes:0", (string?)"Order")]).Build();
-        var services = new ServiceCollection().AddLogging().AddPlatformStorage(configuration).AddRequisitesServices(configuration)
-            .AddPrintDataServices().AddScoped<IMiddlewareContextAdapter, DefaultMiddlewareContextAdapter>();
-        services.AddBrirariaHtmlParsingServices();
-        var provider = services.BuildServiceProvider();
-        foreach (var hostedService in provider.GetServices<IHostedService>())
-        {
-            await hostedService.StartAsync(default);
-        }
-
-        var scope = provider.CreateScope();
+        var scope = await TestServices.CreateDatabaseScopeAsync();
         var db = scope.ServiceProvider.GetRequiredService<StorageDbContext>();
         var alpha = new Customer { Id = 1, Name = "Альфа" };
         var beta = new Customer { Id = 2, Name = "Бета" };

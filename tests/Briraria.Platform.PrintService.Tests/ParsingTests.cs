@@ -26,14 +26,6 @@ namespace Briraria.Platform.PrintService.Tests;
 /// </summary>
 public class ParsingTests
 {
-    private sealed class DbAdapter(IDbContext db, DbModel model) : ITargetDbAdapter
-    {
-        public IDbContext Db => db;
-        public DbModel Model => model;
-        public string TryLocalizeName(string tableName, string? columnName = null) => columnName ?? tableName;
-        public string? TryGetDescription(string tableName, string? columnName = null) => null;
-    }
-
     private static TemplateReader Reader(string text, bool bom = false) =>
         new(new MemoryStream([.. (bom ? Encoding.UTF8.GetPreamble() : []), .. Encoding.UTF8.GetBytes(text)]));
 
@@ -54,17 +46,7 @@ public class ParsingTests
     [Fact]
     public async Task RussianTemplate_ParsesToRazorSource_AsRegistered()
     {
-        var configuration = new ConfigurationBuilder().AddInMemoryCollection(
-            [KeyValuePair.Create("ConnectionStrings:Briraria", (string?)"Data Source=:memory:")]).Build();
-        var services = new ServiceCollection().AddLogging().AddLazyCache().AddPlatformStorage(configuration);
-        services.AddScoped<ITargetDbAdapter>(sp => new DbAdapter(sp.GetRequiredService<IDbContext>(), sp.GetRequiredService<DbModel>()));
-        services.AddSingleton<IHbmTypeTranslator, HbmTypeTranslator>();
-        services.Configure<RequisitesGenerationOptions>(o => o.AllowedModelTypes = ["Order"]);
-        services.AddScoped<IBindingDataProvider, DefaultBindingDataProvider>();
-        services.AddScoped<IRequisitesManager, RequisitesManager>();
-        services.AddSingleton<FontManager>();
-        services.AddBrirariaHtmlParsingServices();
-        using var scope = services.BuildServiceProvider().CreateScope();
+        using var scope = TestServices.CreateScope();
         const string template =
             "<briraria-report><briraria-report-meta>@page { size: A4; }\n" +
             "<briraria-meta meta-id=\"data-binding\" meta-value='{\"ModelId\":\"Order\",\"ModelBind\":\"\"}'/>" +

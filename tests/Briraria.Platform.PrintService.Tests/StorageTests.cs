@@ -30,59 +30,12 @@ namespace Briraria.Platform.PrintService.Tests;
 /// </summary>
 public class StorageTests
 {
-    private sealed class CtxConfig(string userId) : MiddlewareCtxConfigBase(userId, "session-1", null);
-
-    private sealed class DbAdapter(IDbContext db, DbModel model) : ITargetDbAdapter
-    {
-        public IDbContext Db => db;
-        public DbModel Model => model;
-        public string TryLocalizeName(string tableName, string? columnName = null) => columnName ?? tableName;
-        public string? TryGetDescription(string tableName, string? columnName = null) => null;
-    }
-
-    private sealed class CtxAdapter : IMiddlewareContextAdapter
-    {
-        public Task<MiddlewareCtxConfigBase> CreateConfigDataAsync(HttpContext httpContext, PrintBody printBody, CancellationToken cancellationToken = default)
-            => throw new NotSupportedException();
-
-        public Task ConfigureMiddlewareContextAsync(IMiddlewareContext contextToConfig, MiddlewareCtxConfigBase data, CancellationToken cancellationToken = default)
-        {
-            contextToConfig.RequestSession = new RequestSession { UserId = data.UserId, BrirariaSessionId = data.BrirariaSessionId, UserName = data.UserName };
-            return Task.CompletedTask;
-        }
-
-        public Task<string> SerializeAsync(MiddlewareCtxConfigBase config, CancellationToken cancellationToken = default) => throw new NotSupportedException();
-
-        public Task<MiddlewareCtxConfigBase> DeserializeAsync(string json, CancellationToken cancellationToken = default) => throw new NotSupportedException();
-    }
-
     /// <summary>
     /// Временная база: пользователь 1, покупатель, заказы 10 и 11 со строками, печатная форма 7 с шаблоном.
     /// </summary>
     private static async Task<IServiceScope> CreateScopeAsync()
     {
-        var file = Path.Combine(Path.GetTempPath(), "storage-tests", Guid.NewGuid() + ".db");
-        var configuration = new ConfigurationBuilder().AddInMemoryCollection(
-            [KeyValuePair.Create("ConnectionStrings:Briraria", (string?)$"Data Source={file};Pooling=False")]).Build();
-        var services = new ServiceCollection().AddLogging().AddLazyCache().AddPlatformStorage(configuration);
-        services.AddScoped<ITargetDbAdapter>(sp => new DbAdapter(sp.GetRequiredService<IDbContext>(), sp.GetRequiredService<DbModel>()));
-        services.AddScoped<IMiddlewareContextAdapter, CtxAdapter>();
-        services.AddSingleton<IHbmTypeTranslator, HbmTypeTranslator>();
-        services.AddSingleton(new FieldFormatter());
-        services.Configure<RequisitesGenerationOptions>(o => o.AllowedModelTypes = ["Order"]);
-        services.AddScoped<IBindingDataProvider, DefaultBindingDataProvider>();
-        services.AddScoped<IRequisitesManager, RequisitesManager>();
-        services.AddScoped<IModelQuerySelector, IdsCollectionQuerySelector>();
-        services.AddScoped<IModelQuerySelectorFactory, ModelQuerySelectorFactory>();
-        services.AddScoped<DefaultKeyedEntityLoader>();
-        services.AddScoped<DefaultPrintTemplateProvider>();
-        var provider = services.BuildServiceProvider();
-        foreach (var hostedService in provider.GetServices<IHostedService>())
-        {
-            await hostedService.StartAsync(default);
-        }
-
-        var scope = provider.CreateScope();
+        var scope = await TestServices.CreateDatabaseScopeAsync();
         var db = scope.ServiceProvider.GetRequiredService<StorageDbContext>();
         var customer = new Customer { Id = 1, Name = "ООО Ромашка" };
         db.Users.Add(new BusinessModel.User { Id = 1, Name = "Иванов" });
@@ -150,9 +103,9 @@ public class StorageTests
         var root = new DataTreeComponent(requisites, "Order");
         root.GetOrAddComponentIgnoreMethods(requisites, "Order.Lines.Product");
         root.GetOrAddComponentIgnoreMethods(requisites, "Order.Customer.Name");
-        var config = new CtxConfig("1");
+        var config = new MiddlewareCtxConfig("1", "session-1");
 
-        var loaded = await services.GetRequiredService<DefaultKeyedEntityLoader>().LoadAsync(services.GetRequiredService<ITargetDbAdapter>(),
+        var loaded = await services.GetRequiredService<IKeyedEntityLoader>().LoadAsync(services.GetRequiredService<ITargetDbAdapter>(),
             new IdCollectionFilter { ObjectIds = requested.ToList() }, config.GetPrincipal(), root, config);
 
         Assert.Equal(expected, loaded.Select(e => (long)e.KeyValues[0]).Order());
@@ -170,9 +123,9 @@ public class StorageTests
         var services = scope.ServiceProvider;
         var requisites = services.GetRequiredService<IRequisitesManager>();
         await requisites.InitializeAsync("Order");
-        var config = new CtxConfig("42");
+        var config = new MiddlewareCtxConfig("42", "session-1");
 
-        await Assert.ThrowsAsync<BusinessLogicException>(() => services.GetRequiredService<DefaultKeyedEntityLoader>().LoadAsync(
+        await Assert.ThrowsAsync<BusinessLogicException>(() => services.GetRequiredService<IKeyedEntityLoader>().LoadAsync(
             services.GetRequiredService<ITargetDbAdapter>(), new IdCollectionFilter { ObjectIds = [10] }, config.GetPrincipal(),
             new DataTreeComponent(requisites, "Order"), config));
     }
@@ -183,10 +136,10 @@ public class StorageTests
     public async Task TemplateProvider_ReadsTemplateBlobOfPrintForm(long templateId, string? expected)
     {
         using var scope = await CreateScopeAsync();
-        var provider = scope.ServiceProvider.GetRequiredService<DefaultPrintTemplateProvider>();
+        var provider = ActivatorUtilities.CreateInstance<DefaultPrintTemplateProvider>(scope.ServiceProvider);
 
         var template = await provider.GetPrintTemplateAsync(new DefaultPrintBody(templateId, new IdCollectionFilter { ObjectIds = [10] }),
-            new CtxConfig("1"), default);
+            new MiddlewareCtxConfig("1", "session-1"), default);
 
         Assert.Equal(expected, template is null ? null : new StreamReader(await template.GetContentsAsync()).ReadToEnd());
         // Без сохраненного расширения оно берется из имени печатной формы.

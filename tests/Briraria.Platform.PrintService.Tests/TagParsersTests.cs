@@ -36,21 +36,6 @@ public class TagParsersTests
 
     private const string LinesIterator = "<ul><li briraria-data-bind-iterator briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Lines\"{0}>{1}</li></ul>";
 
-    private sealed class DbAdapter(IDbContext db, DbModel model) : ITargetDbAdapter
-    {
-        public IDbContext Db => db;
-        public DbModel Model => model;
-        public string TryLocalizeName(string tableName, string? columnName = null) => columnName ?? tableName;
-        public string? TryGetDescription(string tableName, string? columnName = null) => null;
-    }
-
-    private sealed class NoDataBuilder : IDataModelBuilder
-    {
-        public Task<Dictionary<string, object?>> BuildAsync(PrintBody printBody, IDocumentParseContext parseContext,
-            MiddlewareCtxConfigBase middlewareContextConfig, IProgress<PrintJobOperationRecord>? progress = null,
-            CancellationToken cancellationToken = default) => throw new NotSupportedException();
-    }
-
     /// <summary>Модель данных шаблона над разобранным контекстом, без загрузки данных.</summary>
     private sealed class ParsedModel : TemplateDataModel
     {
@@ -60,21 +45,7 @@ public class TagParsersTests
             => ParseContext = context;
     }
 
-    private static IServiceScope CreateScope()
-    {
-        var configuration = new ConfigurationBuilder().AddInMemoryCollection(
-            [KeyValuePair.Create("ConnectionStrings:Briraria", (string?)"Data Source=:memory:")]).Build();
-        var services = new ServiceCollection().AddLogging().AddLazyCache().AddPlatformStorage(configuration);
-        services.AddScoped<ITargetDbAdapter>(sp => new DbAdapter(sp.GetRequiredService<IDbContext>(), sp.GetRequiredService<DbModel>()));
-        services.AddSingleton<IHbmTypeTranslator, HbmTypeTranslator>();
-        services.Configure<RequisitesGenerationOptions>(o => o.AllowedModelTypes = ["Order"]);
-        services.AddScoped<IBindingDataProvider, DefaultBindingDataProvider>();
-        services.AddScoped<IRequisitesManager, RequisitesManager>();
-        services.AddSingleton<FontManager>();
-        services.AddKeyedSingleton<IDataModelBuilder>(DefaultDataModelBuilder.IdConst, new NoDataBuilder());
-        services.AddBrirariaHtmlParsingServices();
-        return services.BuildServiceProvider().CreateScope();
-    }
+    private static IServiceScope CreateScope() => TestServices.CreateScope();
 
     private static string Template(string body, string metas = DataBinding, string beforeBody = "") =>
         "<briraria-report><briraria-report-meta>" + metas +
