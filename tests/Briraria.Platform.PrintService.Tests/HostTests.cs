@@ -61,7 +61,6 @@ public class HostTests : IClassFixture<HostTests.Host>
         "<ul><li briraria-data-bind-iterator briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Lines\">" +
         Bind("Lines.Product", "String") + " x " + Bind("Lines.Quantity", "Int") + "</li></ul>" +
         "<div briraria-data-bind-condition briraria-data-bind-expression=\"big\">Крупный заказ</div>" +
-        "<div briraria-page-break></div>" +
         "</briraria-report-body></briraria-report>";
 
     /// <summary>Значение переменной Title: словарь, а не анонимный тип, чтобы имя не перевелось в camelCase.</summary>

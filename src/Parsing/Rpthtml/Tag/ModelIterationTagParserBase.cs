@@ -110,6 +110,14 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
                 .OfType<IParseVariableArray>()
                 .Single(v => v.Source.Equals(opening));
 
+            // Постраничный формат: следующий экземпляр начинается с новой страницы, и его разрыв стоит
+            // на странице один, как его ищет конвертер.
+            if (isBody && FixedElementTagParser.PagedFormats.Contains(context.TargetFormat, StringComparer.InvariantCultureIgnoreCase))
+            {
+                const string instanceIndex = TemplateDataModel.ModelPropertyName + "." + nameof(TemplateDataModel.InstanceIndex);
+                builder.AppendText($"@if ({instanceIndex} < {rootArrayVar.Name}.Count - 1) {{<div style=\"page-break-after: always;\"></div>}}");
+            }
+
             builder.CloseTextFragment();
             builder.LineBreak();
             builder.AppendCode(rootArrayVar.CounterName + "++");
