@@ -140,8 +140,17 @@ public class PrintJobDescriptor
         {
             Status = Status,
             Progress = Progress,
-            Error = FailInfo?.Message
+            Error = FailInfo == null ? null : string.Join(" ", GetMessages(FailInfo))
         };
+    }
+
+    /// <summary>
+    /// Сообщение ошибки и причин из ошибок печатных форм, например ошибки разбора тега и ее причины.
+    /// </summary>
+    private static IEnumerable<string> GetMessages(Exception exception)
+    {
+        for (var e = exception; e != null; e = e.InnerException is IPrintFormException ? e.InnerException : null)
+            yield return e.Message;
     }
     
     public override string ToString()

@@ -1,5 +1,6 @@
 using Briraria.Platform.Logging;
 using Briraria.Platform.PrintService.Background;
+using Briraria.Platform.PrintService.Exceptions;
 using Briraria.Platform.PrintService.Localization;
 using Briraria.Platform.PrintService.Render.Data;
 using Briraria.Platform.PrintService.Render.Data.Filter;
@@ -54,6 +55,17 @@ public class BackgroundTests
         Assert.True(tokens.IsCancellationRequested);
         Assert.Equal(Errors.PrintJobTimeouted, job.GetState().Error);
         Assert.False(job.IsExpired());
+    }
+
+    [Fact]
+    public void Descriptor_FailureMessage_NamesTheCausesFromPrintForms()
+    {
+        var job = Job(TimeSpan.FromMinutes(1), TimeSpan.FromMinutes(10));
+        var cause = new TemplateStructureException("Тип свойства не совпадает.", new InvalidOperationException("внутренняя"));
+
+        job.TrySwitchToFailed(new TemplateStructureException("Ошибка при разборе тега.", cause));
+
+        Assert.Equal("Ошибка при разборе тега. Тип свойства не совпадает.", job.GetState().Error);
     }
 
     [Fact]
