@@ -45,7 +45,7 @@ public partial class PrintJob
             string extension = args.ConvertToFormat ?? engine.DefaultOutputFormat;
             result = new PrintResult
             {
-                FilePath = Path.Combine(storagePath, _descriptor.Id + extension),
+                FilePath = Path.GetFullPath(Path.Combine(storagePath, _descriptor.Id + extension)),
                 FileName = Path.GetFileNameWithoutExtension(template.Name) + extension,
                 Extension = extension,
                 TemplateName = template.Name
