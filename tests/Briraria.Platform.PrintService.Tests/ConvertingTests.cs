@@ -5,6 +5,7 @@ using Briraria.Platform.Daemon.Interfaces;
 using Briraria.Platform.PrintService.Converting;
 using Briraria.Platform.PrintService.Converting.Aspose;
 using Briraria.Platform.PrintService.Localization;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag;
 using Briraria.Platform.PrintService.Template.Engine;
 using Briraria.Platform.PrintService.Template.Page;
 using Microsoft.Extensions.Configuration;
@@ -116,16 +117,24 @@ public class ConvertingTests
     }
 
     [Fact]
-    public void ConvertToTiff_RendersEveryPageThroughPdf()
+    public void ConvertToTiff_OnePagePerItemWithItsHeaderAndNoBreakPages()
     {
-        using var output = new MemoryStream();
-        var args = Args(".tiff", new FixedDocElementsRendered(header: null));
+        // Body as the parser emits it for a paged format: each item opens with its break marker, alone on its page.
+        static string Item(int key) => $"<div class=\"item-break-indicator\" style=\"font-size: 1px;\">item-break-indicator{key}</div><p>Заказ {key}</p>";
+        var html = $"<style>{FixedElementTagParser.GetItemBreakStyle()}</style>{Item(1)}<div style=\"page-break-after: always;\"></div>{Item(2)}";
+        var titles = new Dictionary<string, (string Header, string Footer)> { ["1"] = ("<p>Счёт 1, стр. $PAGENUMBER$ из $PAGECOUNT$</p>", null), ["2"] = ("<p>Счёт 2, стр. $PAGENUMBER$ из $PAGECOUNT$</p>", null) };
+        var args = Args(".tiff", new FixedDocElementsRendered(titles));
         args.PageParameters.Validate();
-        Converter.ConvertToTiff(new MemoryStream(Encoding.UTF8.GetBytes(ThreePages)), output, args, false);
+        using var output = new MemoryStream();
 
-        var text = Encoding.UTF8.GetString(output.ToArray());
-        Assert.Contains("600x600 dpi", text);
-        Assert.Equal(3, text.Split("=== Page").Length - 1);
-        Assert.Contains("Три", text);
+        Converter.ConvertToTiff(new MemoryStream(Encoding.UTF8.GetBytes(html)), output, args, false);
+
+        var lines = Encoding.UTF8.GetString(output.ToArray()).Split('\n', StringSplitOptions.TrimEntries);
+        Assert.Contains("600x600 dpi", lines[0]);
+        // A4; the top margin holds the header band (1 cm + 1 cm); the footer has no content, so no band.
+        Assert.Equal(2, lines.Count(l => l.StartsWith("=== Page") && l.EndsWith(": 595.3x841.9 pt, margins 56.7 28.3 28.3 28.3 pt ===")));
+        Assert.DoesNotContain(lines, l => l.Contains("item-break-indicator"));
+        Assert.Equal(new[] { "[Header] Счёт 1, стр. 1 из 2", "Заказ 1", "[Header] Счёт 2, стр. 2 из 2", "Заказ 2" },
+            lines.Where(l => l.StartsWith("[Header") || l.StartsWith("Заказ")));
     }
 }

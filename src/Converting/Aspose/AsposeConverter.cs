@@ -170,12 +170,7 @@ namespace Briraria.Platform.PrintService.Converting.Aspose
 		private Document ConfigurePages(ConverterArguments arguments, Document doc)
 		{
 			SetSectionSettings(doc, arguments, out var headerParams, out var footerParams);
-			var firstRT = arguments.FixedElements.RunningTitles?.Values.FirstOrDefault();
-			// Page-number and page-count tokens are detected only in the first running title's
-			// header and footer, yet the result decides substitution for every item key. A token
-			// that appears only in a later running title is left in place as literal text.
-			var headerHasNumOrCnt = firstRT?.Header != null && (firstRT.Value.Header!.Contains("$PAGENUMBER$") || firstRT.Value.Header!.Contains("$PAGECOUNT$"));
-			var footerHasNumOrCnt = firstRT?.Footer != null && (firstRT.Value.Footer!.Contains("$PAGENUMBER$") || firstRT.Value.Footer!.Contains("$PAGECOUNT$"));
+			var (headerHasNumOrCnt, footerHasNumOrCnt) = HasPageNumberOrCount(arguments);
 			// Headers, footers and absolute boxes are attached per section, so each page has to
 			// become its own section first. Without the split, a multi-page section would carry
 			// one header for all of its pages and one stale page number.
@@ -214,37 +209,10 @@ namespace Briraria.Platform.PrintService.Converting.Aspose
 				var itemTotalSections = sectionCountPerItem[itemKey];
 				docBuilder.MoveToSection(i);
 
-				void WriteHeaderFooter(int pageNumber, bool deleteNumber, Action<HeaderFooterType, RTParams, string?> act, string? itemKey = null)
-				{
-					if (arguments.FixedElements.RunningTitles == null || itemKey == null)
-					{
-						return;
-					}
-
-					if (!arguments.FixedElements.RunningTitles.TryGetValue(itemKey, out var rt))
-					{
-						throw new InvalidOperationException(string.Format(WordErrors.Converter_CantFindRunningTitleWithId, itemKey));
-					}
-
-					var header = rt.Header;
-					var footer = rt.Footer;
-
-					static string? ReplaceNumAndCntWithValue(bool hasNumOrCnt, string? content, bool del, int num, string cnt)
-						=> hasNumOrCnt && !string.IsNullOrEmpty(content)
-								? content.Replace("$PAGENUMBER$", del ? string.Empty : num.ToString()).Replace("$PAGECOUNT$", cnt)
-								: content;
-
-					header = ReplaceNumAndCntWithValue(headerHasNumOrCnt, header, deleteNumber, pageNumber, pageCount);
-					footer = ReplaceNumAndCntWithValue(footerHasNumOrCnt, footer, deleteNumber, pageNumber, pageCount);
-
-					act(HeaderFooterType.HeaderPrimary, headerParams, header);
-					act(HeaderFooterType.FooterPrimary, footerParams, footer);
-				}
-
 				// Pages before the numeration start page have their page-number token erased, and
 				// the page count is still written. For example, with StartPage 3 and StartValue 1,
 				// pages 1 and 2 show no number and page 3 shows 1.
-				WriteHeaderFooter(pageNumber, i + 1 < pageNumeration.StartPage, (type, prms, content) => WriteRunningTitle(docBuilder, arguments, type, prms, content), itemKey);
+				WriteHeaderFooter(arguments, headerParams, footerParams, pageCount, pageNumber, i + 1 < pageNumeration.StartPage, (type, prms, content) => WriteRunningTitle(docBuilder, arguments, type, prms, content), itemKey);
 
 				// Добавление абсолютно позиционируемых элементов
 				TryInsertAbsolutePositionedElements(docBuilder, arguments, itemKey, itemSectionIndex, i, itemTotalSections, doc.PageCount, _logger);
@@ -261,32 +229,56 @@ namespace Briraria.Platform.PrintService.Converting.Aspose
 			return doc;
 		}
 
+		/// <summary>
+		/// Есть ли в колонтитулах маркеры номера страницы ($PAGENUMBER$) и числа страниц ($PAGECOUNT$).
+		/// </summary>
+		internal static (bool Header, bool Footer) HasPageNumberOrCount(ConverterArguments arguments)
+		{
+			var firstRT = arguments.FixedElements.RunningTitles?.Values.FirstOrDefault();
+			// Page-number and page-count tokens are detected only in the first running title's
+			// header and footer, yet the result decides substitution for every item key. A token
+			// that appears only in a later running title is left in place as literal text.
+			var headerHasNumOrCnt = firstRT?.Header != null && (firstRT.Value.Header!.Contains("$PAGENUMBER$") || firstRT.Value.Header!.Contains("$PAGECOUNT$"));
+			var footerHasNumOrCnt = firstRT?.Footer != null && (firstRT.Value.Footer!.Contains("$PAGENUMBER$") || firstRT.Value.Footer!.Contains("$PAGECOUNT$"));
+			return (headerHasNumOrCnt, footerHasNumOrCnt);
+		}
+
+		/// <summary>
+		/// Передает в <paramref name="act"/> верхний и нижний колонтитулы элемента <paramref name="itemKey"/>
+		/// с подставленными номером страницы и числом страниц.
+		/// </summary>
+		internal static void WriteHeaderFooter(ConverterArguments arguments, RTParams headerParams, RTParams footerParams, string pageCount, int pageNumber, bool deleteNumber, Action<HeaderFooterType, RTParams, string?> act, string? itemKey = null)
+		{
+			if (arguments.FixedElements.RunningTitles == null || itemKey == null)
+			{
+				return;
+			}
+
+			if (!arguments.FixedElements.RunningTitles.TryGetValue(itemKey, out var rt))
+			{
+				throw new InvalidOperationException(string.Format(WordErrors.Converter_CantFindRunningTitleWithId, itemKey));
+			}
+
+			var header = rt.Header;
+			var footer = rt.Footer;
+
+			static string? ReplaceNumAndCntWithValue(bool hasNumOrCnt, string? content, bool del, int num, string cnt)
+				=> hasNumOrCnt && !string.IsNullOrEmpty(content)
+						? content.Replace("$PAGENUMBER$", del ? string.Empty : num.ToString()).Replace("$PAGECOUNT$", cnt)
+						: content;
+
+			var (headerHasNumOrCnt, footerHasNumOrCnt) = HasPageNumberOrCount(arguments);
+			header = ReplaceNumAndCntWithValue(headerHasNumOrCnt, header, deleteNumber, pageNumber, pageCount);
+			footer = ReplaceNumAndCntWithValue(footerHasNumOrCnt, footer, deleteNumber, pageNumber, pageCount);
+
+			act(HeaderFooterType.HeaderPrimary, headerParams, header);
+			act(HeaderFooterType.FooterPrimary, footerParams, footer);
+		}
+
 		private static void SetSectionSettings(Document doc, ConverterArguments arguments, out RTParams headerParams, out RTParams footerParams)
 		{
-			var pageParams = arguments.PageParameters;
-			var headerSource = pageParams.FixedElements?.Header;
-			var headerContent = arguments.FixedElements.RunningTitles?.Values.FirstOrDefault(rtv => !string.IsNullOrWhiteSpace(rtv.Header)).Header;
-			headerParams = GetRTParameters(headerSource, headerContent);
-			var footerSource = pageParams.FixedElements?.Footer;
-			var footerContent = arguments.FixedElements.RunningTitles?.Values.FirstOrDefault(rtv => !string.IsNullOrWhiteSpace(rtv.Footer)).Footer;
-			footerParams = GetRTParameters(footerSource, footerContent);
-
-			// Установка размеров страницы
-			var pageHeight = pageParams.Size.Height;
-			var pageWidth = pageParams.Size.Width;
-			var height = AsposeHelper.MmToPt(pageHeight!.Value);
-			var width = AsposeHelper.MmToPt(pageWidth!.Value);
-			var orientation = pageParams.Orientation == PageOrientation.Landscape ? Orientation.Landscape : Orientation.Portrait;
-
-			// Установка полей страницы
-			var marginTop = AsposeHelper.CmToPt(pageParams.Margins?.Top ?? 0);
-			// The header height is added to the top margin so that body text starts below the
-			// header band. The bottom margin and the footer work the same way.
-			var topMargin = marginTop + (headerParams.Visible ? AsposeHelper.CmToPt(pageParams.FixedElements.Header?.Height ?? 0) : 0);
-			var rightMargin = AsposeHelper.CmToPt(pageParams.Margins?.Right ?? 0);
-			var marginBottom = AsposeHelper.CmToPt(pageParams.Margins?.Bottom ?? 0);
-			var bottomMargin = marginBottom + (footerParams.Visible ? AsposeHelper.CmToPt(pageParams.FixedElements.Footer?.Height ?? 0) : 0);
-			var leftMargin = AsposeHelper.CmToPt(pageParams.Margins?.Left ?? 0);
+			var (height, width, topMargin, rightMargin, bottomMargin, leftMargin, headerDistance, footerDistance) = GetPageSetup(arguments, out headerParams, out footerParams);
+			var orientation = arguments.PageParameters.Orientation == PageOrientation.Landscape ? Orientation.Landscape : Orientation.Portrait;
 
 			foreach (var section in doc.Sections.Cast<Section>())
 			{
@@ -303,22 +295,54 @@ namespace Briraria.Platform.PrintService.Converting.Aspose
 
 				if (headerParams.Visible)
 				{
-					// The header distance is measured from the page edge, so the page margin and
-					// the header's own top margin are summed. The footer distance is built the
-					// same way from the bottom values.
-					var headerDistance = AsposeHelper.CmToPt((pageParams.FixedElements.Header!.Margins?.Top ?? 0) + (pageParams.Margins?.Top ?? 0));
 					section.PageSetup.HeaderDistance = headerDistance;
 				}
 
 				if (footerParams.Visible)
 				{
-					var footerDistance = AsposeHelper.CmToPt((pageParams.FixedElements.Footer!.Margins?.Bottom ?? 0) + (pageParams.Margins?.Bottom ?? 0));
 					section.PageSetup.FooterDistance = footerDistance;
 				}
 			}
 		}
 
-		private class RTParams
+		/// <summary>
+		/// Размеры страницы, поля и расстояния до колонтитулов (в пунктах) и параметры колонтитулов.
+		/// </summary>
+		internal static (double Height, double Width, double TopMargin, double RightMargin, double BottomMargin, double LeftMargin, double HeaderDistance, double FooterDistance) GetPageSetup(ConverterArguments arguments, out RTParams headerParams, out RTParams footerParams)
+		{
+			var pageParams = arguments.PageParameters;
+			var headerSource = pageParams.FixedElements?.Header;
+			var headerContent = arguments.FixedElements.RunningTitles?.Values.FirstOrDefault(rtv => !string.IsNullOrWhiteSpace(rtv.Header)).Header;
+			headerParams = GetRTParameters(headerSource, headerContent);
+			var footerSource = pageParams.FixedElements?.Footer;
+			var footerContent = arguments.FixedElements.RunningTitles?.Values.FirstOrDefault(rtv => !string.IsNullOrWhiteSpace(rtv.Footer)).Footer;
+			footerParams = GetRTParameters(footerSource, footerContent);
+
+			// Установка размеров страницы
+			var pageHeight = pageParams.Size.Height;
+			var pageWidth = pageParams.Size.Width;
+			var height = AsposeHelper.MmToPt(pageHeight!.Value);
+			var width = AsposeHelper.MmToPt(pageWidth!.Value);
+
+			// Установка полей страницы
+			var marginTop = AsposeHelper.CmToPt(pageParams.Margins?.Top ?? 0);
+			// The header height is added to the top margin so that body text starts below the
+			// header band. The bottom margin and the footer work the same way.
+			var topMargin = marginTop + (headerParams.Visible ? AsposeHelper.CmToPt(pageParams.FixedElements.Header?.Height ?? 0) : 0);
+			var rightMargin = AsposeHelper.CmToPt(pageParams.Margins?.Right ?? 0);
+			var marginBottom = AsposeHelper.CmToPt(pageParams.Margins?.Bottom ?? 0);
+			var bottomMargin = marginBottom + (footerParams.Visible ? AsposeHelper.CmToPt(pageParams.FixedElements.Footer?.Height ?? 0) : 0);
+			var leftMargin = AsposeHelper.CmToPt(pageParams.Margins?.Left ?? 0);
+
+			// The header distance is measured from the page edge, so the page margin and
+			// the header's own top margin are summed. The footer distance is built the
+			// same way from the bottom values.
+			var headerDistance = headerParams.Visible ? AsposeHelper.CmToPt((pageParams.FixedElements.Header!.Margins?.Top ?? 0) + (pageParams.Margins?.Top ?? 0)) : 0;
+			var footerDistance = footerParams.Visible ? AsposeHelper.CmToPt((pageParams.FixedElements.Footer!.Margins?.Bottom ?? 0) + (pageParams.Margins?.Bottom ?? 0)) : 0;
+			return (height, width, topMargin, rightMargin, bottomMargin, leftMargin, headerDistance, footerDistance);
+		}
+
+		internal class RTParams
 		{
 			public RTParams(bool visible, double height, double leftMargin, double rightMargin)
 			{

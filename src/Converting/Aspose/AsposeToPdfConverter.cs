@@ -1,37 +1,40 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag;
+using Briraria.Platform.PrintService.Template.Engine;
 using Briraria.Platform.PrintService.Template.Page;
 using Microsoft.Extensions.Logging;
 using AsposePdf = Aspose.Pdf;
+using AsposePdfText = Aspose.Pdf.Text;
+using HeaderFooterType = Aspose.Words.HeaderFooterType;
+using WordErrors = Briraria.Platform.PrintService.Localization.Errors;
 
 namespace Briraria.Platform.PrintService.Converting.Aspose
 {
     /// <summary>
     /// Конвертация HTML в PDF на основе библиотеки Aspose.Pdf (первый шаг конвертации в TIFF).
+    /// Страницы, колонтитулы и нумерация — по тем же правилам, что у документов Word в <see cref="AsposeConverter"/>.
     /// </summary>
     public static class AsposeToPdfConverter
     {
         /// <summary>
         /// Конвертировать HTML из <paramref name="source"/> в PDF в <paramref name="destination"/>
-        /// с размерами, ориентацией и полями страницы из <paramref name="arguments"/>.
+        /// с размерами, ориентацией, полями страницы и колонтитулами из <paramref name="arguments"/>.
         /// </summary>
         /// <param name="disableFontLicenseVerifications">Отключить проверку FontLicense.Restricted.</param>
         public static void Convert(Stream source, Stream destination, ConverterArguments arguments, bool disableFontLicenseVerifications, ILogger log)
         {
-            var pageParams = arguments.PageParameters;
-            // Размеры страницы заданы в мм (после PageParameters.Validate), поля — в см.
-            var margins = pageParams.Margins ?? new MarginSettings(0, 0, 0, 0);
+            // Размеры страницы и поля (с высотой колонтитулов) — как у разделов документа Word.
+            var setup = AsposeConverter.GetPageSetup(arguments, out var headerParams, out var footerParams);
             var loadOptions = new AsposePdf::HtmlLoadOptions
             {
                 PageInfo =
                 {
-                    Width = AsposeHelper.MmToPt(pageParams.Size.Width.GetValueOrDefault()),
-                    Height = AsposeHelper.MmToPt(pageParams.Size.Height.GetValueOrDefault()),
-                    IsLandscape = pageParams.Orientation == PageOrientation.Landscape,
-                    Margin = new AsposePdf::MarginInfo(
-                        AsposeHelper.CmToPt(margins.Left),
-                        AsposeHelper.CmToPt(margins.Bottom),
-                        AsposeHelper.CmToPt(margins.Right),
-                        AsposeHelper.CmToPt(margins.Top))
+                    Width = setup.Width,
+                    Height = setup.Height,
+                    IsLandscape = arguments.PageParameters.Orientation == PageOrientation.Landscape,
+                    Margin = new AsposePdf::MarginInfo(setup.LeftMargin, setup.BottomMargin, setup.RightMargin, setup.TopMargin)
                 }
             };
 
@@ -44,9 +47,107 @@ namespace Briraria.Platform.PrintService.Converting.Aspose
             {
                 DisableFontLicenseVerifications = disableFontLicenseVerifications
             };
+
+            // Страницы-разрывы элементов дают ключи следующих за ними страниц и удаляются.
+            var iterationItemKeyByPageOrder = !arguments.FixedElements.IsList ? GetPageIterationItemKeys(document) : null;
+            if (arguments.FixedElements.RunningTitles != null)
+            {
+                // Число страниц берется после удаления страниц-разрывов.
+                var pageCount = document.Pages.Count.ToString();
+                var pageNumeration = arguments.PageParameters.Numeration ?? new NumerationParameters(1, 1);
+                var pageNumber = pageNumeration.StartValue;
+                for (var i = 1; i <= document.Pages.Count; i++)
+                {
+                    var page = document.Pages[i];
+                    var itemKey = iterationItemKeyByPageOrder?[i - 1] ?? PrintEngineOutput.SingleRunningTitlesKey;
+                    // До стартовой страницы нумерации номер страницы стирается, с нее номер растет на 1.
+                    AsposeConverter.WriteHeaderFooter(arguments, headerParams, footerParams, pageCount, pageNumber, i < pageNumeration.StartPage,
+                        (type, prms, content) => WriteRunningTitle(page, type, prms, content,
+                            type == HeaderFooterType.HeaderPrimary ? setup.HeaderDistance : setup.FooterDistance), itemKey);
+                    if (i >= pageNumeration.StartPage)
+                    {
+                        pageNumber++;
+                    }
+                }
+                log.LogTrace("Колонтитулы страниц установлены.");
+            }
+
             document.Save(destination);
 
             log.LogInformation("Завершена конвертация документа в PDF.");
+        }
+
+        /// <summary>
+        /// Ключи элементов-итераторов по порядку оставшихся страниц; страницы-разрывы удаляются.
+        /// Первая страница должна быть разрывом, иначе конвертация прерывается.
+        /// </summary>
+        private static List<string> GetPageIterationItemKeys(AsposePdf::Document document)
+        {
+            var keys = new List<string>();
+            var pagesToDelete = new List<int> { 1 };
+            var currentKey = GetItemBreakKey(document.Pages[1])
+                ?? throw new InvalidOperationException(WordErrors.Converter_CantFindBreakPage);
+
+            for (var i = 2; i <= document.Pages.Count; i++)
+            {
+                var key = GetItemBreakKey(document.Pages[i]);
+                if (key is not null)
+                {
+                    currentKey = key;
+                    pagesToDelete.Add(i);
+                    continue;
+                }
+                keys.Add(currentKey);
+            }
+
+            document.Pages.Delete(pagesToDelete.ToArray());
+            return keys;
+        }
+
+        /// <summary>
+        /// Ключ элемента, если страница — разрыв: одна строка текста разрыва (как раздел из одного абзаца в документе Word).
+        /// </summary>
+        private static string? GetItemBreakKey(AsposePdf::Page page)
+        {
+            var absorber = new AsposePdfText::TextAbsorber();
+            page.Accept(absorber);
+            var text = absorber.Text.Trim();
+            return text.Contains('\n') ? null : FixedElementTagParser.GetKeyValueFromItemBreakString(text);
+        }
+
+        /// <summary>
+        /// Колонтитул — HTML-фрагмент в поле страницы на расстоянии <paramref name="distance"/> от ее края,
+        /// с боковыми полями страницы и колонтитула.
+        /// </summary>
+        private static void WriteRunningTitle(AsposePdf::Page page, HeaderFooterType type, AsposeConverter.RTParams prms, string? content, double distance)
+        {
+            if (!prms.Visible)
+            {
+                return;
+            }
+
+            var isHeader = type == HeaderFooterType.HeaderPrimary;
+            var pageMargin = page.PageInfo.Margin;
+            var runningTitle = new AsposePdf::HeaderFooter
+            {
+                Margin = new AsposePdf::MarginInfo(
+                    pageMargin.Left + AsposeHelper.CmToPt(prms.LeftMargin),
+                    isHeader ? 0 : distance,
+                    pageMargin.Right + AsposeHelper.CmToPt(prms.RightMargin),
+                    isHeader ? distance : 0),
+                // Как строка точной высоты в документе Word: содержимое не выходит за поле колонтитула.
+                IsClipExtraContent = true
+            };
+            runningTitle.Paragraphs.Add(new AsposePdf::HtmlFragment(content ?? string.Empty));
+
+            if (isHeader)
+            {
+                page.Header = runningTitle;
+            }
+            else
+            {
+                page.Footer = runningTitle;
+            }
         }
     }
 }
