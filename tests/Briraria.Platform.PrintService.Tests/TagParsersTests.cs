@@ -1,4 +1,5 @@
 using System.Text;
+using System.Text.RegularExpressions;
 using Briraria.Platform.AppCache.Model;
 using Briraria.Platform.BusinessModel;
 using Briraria.Platform.PrintService.Background;
@@ -20,6 +21,7 @@ using Briraria.Platform.PrintService.Template;
 using Briraria.Platform.Storage;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using SkiaSharp;
 using Xunit;
 
 namespace Briraria.Platform.PrintService.Tests;
@@ -127,6 +129,29 @@ public class TagParsersTests
         Assert.Equal(Count(cshtml, "{"), Count(cshtml, "}"));
     }
 
+    /// <summary>
+    /// Значение switch вычисляемого стиля дает код шаблона: печать не требует его у запроса как значение
+    /// переменной.
+    /// </summary>
+    [Fact]
+    public async Task CalculatableStyleSwitch_Prints_ByItsExpressionPerOrder()
+    {
+        using var host = new PrintHost();
+        await host.SeedAsync();
+        var expressions = "<briraria-meta meta-id=\"data-expressions\" meta-value='[{\"Id\":\"big\",\"Value\":{\"Type\":\"Greater\",\"Value\":[" +
+                          "{\"Type\":\"Requisite\",\"Value\":\"Order.Amount\"},{\"Type\":\"Constant\",\"Value\":{\"Type\":\"Double\",\"Value\":1000}}]}}]'/>";
+        var style = "[{\"Name\":\"color\",\"Template\":\"$(c)\",\"Values\":[{\"Name\":\"c\",\"Type\":\"Switch\",\"Value\":[" +
+                    "{\"ExpressionId\":\"big\",\"Value\":{\"Type\":\"Constant\",\"Value\":\"red\"}},{\"ExpressionId\":\"default\",\"Value\":{\"Type\":\"Constant\",\"Value\":\"green\"}}]}]}]";
+        var template = await host.AddTemplateAsync("Стиль.rpthtml", ".rpthtml", Template($"<p style-calculatable='{style}'>{Number}</p>", DataBinding + expressions));
+        var client = host.CreateUserClient();
+
+        var (id, state) = await PrintHost.PrintAsync(client, new { templateId = template, modelsFilter = new { TypeName = "IdCollectionFilter", ObjectIds = new long[] { 2, 1 } } });
+
+        Assert.Equal(PrintJobStatus.Completed, state.Status);
+        var html = await client.GetStringAsync($"/api/print/{id}/result");
+        Assert.Contains("<p style='color: green;' ><span>A-2</span></p><p style='color: red;' ><span>A-1</span></p>", html);
+    }
+
     [Fact]
     public async Task HeaderAndFooter_AreSeparateDocuments_WhenShown()
     {
@@ -162,6 +187,19 @@ public class TagParsersTests
     }
 
     [Fact]
+    public async Task IteratorDivider_OnVoidTag_IsStoredOnTheIterator_AndKeepsTheRest()
+    {
+        using var scope = CreateScope();
+
+        var (cshtml, context) = await ParseAsync(scope,
+            Template(string.Format(LinesIterator, "", "<i>x</i><hr briraria-data-bind-iterator-divider>") + "<p>хвост</p>"));
+
+        var iterator = context.Structure.Single(t => t.OutputAttributes?.ContainsKey(DataBindIteratorAttributeParserBase.BrirariaDataBindIteratorAttributeName) == true && !t.IsClosing);
+        Assert.Equal("<hr/>", iterator.OutputAttributes!["Between"]);
+        Assert.Contains("<p>хвост</p>", cshtml);
+    }
+
+    [Fact]
     public async Task PageBreak_IsWrittenBeforeTheTag_WhichStaysWhole()
     {
         using var scope = CreateScope();
@@ -169,6 +207,35 @@ public class TagParsersTests
         var (cshtml, _) = await ParseAsync(scope, Template("<div briraria-page-break>x</div>"));
 
         Assert.Matches("<div style=\"page-break-after: always;\"></div><div\\s*>x</div>", cshtml);
+    }
+
+    [Theory]
+    [InlineData("transform: rotate(90deg); width: 2cm; height: 1cm", 1, 2, "width: 1.00cm;height: 2.00cm;")]
+    [InlineData("transform: rotate(180deg)", 2, 1, "")]
+    public async Task RotatedImg_IsTurnedItself_AndItsStyleNoLongerTurnsIt(string style, int width, int height, string newStyle)
+    {
+        using var scope = CreateScope();
+        using var bitmap = new SKBitmap(2, 1);
+        var png = Convert.ToBase64String(SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Png, 100).ToArray());
+
+        var (cshtml, _) = await ParseAsync(scope, Template($"<img src=\"data:image/png;base64,{png}\" style=\"{style}\"/>"));
+
+        var match = Regex.Match(cshtml, "<img src='data:image/png;base64,([^']+)' style='([^']*)'");
+        using var rotated = SKBitmap.Decode(Convert.FromBase64String(match.Groups[1].Value));
+        Assert.Equal((width, height), (rotated.Width, rotated.Height));
+        Assert.Equal(newStyle, match.Groups[2].Value);
+    }
+
+    [Fact]
+    public async Task PluginMetas_AreNotWritten_AndMayHaveNoId()
+    {
+        using var scope = CreateScope();
+        var plugins = "<briraria-plugin-metas><briraria-plugin-info>секрет</briraria-plugin-info><briraria-plugin-info id=\"p\">секрет</briraria-plugin-info></briraria-plugin-metas>";
+
+        var (cshtml, _) = await ParseAsync(scope, Template("<p>x</p>", DataBinding + plugins));
+
+        Assert.DoesNotContain("секрет", cshtml);
+        Assert.DoesNotContain("plugin", cshtml);
     }
 
     [Fact]

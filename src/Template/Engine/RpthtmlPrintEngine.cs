@@ -259,7 +259,9 @@ public class RpthtmlPrintEngine : IPrintEngine
 
     /// <summary>
     /// Переносит значения переменных из запроса в переменные шаблона. Переменной-реквизиту значение
-    /// даёт модель данных; прочим - запрос, а без него значение по умолчанию.
+    /// даёт модель данных; прочим - запрос, а без него значение по умолчанию. Переменные без типа -
+    /// результаты switch вычисляемых стилей (их объявляет <see cref="CalculatableStyleAttributeParser"/>
+    /// только по имени): значение им присваивает код шаблона.
     /// </summary>
     private static void SetVariableValues(IDocumentParseContext context, PrintBody arguments)
     {
@@ -270,7 +272,7 @@ public class RpthtmlPrintEngine : IPrintEngine
         }
 
         bool missed = false;
-        foreach (Variable variable in variables!.Values.Where(v => !v.IsRequisite))
+        foreach (Variable variable in variables!.Values.Where(v => !v.IsRequisite && v.Type != null))
         {
             if (arguments.VariableValues != null && arguments.VariableValues.TryGetValue(variable.Name, out var value))
             {

@@ -96,11 +96,12 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
                 }
 
                 // Sizes are rewritten only when both are known, formatted with two decimals in cm,
-                // for example 3.5 becomes "3.50cm". Each value goes back where it came from.
+                // for example 3.5 becomes "3.50cm". The turned image swaps its sides, so the width
+                // takes the height and the height the width; each goes back where it came from.
                 if (width.HasValue && height.HasValue)
                 {
-                    var newWidth = width.Value.ToString("F2") + "cm";
-                    var newHeight = height.Value.ToString("F2") + "cm";
+                    var newWidth = height.Value.ToString("F2") + "cm";
+                    var newHeight = width.Value.ToString("F2") + "cm";
 
                     if (changedWidth)
                     {
@@ -119,12 +120,12 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
                     {
                         htmlStyle["height"].ReplaceValue(newHeight);
                     }
-
-                    // The style is written back in every case, which also commits the removal of
-                    // the rotation.
-                    tag.ReplaceAttributeValue("style", HtmlSerializer.SerializeTextToAttribute(htmlStyle.Value));
                 }
             }
+
+            // The style is written back in every case, which also commits the removal of the
+            // rotation: the image itself is turned below, so the style must not turn it again.
+            tag.ReplaceAttributeValue("style", HtmlSerializer.SerializeTextToAttribute(htmlStyle.Value));
 
             // 3. если с изображением - сохраняем параметры, средствами form-img будем поворачивать изображение
             if (toBind)

@@ -77,11 +77,13 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
                 }
             };
 
-            var dividerContent = await getDividerContentAsync();
+            // A self-closing (void) tag has no content; reading it would consume the rest of the
+            // document.
+            var dividerContent = tag.IsOpened ? await getDividerContentAsync() : string.Empty;
             // Non-writable tags contribute only their inner content; otherwise the opening tag
             // source and a matching closing tag are wrapped around it so the stored divider is
             // complete markup.
-            dividerContent = tag.IsNonWritable ? dividerContent : $"{tag.SourceString}{dividerContent}</{tag.Name}>";
+            dividerContent = tag.IsNonWritable ? dividerContent : tag.IsOpened ? $"{tag.SourceString}{dividerContent}</{tag.Name}>" : tag.SourceString;
 
             if (bindTypeVal == IteratorParentType.NearestParent || bindTypeVal == IteratorParentType.PreviousSibling)
             {
@@ -103,7 +105,8 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
                     // The key is the divider type's name, so a second divider of the same type on
                     // one iterator overwrites the earlier content instead of adding to it.
                     iteratorTag.OutputAttributes[dividerTypeVal.Value.ToString()] = dividerContent;
-                    context.Structure.AddClosing(tag.Name);
+                    if (tag.IsOpened)
+                        context.Structure.AddClosing(tag.Name);
                     return Task.CompletedTask;
                 }
                 return new[] { new ParsedAttribute(InjectionOrder.BeforeTag, ModifyIteratorTag, OutputPosition.Indiffirent, true) };
@@ -115,7 +118,8 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
                 // Add throws if the current tag already holds DividerContentKey, so only one
                 // divider can bind to the same element.
                 currentTag.OutputAttributes.Add(DividerContentKey, dividerContent);
-                context.Structure.AddClosing(tag.Name);
+                if (tag.IsOpened)
+                    context.Structure.AddClosing(tag.Name);
                 return Task.CompletedTask;
             }
 

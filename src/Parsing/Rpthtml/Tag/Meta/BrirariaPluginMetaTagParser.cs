@@ -40,9 +40,9 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Meta
 
         public void Validate(IDocumentParseContext context)
         {
-            // Only opening plugin info tags are counted, so a matching closing tag does not make
-            // an id look duplicated.
-            var pluginDuplicatedIds = context.Structure.Where(t => t.IsClosing == false && t.TagName == MetaTag)
+            // Only opening plugin info tags with an id are counted, so a matching closing tag does
+            // not make an id look duplicated, and a tag without an id collides with nothing.
+            var pluginDuplicatedIds = context.Structure.Where(t => t.IsClosing == false && t.TagName == MetaTag && t.TagId != null)
                 .GroupBy(t => t.TagId)
                 .ToDictionary(g => g.Key, g => g.ToArray())
                 .Where(g => g.Value.Length > 1)
