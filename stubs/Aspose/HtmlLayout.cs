@@ -1,7 +1,7 @@
 // Заглушка библиотек Aspose.Words, Aspose.Cells и Aspose.Pdf (коммерческие, требуют лицензии; здесь их нет):
 // общий разбор HTML в простую модель «разделы → блоки (абзацы и таблицы)», на которой работают заглушки.
 // Разрыв страницы (page-break-before/after: always, break-before/after: page — в атрибуте style или в
-// правиле <style>) начинает новый раздел; пустых разделов не бывает.
+// правиле <style>) начинает новый раздел; пустых разделов не бывает. Рисунок остается отметкой «[изображение]».
 
 using System.Globalization;
 using System.Text;
@@ -74,6 +74,8 @@ internal static class HtmlLayout
             if (node is not IElement e || Skipped.Contains(e.LocalName)) return;
             if (before.Contains(e)) Break();
             if (e.LocalName == "br") Flush();
+            // Рисунок в модели заглушки — текстовая отметка на его месте.
+            else if (e.LocalName == "img") text.Append(" [изображение] ");
             else if (e.LocalName == "table") { Flush(); sections[^1].Add(Table(e)); }
             else
             {
