@@ -66,6 +66,12 @@ public static class ObjectExtensions
             };
         }
 
+        // Dates (a Date operand is comparable only with a Date, see IsEquatable) compare by their
+        // ticks as numbers.
+        if (leftObj is DateTime leftDate && rightObj is DateTime rightDate)
+        {
+            (leftObj, rightObj) = (leftDate.Ticks, rightDate.Ticks);
+        }
         // Enums pass as numbers, so an enum compares by its underlying value against any number.
         if (leftObj.IsNumericOrEnum() && rightObj.IsNumericOrEnum())
         {

@@ -7,6 +7,7 @@ using Briraria.Platform.PrintForm.Model;
 using Briraria.Platform.Storage.Blob;
 using Briraria.Platform.Storage.EntityFrameworkCore.TvpOperations;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace Briraria.Platform.Storage;
 
@@ -83,5 +84,10 @@ public class StorageDbContext : DbContext, IDbContext, IPrintFormDataContext
         modelBuilder.Entity<KeyRecord<long>>().HasNoKey().ToView(null);
         modelBuilder.Entity<Order>().HasOne(o => o.Customer).WithMany(c => c.Orders).HasForeignKey(o => o.CustomerId);
         modelBuilder.Entity<OrderLine>().HasOne(l => l.Order).WithMany(o => o.Lines).HasForeignKey(l => l.OrderId);
+        // Дата и время хранятся в UTC, как в базе платформы: читаются с DateTimeKind.Utc, чтобы печать
+        // переводила их в часовой пояс пользователя; даты без времени (тип столбца date) - как есть.
+        foreach (var property in modelBuilder.Model.GetEntityTypes().SelectMany(e => e.GetProperties())
+                     .Where(p => (Nullable.GetUnderlyingType(p.ClrType) ?? p.ClrType) == typeof(DateTime) && p.GetColumnType() != "date"))
+            property.SetValueConverter(new ValueConverter<DateTime, DateTime>(v => v, v => DateTime.SpecifyKind(v, DateTimeKind.Utc)));
     }
 }

@@ -4,6 +4,7 @@ using System.Text.Json;
 using Briraria.Platform.BusinessModel;
 using Briraria.Platform.PrintService.Background;
 using Briraria.Platform.PrintService.Exceptions;
+using Briraria.Platform.PrintService.Expressions;
 using Briraria.Platform.PrintService.Extensions;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure;
@@ -50,7 +51,7 @@ public class DataTests
             new Order { Id = 10, Number = "A-10", Date = new DateTime(2024, 5, 1), Amount = 7m, Customer = alpha,
                 Lines = [new OrderLine { Id = 100, Product = "Чай", Quantity = 2, Price = 3.5m }, new OrderLine { Id = 101, Product = "Мёд", Quantity = 1, Price = 5m }] },
             new Order { Id = 11, Number = "A-11", Date = new DateTime(2024, 5, 2), Amount = 1m, Customer = alpha },
-            new Order { Id = 12, Number = "A-12", Date = new DateTime(2024, 5, 3), Amount = 2m, Customer = beta,
+            new Order { Id = 12, Number = "A-12", Date = new DateTime(2024, 5, 3), Amount = 2m, Customer = beta, ShippedAt = new DateTime(2024, 5, 3, 10, 15, 0),
                 Lines = [new OrderLine { Id = 120, Product = "Сахар", Quantity = 1, Price = 2m }] });
         await db.SaveChangesAsync();
         db.ChangeTracker.Clear();
@@ -60,13 +61,16 @@ public class DataTests
     /// <summary>
     /// Модель данных шаблона с корнем Order и переменными-реквизитами по путям, построенная по фильтру <paramref name="ids"/>.
     /// </summary>
-    private static async Task<TemplateDataModel> BuildModelAsync(IServiceProvider services, long[] ids, params string[] paths)
+    private static Task<TemplateDataModel> BuildModelAsync(IServiceProvider services, long[] ids, params string[] paths) =>
+        BuildModelAsync(services, ids, TimeZoneInfo.Utc, paths);
+
+    private static async Task<TemplateDataModel> BuildModelAsync(IServiceProvider services, long[] ids, TimeZoneInfo timeZone, params string[] paths)
     {
         var requisites = services.GetRequiredService<IRequisitesManager>();
         await requisites.InitializeAsync("Order");
         var context = new DocumentParseContext
         {
-            User = new PrintServiceUser(Config.GetPrincipal(), new BusinessModel.User { Id = 1, Name = "Иванов" }, "Иванов", TimeZoneInfo.Utc),
+            User = new PrintServiceUser(Config.GetPrincipal(), new BusinessModel.User { Id = 1, Name = "Иванов" }, "Иванов", timeZone),
             RootModel = new BindModelData { Name = "Order", DataTree = new DataTreeComponent(requisites, "Order") },
             PageParameters = new PageParameters(),
         };
@@ -104,6 +108,29 @@ public class DataTests
 
         Assert.IsType<InvalidOperationException>(e.InnerException);
         Assert.Contains("99", e.InnerException.Message);
+    }
+
+    [Fact]
+    public async Task TemplateDataModel_ShiftsStoredDateTimesToUserTimeZone_ButNotDates()
+    {
+        using var scope = await CreateScopeAsync();
+
+        var model = await BuildModelAsync(scope.ServiceProvider, [12], TimeZoneInfo.CreateCustomTimeZone("UTC+5", TimeSpan.FromHours(5), "UTC+5", "UTC+5"),
+            "Order.ShippedAt", "Order.Date");
+
+        var order = model.GetRootEntities<Order>().Single();
+        Assert.Equal((new DateTime(2024, 5, 3, 15, 15, 0), new DateTime(2024, 5, 3)), (order.ShippedAt, order.Date));
+    }
+
+    [Theory]
+    [InlineData("{\"Name\":\"d\",\"Type\":\"Date\",\"IsArray\":false,\"IsRequisite\":true,\"Value\":\"Order.Date\"}", "Order.Date")]
+    [InlineData("{\"Name\":\"l\",\"Type\":\"Object\",\"IsArray\":true,\"IsRequisite\":true,\"Value\":\"Order.Lines\"}", "Order.Lines")]
+    [InlineData("{\"Name\":\"d\",\"Type\":\"Date\",\"IsArray\":false,\"IsRequisite\":false,\"Value\":\"2024-05-03\"}", "05/03/2024 00:00:00")]
+    public void Variable_ReadsRequisiteValueAsPath_OtherValueByType(string json, string expected)
+    {
+        var variable = JsonSerializer.Deserialize<Variable>(json)!;
+
+        Assert.Equal(expected, variable.Value switch { string text => text, DateTime date => date.ToString(CultureInfo.InvariantCulture), var other => other?.GetType().Name });
     }
 
     [Fact]
@@ -214,6 +241,35 @@ public class DataTests
         MethodParts().Single(p => p.MethodName == method).BuildCall(context, field, 0, true, ref call);
 
         Assert.Equal(expected, call);
+    }
+
+    [Fact]
+    public async Task Print_IteratorAfterValueOfSameCollection_IteratesItsItems()
+    {
+        using var host = new PrintHost();
+        await host.SeedAsync();
+        var client = host.CreateUserClient();
+        string Bind(string property, string type) =>
+            $"<span briraria-data-bind briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"{property}\" briraria-data-bind-property-type=\"{type}\"></span>";
+        var template = await host.AddTemplateAsync("Строки.rpthtml", ".rpthtml", "<briraria-report><briraria-report-meta>" +
+            "<briraria-meta meta-id=\"layout-page\" meta-value='{\"Format\":\"A4\"}'></briraria-meta>" +
+            "<briraria-meta meta-id=\"data-binding\" meta-value='{\"ModelId\":\"Order\",\"ModelBind\":\"\"}'></briraria-meta></briraria-report-meta>" +
+            "<briraria-report-body><p>" + Bind("Lines.$Length", "Object") + "</p><ul><li briraria-data-bind-iterator briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Lines\">" +
+            Bind("Lines.Product", "String") + "</li></ul></briraria-report-body></briraria-report>");
+
+        var (id, state) = await PrintHost.PrintAsync(client, new { templateId = template, modelsFilter = new { TypeName = "IdCollectionFilter", ObjectIds = new long[] { 1 } } });
+
+        Assert.Equal(PrintJobStatus.Completed, state.Status);
+        Assert.Contains("<p><span>2</span></p><ul><li><span>Болт</span></li><li><span>Гайка</span></li></ul>", await client.GetStringAsync($"/api/print/{id}/result"));
+    }
+
+    [Theory]
+    [InlineData(EqualityOperator.Less, true)]
+    [InlineData(EqualityOperator.Equal, false)]
+    [InlineData(EqualityOperator.GreaterOrEqual, false)]
+    public void Compare_Dates_ByTheirTime(EqualityOperator op, bool expected)
+    {
+        Assert.Equal(expected, new DateTime(2024, 5, 2, 23, 0, 0).Compare(new DateTime(2024, 5, 3), op));
     }
 
     [Fact]

@@ -16,10 +16,11 @@ namespace Briraria.Platform.PrintService.Requisites.Utils
             var isArray = (bool)typeMemberValues[1];
             var isRequisite = (bool)typeMemberValues[2];
             
-            // A requisite with no type defaults to String. A non-requisite with no type throws.
-            var res = isRequisite && type == null ? PropertyType.String : type ?? throw new InvalidOperationException(Errors.VariableTypeCantBeNull);
-            // A requisite's own value is never an array, but its DefaultValue keeps the declared
-            // IsArray.
+            // A requisite's own value is its data path, and a requisite with no type defaults to
+            // String. A non-requisite with no type throws.
+            var res = isRequisite && (type == null || propName == nameof(Variable.Value)) ? PropertyType.String : type ?? throw new InvalidOperationException(Errors.VariableTypeCantBeNull);
+            // A requisite's own value (the path) is never an array, but its DefaultValue keeps the
+            // declared IsArray.
             isArray = propName == nameof(Variable.DefaultValue) ? isArray : !isRequisite & isArray;
             return GetPropertyType(res, isArray);
         }

@@ -226,7 +226,9 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Initializer
 			{
 				// Single throws if the parsed path names a child that is missing or duplicated.
 				pathComp = pathComp.ChildComponents.Single(c => c.Name == parsedPath[i]);
-				varPair = visibleVars.FirstOrDefault(p =>
+				// The innermost variable wins (visible ones come outermost first, locals last), so an
+				// iterator's item is taken over an outer value of the same field, e.g. its $Length.
+				varPair = visibleVars.LastOrDefault(p =>
 				{
 					if(p is IParseVariableValue)
 					{
