@@ -38,8 +38,7 @@ public class HostTests : IClassFixture<HostTests.Host>
 
     /// <summary>
     /// Заказ: переменная, номер, дата и сумма с форматтерами, строки, условие (сумма больше 1000),
-    /// колонтитулы с номером заказа; разрыв страницы в конце тела каждого заказа (нужен конвертеру .docx:
-    /// метка разрыва элемента должна стоять на своей странице).
+    /// колонтитулы с номером заказа.
     /// </summary>
     private static readonly string OrderTemplate =
         "<briraria-report><briraria-report-meta>" +
@@ -149,6 +148,23 @@ public class HostTests : IClassFixture<HostTests.Host>
         Assert.Equal("Акт сверки.html", response.Content.Headers.ContentDisposition?.FileNameStar);
         Assert.Contains("<p><span>A-2</span></p><p><span>A-1</span></p>", html);
         Assert.Equal(HttpStatusCode.NotFound, (await DownloadAsync(client, failed)).Response.StatusCode);
+    }
+
+    [Fact]
+    public async Task Print_PathBackToRoot_LoadsEveryOrderOfTheCustomer()
+    {
+        var client = _host.CreateUserClient();
+        var template = await _host.AddTemplateAsync("Заказы покупателя.rpthtml", ".rpthtml",
+            "<briraria-report><briraria-report-meta>" + string.Format(Meta, "layout-page", "{\"Format\":\"A4\"}") +
+            string.Format(Meta, "data-binding", "{\"ModelId\":\"Order\",\"ModelBind\":\"\"}") + "</briraria-report-meta>" +
+            "<briraria-report-body><ul><li briraria-data-bind-iterator briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Customer.Orders\">" +
+            Bind("Customer.Orders.Number", "String") + "</li></ul></briraria-report-body></briraria-report>");
+
+        var (id, state) = await PrintHost.PrintAsync(client, Body(template));
+
+        Assert.Equal(PrintJobStatus.Completed, state.Status);
+        Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches((await DownloadAsync(client, id)).Text,
+            "<li><span>A-1</span></li><li><span>A-2</span></li>").Count);
     }
 
     [Fact]

@@ -184,7 +184,7 @@ namespace Briraria.Platform.PrintService.Render.Data.Model.Builder
             {
                 var ns = await query
                     .Include(navigationPath)
-                    .AsNoTracking()
+                    .AsNoTrackingWithIdentityResolution()
                     .AsSplitQuery()
                     .ToListAsync(cancellationToken);
 
