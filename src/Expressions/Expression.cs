@@ -369,7 +369,7 @@ namespace Briraria.Platform.PrintService.Expressions
                 switch (expr.Type)
                 {
                     case ExpressionType.Variable:
-                        return GetVariable(expr);
+                        return await GetVariable(expr);
                     case ExpressionType.Requisite:
                         // Requisite must already have been set on the operand, because it caches
                         // the resolved field. Evaluation fails until that happens, including on a
@@ -389,11 +389,13 @@ namespace Briraria.Platform.PrintService.Expressions
                     return ((ExpressionConstant)expr.Value).Value;
                 }
                 return null;
-                object GetVariable(Expression expr)
+                async Task<object> GetVariable(Expression expr)
                 {
-                    // The variable is looked up in the parse context by name. The locals array is
-                    // not consulted here, so locals only reach requisite field calls.
-                    return tdm.ParseContext.Variables[(string)expr.Value].Value;
+                    // The variable is looked up in the parse context by name and read through the
+                    // call manager, as a requisite is: a requisite variable holds only the path to
+                    // its data. The position is reset for the same reason as there.
+                    tdm.ParseContext.Structure.Position = position;
+                    return await tdm.CallManager.GetFieldValueAsync(tdm.ParseContext.Variables[(string)expr.Value], tdm, locals);
                 }
             }
             // local

@@ -243,24 +243,59 @@ public class DataTests
         Assert.Equal(expected, call);
     }
 
-    [Fact]
-    public async Task Print_IteratorAfterValueOfSameCollection_IteratesItsItems()
+    /// <summary>
+    /// Печатает шаблон заказа (переменные-реквизиты amt и num, выражения q: Quantity строки больше 2 и
+    /// n: num равно "A-2") по заказам <paramref name="ids"/> через запущенную службу.
+    /// </summary>
+    private static async Task<string> PrintOrdersAsync(string body, params long[] ids)
     {
         using var host = new PrintHost();
         await host.SeedAsync();
         var client = host.CreateUserClient();
-        string Bind(string property, string type) =>
-            $"<span briraria-data-bind briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"{property}\" briraria-data-bind-property-type=\"{type}\"></span>";
-        var template = await host.AddTemplateAsync("Строки.rpthtml", ".rpthtml", "<briraria-report><briraria-report-meta>" +
+        var template = await host.AddTemplateAsync("Заказ.rpthtml", ".rpthtml", "<briraria-report><briraria-report-meta>" +
             "<briraria-meta meta-id=\"layout-page\" meta-value='{\"Format\":\"A4\"}'></briraria-meta>" +
-            "<briraria-meta meta-id=\"data-binding\" meta-value='{\"ModelId\":\"Order\",\"ModelBind\":\"\"}'></briraria-meta></briraria-report-meta>" +
-            "<briraria-report-body><p>" + Bind("Lines.$Length", "Object") + "</p><ul><li briraria-data-bind-iterator briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Lines\">" +
-            Bind("Lines.Product", "String") + "</li></ul></briraria-report-body></briraria-report>");
+            "<briraria-meta meta-id=\"data-binding\" meta-value='{\"ModelId\":\"Order\",\"ModelBind\":\"\"}'></briraria-meta>" +
+            "<briraria-meta meta-id=\"data-variables\" meta-value='[{\"Name\":\"amt\",\"Type\":\"Double\",\"IsArray\":false,\"IsRequisite\":true,\"Value\":\"Order.Amount\"}," +
+            "{\"Name\":\"num\",\"Type\":\"String\",\"IsArray\":false,\"IsRequisite\":true,\"Value\":\"Order.Number\"}]'></briraria-meta>" +
+            "<briraria-meta meta-id=\"data-expressions\" meta-value='[{\"Id\":\"q\",\"Value\":{\"Type\":\"Greater\",\"Value\":[{\"Type\":\"Requisite\",\"Value\":\"Order.Lines.Quantity\"}," +
+            "{\"Type\":\"Constant\",\"Value\":{\"Type\":\"Int\",\"Value\":2}}]}},{\"Id\":\"n\",\"Value\":{\"Type\":\"Equal\",\"Value\":[{\"Type\":\"Variable\",\"Value\":\"num\"}," +
+            "{\"Type\":\"Constant\",\"Value\":{\"Type\":\"String\",\"Value\":\"A-2\"}}]}}]'></briraria-meta>" +
+            "</briraria-report-meta><briraria-report-body>" + body + "</briraria-report-body></briraria-report>");
 
-        var (id, state) = await PrintHost.PrintAsync(client, new { templateId = template, modelsFilter = new { TypeName = "IdCollectionFilter", ObjectIds = new long[] { 1 } } });
+        var (id, state) = await PrintHost.PrintAsync(client, new { templateId = template, modelsFilter = new { TypeName = "IdCollectionFilter", ObjectIds = ids } });
 
         Assert.Equal(PrintJobStatus.Completed, state.Status);
-        Assert.Contains("<p><span>2</span></p><ul><li><span>Болт</span></li><li><span>Гайка</span></li></ul>", await client.GetStringAsync($"/api/print/{id}/result"));
+        return await client.GetStringAsync($"/api/print/{id}/result");
+    }
+
+    private static string Bind(string property, string type) =>
+        $"<span briraria-data-bind briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"{property}\" briraria-data-bind-property-type=\"{type}\"></span>";
+
+    [Fact]
+    public async Task Print_IteratorAfterValueOfSameCollection_IteratesItsItems()
+    {
+        var html = await PrintOrdersAsync("<p>" + Bind("Lines.$Length", "Int") + "</p><ul><li briraria-data-bind-iterator briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Lines\">" +
+            Bind("Lines.Product", "String") + "</li></ul>", 1);
+
+        Assert.Contains("<p><span>2</span></p><ul><li><span>Болт</span></li><li><span>Гайка</span></li></ul>", html);
+    }
+
+    /// <summary>
+    /// Значения заказов 1 (строки с количеством 10 и 5) и 2 (одна строка с количеством 1): методы пути вне
+    /// итератора, переменная в двух тегах со своими форматерами, переменная-реквизит в условии.
+    /// </summary>
+    [Theory]
+    [InlineData("<p><span briraria-data-bind briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Lines.$Where:q.$Length\" briraria-data-bind-property-type=\"Int\"></span></p>",
+        "<p><span>2</span></p><p><span>0</span></p>")]
+    [InlineData("<p><span briraria-data-bind briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Lines.$First.Product\" briraria-data-bind-property-type=\"String\"></span></p>",
+        "<p><span>Болт</span></p><p><span>Шайба</span></p>")]
+    [InlineData("<p><span briraria-data-bind briraria-data-bind-variable=\"amt\" briraria-data-bind-property-data='{\"HandlerKey\":\"DefaultDoubleFormatter\",\"Args\":{\"Digits\":0,\"Round\":\"Math\"}}'></span>" +
+        "<span briraria-data-bind briraria-data-bind-variable=\"amt\" briraria-data-bind-property-data='{\"HandlerKey\":\"DefaultDoubleFormatter\",\"Args\":{\"Digits\":0,\"Round\":\"ToLower\"}}'></span></p>",
+        "<p><span>1235</span><span>1234</span></p><p><span>100</span><span>99</span></p>")]
+    [InlineData("<p briraria-data-bind-condition briraria-data-bind-expression=\"n\">2</p>", "<body><p>2</p></body>")]
+    public async Task Print_ValuesOfOrders_ByPathMethodsAndVariables(string body, string expected)
+    {
+        Assert.Contains(expected, await PrintOrdersAsync(body, 1, 2));
     }
 
     [Theory]

@@ -152,6 +152,32 @@ public class TagParsersTests
         Assert.Contains("<p style='color: green;' ><span>A-2</span></p><p style='color: red;' ><span>A-1</span></p>", html);
     }
 
+    /// <summary>
+    /// Табличный итератор строк на корневой таблице (по одной в ряд) печатает строки каждого заказа
+    /// отобранными (количество больше 2) и упорядоченными, а не только строки первого заказа.
+    /// </summary>
+    [Theory]
+    [InlineData(new long[] { 1, 2 })]
+    [InlineData(new long[] { 2, 1 })]
+    public async Task CombinedTableIterator_FiltersAndSortsLinesOfEveryOrder(long[] ids)
+    {
+        using var host = new PrintHost();
+        await host.SeedAsync();
+        var expressions = "<briraria-meta meta-id=\"data-expressions\" meta-value='[{\"Id\":\"q\",\"Value\":{\"Type\":\"Greater\",\"Value\":[" +
+                          "{\"Type\":\"Requisite\",\"Value\":\"Order.Lines.Quantity\"},{\"Type\":\"Constant\",\"Value\":{\"Type\":\"Int\",\"Value\":2}}]}}]'/>";
+        var table = "<table id=\"t1\" briraria-data-bind-table-iterator briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Lines\" briraria-data-bind-table-iterator-group-count=\"1\"" +
+                    " briraria-data-bind-expression=\"q\" briraria-data-bind-iterator-orderby='[{\"PropertyPath\":\"Order.Lines.Product\",\"Direction\":\"Desc\"}]'><tbody><tr><td>" +
+                    "<span briraria-data-bind briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Lines.Product\" briraria-data-bind-property-type=\"String\"></span></td></tr></tbody></table>";
+        var template = await host.AddTemplateAsync("Строки.rpthtml", ".rpthtml", Template(table, DataBinding.Replace("\"ModelBind\":\"\"", "\"ModelBind\":\"t1\"") + expressions));
+        var client = host.CreateUserClient();
+
+        var (id, state) = await PrintHost.PrintAsync(client, new { templateId = template, modelsFilter = new { TypeName = "IdCollectionFilter", ObjectIds = ids } });
+
+        Assert.Equal(PrintJobStatus.Completed, state.Status);
+        var html = await client.GetStringAsync($"/api/print/{id}/result");
+        Assert.Equal(["Гайка", "Болт"], Regex.Matches(html, "<span>([^<]*)</span>").Select(m => m.Groups[1].Value));
+    }
+
     [Fact]
     public async Task HeaderAndFooter_AreSeparateDocuments_WhenShown()
     {

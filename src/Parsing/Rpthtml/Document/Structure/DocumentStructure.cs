@@ -87,12 +87,15 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure
 
         /// <summary>
         /// Only template variables declared through DeclareTemplateVariables are Variable
-        /// instances; parse variables live in scopes, not here.
+        /// instances; parse variables live in scopes, not here. A tag bound to a variable declares
+        /// its own copy (with the tag's formatters), so only the first variable of a name, the
+        /// template's one, is listed.
         /// </summary>
         public IReadOnlyList<Variable> Variables =>
             _fields
                 ?.Where(f => f is Variable)
                 .Cast<Variable>()
+                .DistinctBy(v => v.Name)
                 .ToList();
 
         #endregion

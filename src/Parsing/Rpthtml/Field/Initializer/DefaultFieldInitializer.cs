@@ -66,9 +66,10 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Initializer
 				return await GetFieldValueAsync(curField, model, locals);
 			}
 
+			// A tag's copy of a variable has no requisite field; the template's variable has it.
 			if (field is Variable variable && variable.IsRequisite)
 			{
-				return await GetFieldValueAsync(variable.Requisite, model, locals);
+				return await GetFieldValueAsync(context.Variables[variable.Name].Requisite, model, locals);
 			}
 
 			if (field is Variable)
@@ -270,6 +271,22 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Initializer
 						else
 						{
 							call += $"?.{pathComp.Name}";
+						}
+					}
+
+					// Methods on an array in the middle of the path are applied as GetFieldValueAsync
+					// does; one that picks an item ($First, $Last) leaves a one-item sequence, and
+					// the path goes on from that item.
+					if (i < parsedPath.Length - 1 && pathComp.IsArray && pathComp.Modifiers.Any())
+					{
+						var methodParts = _modifierProcessors.OfType<IMethodFieldProcessorPart>().ToArray();
+						for (int m = 0; m < pathComp.Modifiers.Count; m++)
+						{
+							methodParts.FirstOrDefault(p => p.CanProcess(pathComp, m))?.BuildCall(context, pathComp, m, awaitSupportive, ref call, locals);
+						}
+						if (methodParts.Select(p => p.TryGetFieldInfo(pathComp)).FirstOrDefault(f => f != null) is { IsArray: false })
+						{
+							call += "?.FirstOrDefault()";
 						}
 					}
 				}

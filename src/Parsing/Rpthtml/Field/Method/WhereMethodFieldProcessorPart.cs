@@ -65,11 +65,17 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Method
 		{
 			var expressionId = GetExpressionId(context, field.Modifiers[order]);
 
+			// An iterator filters with its own variables (its field's methods leave a collection);
+			// a value (e.g. Lines.$Where:e1.$Length) is filtered by the field itself, found in the
+			// data tree at render time, as ProcessAsync does outside iterators.
+			var arrayField = field is DataTreeComponent dtc && field.Modifiers[^1].Key is not ("Take" or "Skip" or "Where")
+				? $"Model.ParseContext.RootModel.DataTree.Find(\"{dtc.GetStringTree()}\"), "
+				: string.Empty;
 			// The generated code looks up the same expression through the model's parse context at
 			// render time, wrapping the current callString as the collection.
 			var invokeCall =
 				$"Model.ParseContext.{nameof(DocumentParseContext.Expressions)}[\"{expressionId}\"].Value" +
-				$".{nameof(Expression.EvaluateWhereAsync)}({callString}, Model, {context.Structure.Current.Order})";
+				$".{nameof(Expression.EvaluateWhereAsync)}({callString}, {arrayField}Model, {context.Structure.Current.Order})";
 
 			// Where awaiting is not supported, the task is blocked on synchronously in the
 			// generated code.

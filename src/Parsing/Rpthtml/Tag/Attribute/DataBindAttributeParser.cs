@@ -72,7 +72,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
         {
             // Throws when the field sits under an array in the data tree but the tag is not inside
             // an iterator over that array.
-            EnsureRequisiteIsPlacedWithinIterator(context, field);
+            EnsureRequisiteIsPlacedWithinIterator(context, field, CallManager);
 
             // Built here, at parse time, while the tag still carries its binding attributes; the
             // lambdas below capture the resulting string.
@@ -192,9 +192,10 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
 
         /// <summary>
         /// Walks up from the field's parent and checks only the nearest array ancestor; the root is
-        /// never tested.
+        /// never tested. An ancestor whose methods pick a single item ($First, $Last) is not an
+        /// array here, as the call manager reports it.
         /// </summary>
-        private static void EnsureRequisiteIsPlacedWithinIterator(IDocumentParseContext context, IFieldPointer field)
+        private static void EnsureRequisiteIsPlacedWithinIterator(IDocumentParseContext context, IFieldPointer field, IFieldCallManager callManager)
         {
             if (field is not DataTreeComponent component)
                 return;
@@ -202,7 +203,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
             var currentParentComponent = component.Parent;
             while (currentParentComponent is not null && !currentParentComponent.IsRoot)
             {
-                if (currentParentComponent.IsArray)
+                if (callManager.GetFieldInfo(currentParentComponent)?.IsArray ?? currentParentComponent.IsArray)
                 {
                     // Only the nearest root-entity or iterator scope is checked, so an outer
                     // iterator over the same array does not satisfy the rule.

@@ -143,10 +143,11 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
                     : GetOrAddModelElementInTryCatch(null, someDataPath);
 
                 // A type of null never matches here, but that case already threw above when the
-                // type is required.
-                if (PropertyTypeNecessary && field.Type != propertyType)
+                // type is required. Methods of the path ($Length, $First...) decide the type, as
+                // the call manager reports it.
+                if (PropertyTypeNecessary && (CallManager.GetFieldInfo(field)?.Type ?? field.Type) is var fieldType && fieldType != propertyType)
                 {
-                    throw new TemplateStructureException(Errors.RequisitePropertyTypeInconsistent, propertyType, someDataPath, field.Type);
+                    throw new TemplateStructureException(Errors.RequisitePropertyTypeInconsistent, propertyType, someDataPath, fieldType);
                 }
             }
             else if (hasVariableAttribute)
@@ -161,7 +162,9 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
                 // variable too.
                 variable.IsArray = DeploysAsArray;
 
-                field = variable;
+                // The tag gets its own copy, so the formatters of one tag do not pile up on the
+                // shared variable and reach later tags of the same variable.
+                field = (Variable)variable.Clone();
             }
             else
             {

@@ -161,6 +161,19 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
                                                                     model);
                     // A null field value leaves tableIteratorItems null.
                     tableIteratorItems = ((IEnumerable)arrayValue)?.Cast<TTableItem>().ToList();
+                    // The field value is the raw collection, so the iterator's filter and order
+                    // (BuildFieldCallString) are applied here, as the generated code does for the
+                    // first root item.
+                    if (tableIterator.Field.Modifiers.FirstOrDefault(m => m.Key == "Expression")?.Args is string expressionId)
+                    {
+                        tableIteratorItems = await context.Expressions[expressionId].Value.EvaluateWhereAsync(tableIteratorItems, model, iterator.Order);
+                    }
+
+                    if (tableIterator.Field.Modifiers.Any(m => m.Key == "OrderBy"))
+                    {
+                        tableIteratorItems = await OrderByOptionsAsync(tableIteratorItems, iterator.Order, model);
+                    }
+
                     tableIterator.Getter = () => tableIteratorItems;
                 }
                 else
