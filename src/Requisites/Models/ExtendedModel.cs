@@ -23,15 +23,7 @@ namespace Briraria.Platform.PrintService.Requisites.Models
         {
         }
 
-        protected TModel CopyExtendedTo<TModel>(TModel target) where TModel : ExtendedModel
-        {
-            CopyTo(target);
-            target.IsStatic = IsStatic;
-            target.ShowOnlyCustomizedProperties = ShowOnlyCustomizedProperties;
-            return target;
-        }
-
         /// <inheritdoc/>
-        public override ExtendedModel Clone() => CopyExtendedTo(new ExtendedModel());
+        public override ExtendedModel Clone() => (ExtendedModel)base.Clone();
     }
 }

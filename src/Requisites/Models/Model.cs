@@ -28,22 +28,13 @@ namespace Briraria.Platform.PrintService.Requisites.Models
         }
 
         /// <summary>
-        /// Копирует поля модели в <paramref name="target"/>; свойства клонируются.
+        /// Копия того же типа со всеми полями модели; свойства клонируются.
         /// </summary>
-        protected TModel CopyTo<TModel>(TModel target) where TModel : Model
+        public override Model Clone()
         {
-            target.Id = Id;
-            target.Title = Title;
-            target.Description = Description;
-            target.Visible = Visible;
-            target.Order = Order;
-            target.PluralName = PluralName;
-            target.IsTab = IsTab;
-            target.Properties = Properties?.Select(p => p.Clone()).ToArray();
-            return target;
+            var clone = (Model)MemberwiseClone();
+            clone.Properties = Properties?.Select(p => p.Clone()).ToArray();
+            return clone;
         }
-
-        /// <inheritdoc/>
-        public override Model Clone() => CopyTo(new Model());
     }
 }

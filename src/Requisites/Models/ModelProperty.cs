@@ -73,29 +73,13 @@ namespace Briraria.Platform.PrintService.Requisites.Models
         }
 
         /// <summary>
-        /// Копирует поля свойства в <paramref name="target"/>.
+        /// Копия того же типа со всеми полями свойства; форматтеры клонируются.
         /// </summary>
-        protected TProperty CopyTo<TProperty>(TProperty target) where TProperty : ModelProperty
+        public override ModelProperty Clone()
         {
-            target.Id = Id;
-            target.Title = Title;
-            target.Description = Description;
-            target.Visible = Visible;
-            target.Order = Order;
-            target.Type = Type;
-            target.ControlType = ControlType;
-            target.StorageType = StorageType;
-            target.ObjectId = ObjectId;
-            target.IsArray = IsArray;
-            target.IsId = IsId;
-            target.IsPolymorph = IsPolymorph;
-            target.DisplayAs = DisplayAs;
-            target.FolderName = FolderName;
-            target.Formatters = Formatters?.Select(f => (CustomFormatter)f.Clone()).ToArray();
-            return target;
+            var clone = (ModelProperty)MemberwiseClone();
+            clone.Formatters = Formatters?.Select(f => (CustomFormatter)f.Clone()).ToArray();
+            return clone;
         }
-
-        /// <inheritdoc/>
-        public override ModelProperty Clone() => CopyTo(new ModelProperty());
     }
 }

@@ -46,10 +46,7 @@ namespace Briraria.Platform.PrintService.Requisites.Models
         /// <inheritdoc/>
         public override ModelVirtualProperty Clone()
         {
-            var clone = CopyTo(new ModelVirtualProperty());
-            clone.CSharpType = CSharpType;
-            clone.Evaluate = Evaluate;
-            clone.RequiredDataLoaderId = RequiredDataLoaderId;
+            var clone = (ModelVirtualProperty)base.Clone();
             clone.AdditionalPaths = AdditionalPaths?.Select(p => (IncludePathContainerBase)p.Clone()).ToArray();
             clone.AlterFieldNames = AlterFieldNames?.ToDictionary(kv => kv.Key, kv => kv.Value);
             return clone;

@@ -26,16 +26,8 @@ namespace Briraria.Platform.PrintService.Requisites.Models
         {
         }
 
-        protected TModel CopyVirtualTo<TModel>(TModel target) where TModel : VirtualModel
-        {
-            CopyExtendedTo(target);
-            target.SourceModelId = SourceModelId;
-            target.DeriveProperties = DeriveProperties;
-            return target;
-        }
-
         /// <inheritdoc/>
-        public override VirtualModel Clone() => CopyVirtualTo(new VirtualModel());
+        public override VirtualModel Clone() => (VirtualModel)base.Clone();
 
         /// <summary>
         /// Ошибка: обязательный член <paramref name="member"/> свойства <paramref name="propId"/> виртуальной модели пуст.

@@ -17,10 +17,5 @@ public class ExtendedModelPart : ExtendedModel, IModelPart
     }
 
     /// <inheritdoc/>
-    public override ExtendedModelPart Clone()
-    {
-        var clone = CopyExtendedTo(new ExtendedModelPart());
-        clone.Override = Override;
-        return clone;
-    }
+    public override ExtendedModelPart Clone() => (ExtendedModelPart)base.Clone();
 }

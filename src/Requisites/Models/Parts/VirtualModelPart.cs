@@ -17,10 +17,5 @@ public class VirtualModelPart : VirtualModel, IModelPart
     }
 
     /// <inheritdoc/>
-    public override VirtualModelPart Clone()
-    {
-        var clone = CopyVirtualTo(new VirtualModelPart());
-        clone.Override = Override;
-        return clone;
-    }
+    public override VirtualModelPart Clone() => (VirtualModelPart)base.Clone();
 }
