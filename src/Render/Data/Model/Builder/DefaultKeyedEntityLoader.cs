@@ -14,6 +14,7 @@ using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.EntityFrameworkCore.TvpOperations.Extensions;
 using Briraria.Platform.Storage.Middleware;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.Extensions.Logging;
 
 namespace Briraria.Platform.PrintService.Render.Data.Model.Builder
@@ -180,10 +181,13 @@ namespace Briraria.Platform.PrintService.Render.Data.Model.Builder
 
             // Runs one query per navigation path instead of one query that includes every path.
             // Each result is a full copy of the root records with only that path filled in.
+            var entityType = dbContext.Model.GetEntityTypes()
+                .First(e => e.ClrType.IsAssignableTo(typeof(TKeyedEntity)));
+
             foreach (var navigationPath in navigationPaths)
             {
-                var ns = await query
-                    .Include(navigationPath)
+                var ns = await SplitAtStepsBack(entityType, navigationPath)
+                    .Aggregate(query, (q, includePath) => q.Include(includePath))
                     .AsNoTrackingWithIdentityResolution()
                     .AsSplitQuery()
                     .ToListAsync(cancellationToken);
@@ -240,6 +244,40 @@ namespace Briraria.Platform.PrintService.Render.Data.Model.Builder
                 .ApplyFilterToRootQuery(dbContext, filter, rootDbSet, componentToLoadModelInfo);
 
             return query;
+        }
+
+        /// <summary>
+        /// Splits a navigation path at each step back to the parent: a reference that is the inverse of
+        /// the collection before it (Lines.Order) leads to the record the collection belongs to, which EF
+        /// fills by identity resolution and refuses to include. The path goes on from that record, so
+        /// "Lines.Order.Customer" gives "Lines" and "Customer".
+        /// </summary>
+        internal static List<string> SplitAtStepsBack(IEntityType entityType, string navigationPath)
+        {
+            var includePaths = new List<string>();
+            var chain = new List<INavigation>();
+
+            foreach (var name in navigationPath.Split('.'))
+            {
+                var navigation = (chain.Count == 0 ? entityType : chain[^1].TargetEntityType).FindNavigation(name)!;
+
+                if (chain.Count > 0 && !navigation.IsCollection && chain[^1].Inverse == navigation)
+                {
+                    includePaths.Add(string.Join(".", chain.Select(n => n.Name)));
+                    chain.RemoveAt(chain.Count - 1);
+                }
+                else
+                {
+                    chain.Add(navigation);
+                }
+            }
+
+            if (chain.Count > 0)
+            {
+                includePaths.Add(string.Join(".", chain.Select(n => n.Name)));
+            }
+
+            return includePaths;
         }
 
         /// <summary>
