@@ -282,13 +282,19 @@ public class DataTests
 
     /// <summary>
     /// Значения заказов 1 (строки с количеством 10 и 5) и 2 (одна строка с количеством 1): методы пути вне
-    /// итератора, переменная в двух тегах со своими форматерами, переменная-реквизит в условии.
+    /// итератора (разные методы одной коллекции), путь строки назад к заказу, переменная в двух тегах со своими
+    /// форматерами, переменная-реквизит в условии.
     /// </summary>
     [Theory]
     [InlineData("<p><span briraria-data-bind briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Lines.$Where:q.$Length\" briraria-data-bind-property-type=\"Int\"></span></p>",
         "<p><span>2</span></p><p><span>0</span></p>")]
-    [InlineData("<p><span briraria-data-bind briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Lines.$First.Product\" briraria-data-bind-property-type=\"String\"></span></p>",
-        "<p><span>Болт</span></p><p><span>Шайба</span></p>")]
+    [InlineData("<p><span briraria-data-bind briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Lines.$Length\" briraria-data-bind-property-type=\"Int\"></span>" +
+        "<span briraria-data-bind briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Lines.$First.Product\" briraria-data-bind-property-type=\"String\"></span>" +
+        "<span briraria-data-bind briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Lines.$Last.Product\" briraria-data-bind-property-type=\"String\"></span></p>",
+        "<p><span>2</span><span>Болт</span><span>Гайка</span></p><p><span>1</span><span>Шайба</span><span>Шайба</span></p>")]
+    [InlineData("<ul><li briraria-data-bind-iterator briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Lines\">" +
+        "<span briraria-data-bind briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Lines.Order.Customer.Name\" briraria-data-bind-property-type=\"String\"></span></li></ul>",
+        "<ul><li><span>ООО Ромашка</span></li><li><span>ООО Ромашка</span></li></ul>")]
     [InlineData("<p><span briraria-data-bind briraria-data-bind-variable=\"amt\" briraria-data-bind-property-data='{\"HandlerKey\":\"DefaultDoubleFormatter\",\"Args\":{\"Digits\":0,\"Round\":\"Math\"}}'></span>" +
         "<span briraria-data-bind briraria-data-bind-variable=\"amt\" briraria-data-bind-property-data='{\"HandlerKey\":\"DefaultDoubleFormatter\",\"Args\":{\"Digits\":0,\"Round\":\"ToLower\"}}'></span></p>",
         "<p><span>1235</span><span>1234</span></p><p><span>100</span><span>99</span></p>")]

@@ -153,7 +153,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Initializer
 				vars = visibleVars
 					.Where(p => p.Field is DataTreeComponent bondComp &&
 					            (!isPathFragment && bondComp.StrictEqual(field) || isPathFragment &&
-						            bondComp.BondEqual(field)))
+						            bondComp.BondEqual(field)) && HasSameMethods(p, field))
 					.ToArray();
 			}
 			else
@@ -237,10 +237,10 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Initializer
 						// segment of a full path needs a strict match.
 						if ((i < parsedPath.Length - 1 || isPathFragment) && p.Field.BondEqual(pathComp))
 						{
-							return true;
+							return HasSameMethods(p, pathComp);
 						}
 
-						return p.Field is DataTreeComponent bondComp && bondComp.StrictEqual(pathComp);
+						return p.Field is DataTreeComponent bondComp && bondComp.StrictEqual(pathComp) && HasSameMethods(p, pathComp);
 					}
 
 					return false;
@@ -298,6 +298,22 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Initializer
 			}
 
 			return (startField, call);
+		}
+
+		/// <summary>
+		/// A variable computed over a path stands for another path only when each segment of both
+		/// carries the same methods: "Lines.$Length" is no start for "Lines.$First.Product", nor
+		/// "Lines.$First.Product" for "Lines.$Last.Product". An iterator's item stands for its
+		/// collection whatever the methods the iteration applied.
+		/// </summary>
+		private static bool HasSameMethods(IParseVariable variable, DataTreeComponent component)
+		{
+			static IEnumerable<MethodFieldModifier[]> Methods(DataTreeComponent c) =>
+				(c.GetParents() ?? new List<DataTreeComponent>()).Prepend(c)
+				.Select(p => p.Modifiers.OfType<MethodFieldModifier>().ToArray());
+
+			return variable is IParseVariableArrayItem || variable.Field is not DataTreeComponent varComp ||
+			       Methods(varComp).Zip(Methods(component)).All(pair => pair.First.SequenceEqual(pair.Second));
 		}
 
 		private string BuildCall(IDocumentParseContext context, Variable field, bool awaitSupportive,
