@@ -168,6 +168,24 @@ public class HostTests : IClassFixture<HostTests.Host>
     }
 
     [Fact]
+    public async Task Print_IteratorOverArrayVariable_PrintsEachValueAsItem()
+    {
+        var client = _host.CreateUserClient();
+        var template = await _host.AddTemplateAsync("Метки.rpthtml", ".rpthtml",
+            "<briraria-report><briraria-report-meta>" + string.Format(Meta, "layout-page", "{\"Format\":\"A4\"}") +
+            string.Format(Meta, "data-binding", "{\"ModelId\":\"Order\",\"ModelBind\":\"\"}") +
+            string.Format(Meta, "data-variables", "[{\"Name\":\"tags\",\"Type\":\"String\",\"IsArray\":true,\"IsRequisite\":false}]") +
+            "</briraria-report-meta><briraria-report-body><ul><li briraria-data-bind-iterator briraria-data-bind-variable=\"tags\">" +
+            "<span briraria-data-bind briraria-data-bind-variable=\"tags\"></span></li></ul></briraria-report-body></briraria-report>");
+
+        var (id, state) = await PrintHost.PrintAsync(client, Body(template, variables: new Dictionary<string, string[]> { ["tags"] = ["срочно", "хрупкое"] }));
+
+        Assert.Equal(PrintJobStatus.Completed, state.Status);
+        Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches((await DownloadAsync(client, id)).Text,
+            "<ul><li><span>срочно</span></li><li><span>хрупкое</span></li></ul>").Count);
+    }
+
+    [Fact]
     public async Task Designer_GetsModelTypes_AndOrderBindingWithNavigationsAndEnumValues()
     {
         var client = _host.CreateUserClient();

@@ -319,6 +319,13 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Initializer
 		private string BuildCall(IDocumentParseContext context, Variable field, bool awaitSupportive,
 			params IParseVariable[] locals)
 		{
+			// Inside an iterator over the variable the tag reads the iteration's item.
+			if (!field.IsArray && context.Structure.Current.VisibleVariables?.OfType<IParseVariableArrayItem>()
+				    .LastOrDefault(v => v.Field.BondEqual(field)) is { } item)
+			{
+				return item.Name;
+			}
+
 			if (field.IsRequisite)
 			{
 				var methodName = field.IsArray ? nameof(TemplateDataModel.CallManager.InvokeCollectionAsync) : nameof(TemplateDataModel.CallManager.InvokeAsync);
@@ -329,8 +336,10 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Initializer
 				return awaitSupportive ? $"(await {call})" : $"({call}.GetAwaiter().GetResult())";
 			}
 			
-			// Plain variables are read straight from the parse context by name at render time.
-			return $"Model.{nameof(TemplateDataModel.ParseContext)}.{nameof(IDocumentParseContext.Variables)}[\"{field.Name}\"].{nameof(Variable.Value)}";
+			// Plain variables are read straight from the parse context by name at render time; an
+			// array is iterated as a sequence of its items.
+			var value = $"Model.{nameof(TemplateDataModel.ParseContext)}.{nameof(IDocumentParseContext.Variables)}[\"{field.Name}\"].{nameof(Variable.Value)}";
+			return field.IsArray ? $"({value} as System.Collections.IEnumerable)?.Cast<object>()" : value;
 		}
 
 		/// <summary>

@@ -158,13 +158,12 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
                     throw new TemplateStructureException(string.Format(Errors.VariableWithNameNotFound, variableAttributeValue));
                 }
 
-                // Changes the shared Variable object, not a copy, so it affects later uses of the
-                // variable too.
-                variable.IsArray = DeploysAsArray;
-
                 // The tag gets its own copy, so the formatters of one tag do not pile up on the
-                // shared variable and reach later tags of the same variable.
-                field = (Variable)variable.Clone();
+                // shared variable and reach later tags of the same variable; the copy is an array
+                // where the tag iterates it, while the shared variable keeps its declared type.
+                var tagVariable = (Variable)variable.Clone();
+                tagVariable.IsArray = DeploysAsArray;
+                field = tagVariable;
             }
             else
             {
