@@ -181,8 +181,7 @@ namespace Briraria.Platform.PrintService.Render.Data.Model.Builder
 
             // Runs one query per navigation path instead of one query that includes every path.
             // Each result is a full copy of the root records with only that path filled in.
-            var entityType = dbContext.Model.GetEntityTypes()
-                .First(e => e.ClrType.IsAssignableTo(typeof(TKeyedEntity)));
+            var entityType = dbContext.Model.FindEntityType(typeof(TKeyedEntity))!;
 
             foreach (var navigationPath in navigationPaths)
             {
