@@ -1,5 +1,5 @@
 // Замена бизнес-модели целевой базы платформы: небольшая модель заказов (заказы, покупатели, строки
-// заказов) и пользователи.
+// заказов, полиморфные оплаты) и пользователи.
 using System.ComponentModel.DataAnnotations.Schema;
 using Briraria.Platform.Storage;
 
@@ -59,9 +59,16 @@ public class Order : KeyedEntity, IOrder
 
     public ICollection<OrderLine> Lines { get; set; } = new List<OrderLine>();
 
+    /// <summary>
+    /// Оплаты заказа: полиморфная связь (оплаты разных видов в одной таблице).
+    /// </summary>
+    public ICollection<Payment> Payments { get; set; } = new List<Payment>();
+
     ICustomer IOrder.Customer => Customer;
 
     IEnumerable<IOrderLine> IOrder.Lines => Lines;
+
+    IEnumerable<IPayment> IOrder.Payments => Payments;
 }
 
 /// <summary>
@@ -81,6 +88,29 @@ public class OrderLine : KeyedEntity, IOrderLine
 
     IOrder IOrderLine.Order => Order;
 }
+
+/// <summary>
+/// Оплата заказа. Вид оплаты <see cref="Kind"/> - дискриминатор: строка таблицы становится оплатой картой
+/// или наличными.
+/// </summary>
+public abstract class Payment : KeyedEntity, IPayment
+{
+    public string Kind { get; set; }
+
+    public decimal Amount { get; set; }
+
+    public long OrderId { get; set; }
+}
+
+/// <summary>
+/// Оплата картой.
+/// </summary>
+public class CardPayment : Payment;
+
+/// <summary>
+/// Оплата наличными.
+/// </summary>
+public class CashPayment : Payment;
 
 /// <summary>
 /// Пользователь платформы.
@@ -114,6 +144,7 @@ public interface IOrder : IKeyedEntity
     string? Comment { get; }
     ICustomer Customer { get; }
     IEnumerable<IOrderLine> Lines { get; }
+    IEnumerable<IPayment> Payments { get; }
 }
 
 public interface IOrderLine : IKeyedEntity
@@ -122,6 +153,12 @@ public interface IOrderLine : IKeyedEntity
     int Quantity { get; }
     decimal Price { get; }
     IOrder Order { get; }
+}
+
+public interface IPayment : IKeyedEntity
+{
+    string Kind { get; }
+    decimal Amount { get; }
 }
 
 public interface IUser : IKeyedEntity

@@ -14,7 +14,8 @@ public static class HbmModelBuilder
     /// <summary>
     /// Отображение сущностей контекста, реализующих <see cref="IKeyedEntity"/>: ключ (<see cref="HbmId"/>),
     /// скалярные свойства (<see cref="HbmProperty"/>), ссылки (<see cref="HbmManyToOne"/>), коллекции
-    /// (<see cref="HbmSet"/> с <see cref="HbmOneToMany"/>) и перечисления, используемые свойствами.
+    /// (<see cref="HbmSet"/> с <see cref="HbmOneToMany"/>; коллекция иерархии с дискриминатором полиморфна)
+    /// и перечисления, используемые свойствами. Наследники иерархии описывает ее корень.
     /// </summary>
     public static HbmModel GetHbmModel(this IDbContext db)
     {
@@ -25,7 +26,7 @@ public static class HbmModelBuilder
     private static HbmModel Build(IModel model, Type contextType)
     {
         var entityTypes = model.GetEntityTypes()
-            .Where(e => !e.IsOwned() && e.FindPrimaryKey() != null && typeof(IKeyedEntity).IsAssignableFrom(e.ClrType))
+            .Where(e => !e.IsOwned() && e.BaseType == null && e.FindPrimaryKey() != null && typeof(IKeyedEntity).IsAssignableFrom(e.ClrType))
             .ToArray();
 
         var entities = entityTypes.Select(e => (IEntityMapping)BuildEntity(e, contextType)).ToArray();
@@ -75,7 +76,11 @@ public static class HbmModelBuilder
                 ? new HbmSet
                 {
                     Name = navigation.Name,
-                    ElementRelationship = new HbmOneToMany { Class = targetClass },
+                    ElementRelationship = new HbmOneToMany
+                    {
+                        Class = targetClass,
+                        discriminatorpropertyref = navigation.TargetEntityType.FindDiscriminatorProperty()?.Name,
+                    },
                     ApiAccess = HbmPropertyApiAccess.Read,
                 }
                 : new HbmManyToOne

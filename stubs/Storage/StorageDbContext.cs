@@ -35,6 +35,11 @@ public class StorageDbContext : DbContext, IDbContext, IPrintFormDataContext
     public DbSet<OrderLine> OrderLines { get; set; }
 
     /// <summary>
+    /// Оплаты заказов.
+    /// </summary>
+    public DbSet<Payment> Payments { get; set; }
+
+    /// <summary>
     /// Покупатели.
     /// </summary>
     public DbSet<Customer> Customers { get; set; }
@@ -84,6 +89,8 @@ public class StorageDbContext : DbContext, IDbContext, IPrintFormDataContext
         modelBuilder.Entity<KeyRecord<long>>().HasNoKey().ToView(null);
         modelBuilder.Entity<Order>().HasOne(o => o.Customer).WithMany(c => c.Orders).HasForeignKey(o => o.CustomerId);
         modelBuilder.Entity<OrderLine>().HasOne(l => l.Order).WithMany(o => o.Lines).HasForeignKey(l => l.OrderId);
+        modelBuilder.Entity<Order>().HasMany(o => o.Payments).WithOne().HasForeignKey(p => p.OrderId);
+        modelBuilder.Entity<Payment>().HasDiscriminator(p => p.Kind).HasValue<CardPayment>("Card").HasValue<CashPayment>("Cash");
         // Дата и время хранятся в UTC, как в базе платформы: читаются с DateTimeKind.Utc, чтобы печать
         // переводила их в часовой пояс пользователя; даты без времени (тип столбца date) - как есть.
         foreach (var property in modelBuilder.Model.GetEntityTypes().SelectMany(e => e.GetProperties())

@@ -186,6 +186,23 @@ public class HostTests : IClassFixture<HostTests.Host>
     }
 
     [Fact]
+    public async Task Print_PolymorphicPayments_ShowsEachOrdersOwn()
+    {
+        var client = _host.CreateUserClient();
+        var template = await _host.AddTemplateAsync("Оплаты.rpthtml", ".rpthtml",
+            "<briraria-report><briraria-report-meta>" + string.Format(Meta, "layout-page", "{\"Format\":\"A4\"}") +
+            string.Format(Meta, "data-binding", "{\"ModelId\":\"Order\",\"ModelBind\":\"\"}") + "</briraria-report-meta>" +
+            "<briraria-report-body><ul><li briraria-data-bind-iterator briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Payments\">" +
+            Bind("Payments.Kind", "String") + "</li></ul></briraria-report-body></briraria-report>");
+
+        var (id, state) = await PrintHost.PrintAsync(client, Body(template));
+
+        Assert.Equal(PrintJobStatus.Completed, state.Status);
+        Assert.Contains("<ul><li><span>Cash</span></li></ul><ul><li><span>Card</span></li><li><span>Cash</span></li></ul>",
+            (await DownloadAsync(client, id)).Text.ReplaceLineEndings(""));
+    }
+
+    [Fact]
     public async Task Designer_GetsModelTypes_AndOrderBindingWithNavigationsAndEnumValues()
     {
         var client = _host.CreateUserClient();
@@ -202,6 +219,7 @@ public class HostTests : IClassFixture<HostTests.Host>
         Assert.All(new[] { "Number", "Date", "Amount", "Status", "Customer", "Lines" }, p => Assert.Equal(p, (string?)properties[p]["title"]));
         Assert.Equal(("Customer", false, true), ((string?)properties["Customer"]["objectId"], (bool)properties["Customer"]["isArray"]!, (bool)properties["Customer"]["isNavigation"]!));
         Assert.Equal(("OrderLine", true, true), ((string?)properties["Lines"]["objectId"], (bool)properties["Lines"]["isArray"]!, (bool)properties["Lines"]["isNavigation"]!));
+        Assert.Equal((false, true), ((bool)properties["Lines"]["isPolymorph"]!, (bool)properties["Payments"]["isPolymorph"]!));
         Assert.Equal("OrderStatus", (string?)properties["Status"]["objectId"]);
         var status = binding["enums"]!.AsArray().Single(e => (string?)e!["id"] == "OrderStatus")!;
         Assert.Equal(["New", "Paid", "Shipped", "Cancelled"], status["values"]!.AsArray().Select(v => (string?)v!["localized"]));

@@ -15,7 +15,7 @@ public class DbModel
     public DbModel(IModel model)
     {
         ArgumentNullException.ThrowIfNull(model);
-        _entityTypes = model.GetEntityTypes().Where(e => e.GetTableName() != null && !e.IsOwned()).ToArray();
+        _entityTypes = model.GetEntityTypes().Where(e => e.GetTableName() != null && !e.IsOwned() && e.BaseType == null).ToArray();
     }
 
     /// <summary>
