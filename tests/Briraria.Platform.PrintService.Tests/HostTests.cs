@@ -118,6 +118,29 @@ public class HostTests : IClassFixture<HostTests.Host>
         Assert.DoesNotContain(FixedElementTagParser.ItemBreakClassName, text);
     }
 
+    [Theory]
+    [InlineData(1, "Custom 419.5x595.3 pt, Landscape")]
+    [InlineData(2, "Custom 595.3x841.9 pt, Portrait")]
+    public async Task Print_ToDocx_AppliesConditionalPageLayout_ByRequisiteOfPrintedOrder(long orderId, string page)
+    {
+        var client = _host.CreateUserClient();
+        var template = await _host.AddTemplateAsync("Макет.rpthtml", ".rpthtml",
+            "<briraria-report><briraria-report-meta>" + string.Format(Meta, "layout-page", "{\"Format\":\"A4\"}") +
+            string.Format(Meta, "data-binding", "{\"ModelId\":\"Order\",\"ModelBind\":\"\"}") +
+            string.Format(Meta, "data-expressions", "[{\"Id\":\"big\",\"Value\":{\"Type\":\"Greater\",\"Value\":[" +
+                "{\"Type\":\"Requisite\",\"Value\":\"Order.Amount\"},{\"Type\":\"Constant\",\"Value\":{\"Type\":\"Double\",\"Value\":1000}}]}}]") +
+            string.Format(Meta, "layout-page-conditional", "{\"ExpressionId\":\"big\",\"Value\":{\"Format\":\"A5\",\"Orientation\":\"Landscape\"}}") +
+            "</briraria-report-meta><briraria-report-body><p>" + Bind("Number", "String") + "</p></briraria-report-body></briraria-report>");
+
+        var (id, state) = await PrintHost.PrintAsync(client, new
+        {
+            templateId = template, convertToFormat = ".docx", modelsFilter = new { TypeName = "IdCollectionFilter", ObjectIds = new[] { orderId } }
+        });
+
+        Assert.Equal(PrintJobStatus.Completed, state.Status);
+        Assert.Contains($"=== Page 1 of 1: {page}, margins", (await DownloadAsync(client, id)).Text);
+    }
+
     [Fact]
     public async Task Print_ToFormatWithoutConverter_FailsWithItsFormats()
     {

@@ -2,11 +2,13 @@ using System.Globalization;
 using System.Text;
 using Briraria.Platform.PrintService.Extensions;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Utils;
 using Briraria.Platform.PrintService.Render.Data.Model;
 using Briraria.Platform.PrintService.Template;
 using Briraria.Platform.PrintService.Template.Engine;
 using Briraria.Platform.PrintService.Template.Page;
+using Briraria.Platform.Storage;
 
 #nullable enable
 
@@ -56,7 +58,8 @@ public class BrirariaReportMetaStyleAfterContentTagExtender : ITagParserExtender
 
     /// <summary>
     /// Conditional layouts are applied in their order, so a later matching layout overrides the
-    /// values of an earlier one. The expressions are evaluated at the body's position.
+    /// values of an earlier one. The page layout serves the whole document, so the expressions are
+    /// evaluated at the root model iteration over its first item, as fixed elements printed once are.
     /// </summary>
     public async Task ExecuteAsync(TemplateDataModel tdm, IReadOnlyDictionary<string, AbsolutePositionedElementRendered[]>? absoluteElements = null, CancellationToken ct = default)
     {
@@ -67,11 +70,13 @@ public class BrirariaReportMetaStyleAfterContentTagExtender : ITagParserExtender
             return;
         }
 
-        var position = context!.Structure.FirstOrDefault(t => t.BlockType == DocumentBlockType.Body)?.Order ?? 0;
+        var iterationTag = context!.Structure.First(ModelIterationTagParserBase.IsModelIterationTag);
+        var rootItemVar = DataBindIteratorAttributeParserBase.GetArrayItemVar(iterationTag);
+        rootItemVar.Getter = () => tdm.GetRootEntities<IKeyedEntity>()?.FirstOrDefault();
         var applied = false;
         foreach (var conditional in pageParameters.ConditionalPageParams)
         {
-            if (!await context.Expressions[conditional.ExpressionId].Value!.EvaluateAsync(tdm, position, cancellationToken: ct))
+            if (!await context.Expressions[conditional.ExpressionId].Value!.EvaluateAsync(tdm, iterationTag.Order + 1, cancellationToken: ct))
             {
                 continue;
             }
@@ -94,6 +99,8 @@ public class BrirariaReportMetaStyleAfterContentTagExtender : ITagParserExtender
             pageParameters.Numeration = layout.Numeration ?? pageParameters.Numeration;
             applied = true;
         }
+
+        rootItemVar.Getter = null;
 
         if (applied)
         {
