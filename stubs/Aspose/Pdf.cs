@@ -1,7 +1,7 @@
 // Заглушка библиотеки Aspose.Pdf (коммерческая, требует лицензии; здесь ее нет): документ из страниц,
 // загружаемый из HTML (страницы — разделы по разрывам страниц, stubs/Aspose/HtmlLayout.cs) или из «PDF»,
 // который пишет сама заглушка: строка "%PDF-1.7 Evaluation Only..." и JSON со страницами (параметры страницы,
-// текст колонтитулов и тела). Колонтитулы страницы (HTML-фрагменты) выводятся в текст при сохранении. Только
+// текст колонтитулов и тела). Колонтитулы и блоки страницы (HTML-фрагменты) выводятся в текст при сохранении. Только
 // члены, которые вызывают AsposeConverter и AsposeToPdfConverter.
 
 using System.Collections;
@@ -60,6 +60,18 @@ public sealed class Paragraphs : IEnumerable<BaseParagraph>
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 }
 
+/// <summary>Блок с заданными положением и размером (в пунктах от краев страницы): выводится строкой
+/// "[FloatingBox левый;верхний ширинаxвысота pt]" с текстом своих абзацев.</summary>
+public sealed class FloatingBox(float width, float height) : BaseParagraph
+{
+    public double Left { get; set; }
+    public double Top { get; set; }
+    public Paragraphs Paragraphs { get; set; } = new();
+
+    internal override string Text => string.Format(System.Globalization.CultureInfo.InvariantCulture, "[FloatingBox {0:0.#};{1:0.#} {2:0.#}x{3:0.#} pt] {4}",
+        Left, Top, width, height, string.Join(' ', Paragraphs.Select(p => p.Text)));
+}
+
 /// <summary>Верхний или нижний колонтитул страницы.</summary>
 public sealed class HeaderFooter
 {
@@ -82,6 +94,7 @@ public sealed class Page
     public PageInfo PageInfo { get; set; }
     public HeaderFooter Header { get; set; }
     public HeaderFooter Footer { get; set; }
+    public Paragraphs Paragraphs { get; set; } = new();
 
     /// <summary>Текст тела страницы.</summary>
     internal string Text { get; }
@@ -89,8 +102,9 @@ public sealed class Page
     /// <summary>Текст, выведенный на страницу: колонтитулы из <see cref="Header"/>/<see cref="Footer"/> — только после сохранения.</summary>
     internal string ContentText => string.Join('\n', new[] { _headerText, Text, _footerText }.Where(t => !string.IsNullOrEmpty(t)));
 
-    /// <summary>Колонтитулы и тело страницы, как они выводятся при сохранении.</summary>
-    internal Document.PageContent Render() => new(PageInfo, Header?.Text ?? _headerText, Text, Footer?.Text ?? _footerText);
+    /// <summary>Колонтитулы и тело страницы с добавленными абзацами, как они выводятся при сохранении.</summary>
+    internal Document.PageContent Render() => new(PageInfo, Header?.Text ?? _headerText,
+        string.Join('\n', Paragraphs.Select(p => p.Text).Prepend(Text)), Footer?.Text ?? _footerText);
 
     public void Accept(Text.TextAbsorber visitor) => visitor.Visit(this);
 }

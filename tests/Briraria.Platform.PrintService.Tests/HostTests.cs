@@ -142,6 +142,26 @@ public class HostTests : IClassFixture<HostTests.Host>
     }
 
     [Fact]
+    public async Task Print_ToTiff_PlacesFloatingElementsOnTheirPages()
+    {
+        var client = _host.CreateUserClient();
+        var template = await _host.AddTemplateAsync("Штамп.rpthtml", ".rpthtml",
+            "<briraria-report><briraria-report-meta>" + string.Format(Meta, "layout-page", "{\"Format\":\"A4\"}") +
+            string.Format(Meta, "data-binding", "{\"ModelId\":\"Order\",\"ModelBind\":\"\"}") + "</briraria-report-meta><briraria-report-body>" +
+            "<p>Заказ " + Bind("Number", "String") + "</p>" +
+            "<div briraria-floating-element briraria-floating-element-position=\"absolute\" style=\"left: 2cm; top: 3cm; width: 5cm; height: 2cm\">Штамп " + Bind("Number", "String") + "</div>" +
+            "<div briraria-floating-element briraria-floating-element-position=\"absolute\" briraria-floating-element-page-index=\"[2]\" style=\"left: 2cm; top: 6cm; width: 5cm; height: 2cm\">Стр. 2</div>" +
+            "</briraria-report-body></briraria-report>");
+
+        var (id, state) = await PrintHost.PrintAsync(client, Body(template, ".tiff"));
+
+        Assert.Equal(PrintJobStatus.Completed, state.Status);
+        Assert.Matches("=== Page 1 of 2:.*\nЗаказ A-2\n\\[FloatingBox 59.5;87.9 136.1x51 pt] Штамп A-2\n" +
+            "=== Page 2 of 2:.*\nЗаказ A-1\n\\[FloatingBox 59.5;87.9 136.1x51 pt] Штамп A-1\n\\[FloatingBox 59.5;172.9 136.1x51 pt] Стр. 2",
+            (await DownloadAsync(client, id)).Text.ReplaceLineEndings("\n"));
+    }
+
+    [Fact]
     public async Task Print_ToFormatWithoutConverter_FailsWithItsFormats()
     {
         var client = _host.CreateUserClient();

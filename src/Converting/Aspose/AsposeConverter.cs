@@ -9,6 +9,7 @@ using Briraria.Platform.PrintService.Background;
 using Briraria.Platform.PrintService.Extensions;
 using Briraria.Platform.PrintService.Parsing.HTML.Enums;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag;
+using Briraria.Platform.PrintService.Template.Engine;
 using Briraria.Platform.PrintService.Template.Page;
 using Briraria.Platform.Settings.PrintService;
 using Microsoft.Extensions.Logging;
@@ -195,18 +196,10 @@ namespace Briraria.Platform.PrintService.Converting.Aspose
 			var pageCount = doc.PageCount.ToString();
 			var pageNumeration = arguments.PageParameters?.Numeration ?? new NumerationParameters(1, 1);
 			var pageNumber = pageNumeration.StartValue;
-			var itemSectionIndex = -1;
-			var sectionCountPerItem = iterationItemKeyBySectionOrder != null
-					? iterationItemKeyBySectionOrder.Distinct().ToDictionary(k => k, k => iterationItemKeyBySectionOrder.Count(k1 => k1 == k))
-					: new Dictionary<string, int> { { "single", doc.PageCount } };
-			string? previousItemKey = null;
+			var itemPages = GetItemPages(iterationItemKeyBySectionOrder, doc.PageCount);
 			for (var i = 0; i < doc.Sections.Count; i++)
 			{
-				var prevKey = previousItemKey;
-				var itemKey = iterationItemKeyBySectionOrder?[i] ?? "single";
-				// При совпадении ключей увеличиваем индекс раздела элемента-итератора на 1, иначе сбрасываем в 0
-				itemSectionIndex = iterationItemKeyBySectionOrder != null ? prevKey == itemKey ? itemSectionIndex + 1 : 0 : i;
-				var itemTotalSections = sectionCountPerItem[itemKey];
+				var (itemKey, itemSectionIndex, itemTotalSections) = itemPages[i];
 				docBuilder.MoveToSection(i);
 
 				// Pages before the numeration start page have their page-number token erased, and
@@ -217,7 +210,6 @@ namespace Briraria.Platform.PrintService.Converting.Aspose
 				// Добавление абсолютно позиционируемых элементов
 				TryInsertAbsolutePositionedElements(docBuilder, arguments, itemKey, itemSectionIndex, i, itemTotalSections, doc.PageCount, _logger);
 
-				previousItemKey = itemKey;
 				// The number advances only from the start page on, so the first numbered page
 				// shows StartValue.
 				if ((i + 1) >= pageNumeration.StartPage)
@@ -495,12 +487,27 @@ namespace Briraria.Platform.PrintService.Converting.Aspose
 			}
 		}
 
-		private static void TryInsertAbsolutePositionedElements(DocumentBuilder docBuilder, ConverterArguments arguments, string? itemKey, int itemSectionIndex, int globalSectionIndex, int itemTotalSections, int globalTotalSections, ILogger logger)
+		/// <summary>
+		/// Страницы (разделы) по порядку: ключ элемента-итератора, индекс страницы в элементе (с 0) и число
+		/// страниц элемента. Без ключей (список) все страницы - одного элемента "single".
+		/// </summary>
+		internal static List<(string Key, int ItemIndex, int ItemCount)> GetItemPages(List<string>? itemKeyByPageOrder, int pageCount)
+		{
+			var keys = itemKeyByPageOrder ?? Enumerable.Repeat(FixedDocElementsRendered.SingleItemKey, pageCount).ToList();
+			return keys.Select((key, i) => (key, i - keys.IndexOf(key), keys.Count(k => k == key))).ToList();
+		}
+
+		/// <summary>
+		/// Видимые абсолютно позиционируемые элементы элемента-итератора <paramref name="itemKey"/>, которые
+		/// печатаются на странице, с их прямоугольником в пунктах от краев страницы и толщиной границы.
+		/// </summary>
+		internal static IEnumerable<(AbsolutePositionedElementRendered Element, double Left, double Top, double Width, double Height, double Border)> GetPrintedAbsoluteElements(
+			ConverterArguments arguments, string? itemKey, int itemSectionIndex, int globalSectionIndex, int itemTotalSections, int globalTotalSections)
 		{
 			var absolutePositionedElements = arguments.FixedElements.AbsoluteElements;
 			if (!absolutePositionedElements.NullableAny())
 			{
-				return;
+				yield break;
 			}
 
 			// This indexer throws when itemKey is null or absent while absolute elements exist. In
@@ -512,14 +519,9 @@ namespace Briraria.Platform.PrintService.Converting.Aspose
 					continue;
 				}
 
-				docBuilder.MoveToSection(globalSectionIndex);
-
 				var displayBorder = element.BorderStyle is not (BorderStyle.None or BorderStyle.Hidden);
 				// В Word объект Shape позиционируется по его внешним краям, включая границу
 				var borderOffsetSingle = 0d;
-				// Only positive padding is applied, less the border width, because the border sits
-				// inside the shape's outer box.
-				double GetBoxMargin(double? margin) => margin is > 0 ? AsposeHelper.CmToPt(margin.Value) - borderOffsetSingle : 0;
 				double borderOffsetTotal = 0; // Смещение, вызванное границами (сверху-снизу, слева-справа)
 				if (displayBorder)
 				{
@@ -530,10 +532,22 @@ namespace Briraria.Platform.PrintService.Converting.Aspose
 
 				// The shape is shifted inward by one border width and shrunk by two, so the drawn
 				// stroke stays inside the requested rectangle.
-				var marginTopMm = AsposeHelper.CmToPt(element.MarginTop) + borderOffsetSingle;
-				var heightMm = AsposeHelper.CmToPt(element.Height) - borderOffsetTotal;
-				var marginLeftMm = AsposeHelper.CmToPt(element.MarginLeft) + borderOffsetSingle;
-				var widthMm = AsposeHelper.CmToPt(element.Width) - borderOffsetTotal;
+				yield return (element, AsposeHelper.CmToPt(element.MarginLeft) + borderOffsetSingle, AsposeHelper.CmToPt(element.MarginTop) + borderOffsetSingle,
+					AsposeHelper.CmToPt(element.Width) - borderOffsetTotal, AsposeHelper.CmToPt(element.Height) - borderOffsetTotal, borderOffsetSingle);
+			}
+		}
+
+		private static void TryInsertAbsolutePositionedElements(DocumentBuilder docBuilder, ConverterArguments arguments, string? itemKey, int itemSectionIndex, int globalSectionIndex, int itemTotalSections, int globalTotalSections, ILogger logger)
+		{
+			foreach (var (element, marginLeftMm, marginTopMm, widthMm, heightMm, borderOffsetSingle) in
+			         GetPrintedAbsoluteElements(arguments, itemKey, itemSectionIndex, globalSectionIndex, itemTotalSections, globalTotalSections))
+			{
+				docBuilder.MoveToSection(globalSectionIndex);
+
+				var displayBorder = element.BorderStyle is not (BorderStyle.None or BorderStyle.Hidden);
+				// Only positive padding is applied, less the border width, because the border sits
+				// inside the shape's outer box.
+				double GetBoxMargin(double? margin) => margin is > 0 ? AsposeHelper.CmToPt(margin.Value) - borderOffsetSingle : 0;
 
 				var shape = docBuilder.InsertShape(ShapeType.TextBox, RelativeHorizontalPosition.LeftMargin, marginLeftMm,
 					RelativeVerticalPosition.TopMargin, marginTopMm,

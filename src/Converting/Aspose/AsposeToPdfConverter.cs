@@ -14,7 +14,8 @@ namespace Briraria.Platform.PrintService.Converting.Aspose
 {
     /// <summary>
     /// Конвертация HTML в PDF на основе библиотеки Aspose.Pdf (первый шаг конвертации в TIFF).
-    /// Страницы, колонтитулы и нумерация — по тем же правилам, что у документов Word в <see cref="AsposeConverter"/>.
+    /// Страницы, колонтитулы, нумерация и абсолютно позиционируемые элементы — по тем же правилам, что у документов
+    /// Word в <see cref="AsposeConverter"/>.
     /// </summary>
     public static class AsposeToPdfConverter
     {
@@ -50,26 +51,37 @@ namespace Briraria.Platform.PrintService.Converting.Aspose
 
             // Страницы-разрывы элементов дают ключи следующих за ними страниц и удаляются.
             var iterationItemKeyByPageOrder = !arguments.FixedElements.IsList ? GetPageIterationItemKeys(document) : null;
-            if (arguments.FixedElements.RunningTitles != null)
+            if (arguments.FixedElements.RunningTitles != null || arguments.FixedElements.AbsoluteElements != null)
             {
                 // Число страниц берется после удаления страниц-разрывов.
                 var pageCount = document.Pages.Count.ToString();
                 var pageNumeration = arguments.PageParameters.Numeration ?? new NumerationParameters(1, 1);
                 var pageNumber = pageNumeration.StartValue;
+                var itemPages = AsposeConverter.GetItemPages(iterationItemKeyByPageOrder, document.Pages.Count);
                 for (var i = 1; i <= document.Pages.Count; i++)
                 {
                     var page = document.Pages[i];
-                    var itemKey = iterationItemKeyByPageOrder?[i - 1] ?? PrintEngineOutput.SingleRunningTitlesKey;
+                    var (itemKey, itemPageIndex, itemPageCount) = itemPages[i - 1];
                     // До стартовой страницы нумерации номер страницы стирается, с нее номер растет на 1.
                     AsposeConverter.WriteHeaderFooter(arguments, headerParams, footerParams, pageCount, pageNumber, i < pageNumeration.StartPage,
                         (type, prms, content) => WriteRunningTitle(page, type, prms, content,
                             type == HeaderFooterType.HeaderPrimary ? setup.HeaderDistance : setup.FooterDistance), itemKey);
+                    // Абсолютно позиционируемые элементы - по тем же правилам и в тех же прямоугольниках, что в документе Word.
+                    foreach (var (element, left, top, width, height, _) in AsposeConverter.GetPrintedAbsoluteElements(arguments, itemKey, itemPageIndex, i - 1, itemPageCount, document.Pages.Count))
+                    {
+                        page.Paragraphs.Add(new AsposePdf::FloatingBox((float)width, (float)height)
+                        {
+                            Left = left,
+                            Top = top,
+                            Paragraphs = { new AsposePdf::HtmlFragment(element.Content) }
+                        });
+                    }
                     if (i >= pageNumeration.StartPage)
                     {
                         pageNumber++;
                     }
                 }
-                log.LogTrace("Колонтитулы страниц установлены.");
+                log.LogTrace("Колонтитулы и абсолютно позиционируемые элементы страниц установлены.");
             }
 
             document.Save(destination);
