@@ -237,7 +237,7 @@ public class TagParsersTests
 
     [Theory]
     [InlineData("transform: rotate(90deg); width: 2cm; height: 1cm", 1, 2, "width: 1.00cm;height: 2.00cm;")]
-    [InlineData("transform: rotate(180deg)", 2, 1, "")]
+    [InlineData("transform: rotate(45deg); width: 2cm; height: 1cm", 2, 1, "width: 2cm;height: 1cm;")]
     public async Task RotatedImg_IsTurnedItself_AndItsStyleNoLongerTurnsIt(string style, int width, int height, string newStyle)
     {
         using var scope = CreateScope();

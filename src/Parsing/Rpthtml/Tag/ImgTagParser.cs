@@ -73,7 +73,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
             }
 
             // 2. выравнивание поворота
-            if (rotationDeg_Z / 90 % 2 != 0)
+            if (Math.Abs(rotationDeg_Z.Value % 180) == 90)
             {
                 htmlStyle.TryGetWidth(out var width);
                 htmlStyle.TryGetHeight(out var height);

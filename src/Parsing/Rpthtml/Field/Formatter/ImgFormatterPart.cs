@@ -47,8 +47,8 @@ public class ImgFormatterPart : FieldFormatterPartBase<ImgFormatterArguments> {
 		}
 		var data = Convert.FromBase64String(base64String);
 		using var input = SKBitmap.Decode(data);
-		var intermed_len = degrees / 90 % 2 == 0 ? input.Width : input.Height;
-		var intermed_height = degrees / 90 % 2 == 0 ? input.Height : input.Width;
+		var intermed_len = Math.Abs(degrees % 180) != 90 ? input.Width : input.Height;
+		var intermed_height = Math.Abs(degrees % 180) != 90 ? input.Height : input.Width;
 		using var inputCopy = new SKBitmap(intermed_len, intermed_height, false);
 		using var canvas = new SKCanvas(inputCopy);
 		canvas.Clear(SKColors.Transparent);
