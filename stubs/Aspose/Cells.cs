@@ -8,7 +8,7 @@ using System.Text;
 
 namespace Aspose.Cells;
 
-public enum CountryCode { Default, Russia }
+public enum CountryCode { Russia }
 public enum SaveFormat { Xlsx }
 public enum PageOrientationType { Portrait, Landscape }
 

@@ -54,7 +54,6 @@ public sealed class HtmlFragment(string text) : BaseParagraph
 public sealed class Paragraphs : IEnumerable<BaseParagraph>
 {
     private readonly List<BaseParagraph> _items = [];
-    public int Count => _items.Count;
     public void Add(BaseParagraph paragraph) => _items.Add(paragraph ?? throw new ArgumentNullException(nameof(paragraph)));
     public IEnumerator<BaseParagraph> GetEnumerator() => _items.GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

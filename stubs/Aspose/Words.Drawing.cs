@@ -11,7 +11,7 @@ public enum RelativeHorizontalPosition { LeftMargin }
 public enum RelativeVerticalPosition { TopMargin }
 public enum WrapType { None }
 public enum DashStyle { Solid, Dot, Dash }
-public enum ShapeLineStyle { Single, Double }
+public enum ShapeLineStyle { Double }
 
 public record TextBox
 {

@@ -5,7 +5,7 @@ using System.Text;
 
 namespace Aspose.Words.Loading;
 
-public enum EditingLanguage { EnglishUS, Russian }
+public enum EditingLanguage { Russian }
 
 public class LanguagePreferences
 {

@@ -19,9 +19,9 @@ public enum LoadFormat { Html }
 public enum SaveFormat { Docx, Doc, Odt }
 public enum ImportFormatMode { KeepSourceFormatting }
 public enum HeaderFooterType { HeaderPrimary, FooterPrimary }
-public enum PaperSize { Letter, Custom }
+public enum PaperSize { Custom }
 public enum Orientation { Portrait, Landscape }
-public enum HeightRule { Auto, Exactly }
+public enum HeightRule { Exactly }
 
 public static class ConvertUtil
 {
@@ -32,7 +32,7 @@ public static class ConvertUtil
 public abstract class Node
 {
     public abstract NodeType NodeType { get; }
-    public CompositeNode ParentNode { get; internal set; }
+    internal CompositeNode ParentNode { get; set; }
     public virtual string GetText() => string.Empty;
     public void Remove() => ParentNode?.RemoveChild(this);
 
@@ -225,7 +225,7 @@ public class Section : CompositeNode
 
 public record PageSetup
 {
-    public PaperSize PaperSize { get; set; } = PaperSize.Letter;
+    public PaperSize PaperSize { get; set; }
     public Orientation Orientation { get; set; }
     public double PageWidth { get; set; } = 612;
     public double PageHeight { get; set; } = 792;
@@ -288,7 +288,7 @@ public class Run : Node
 {
     internal Run(string text) => Text = text;
     public override NodeType NodeType => NodeType.Run;
-    public string Text { get; set; }
+    internal string Text { get; set; }
     public Font Font { get; private set; } = new();
     public override string GetText() => Text;
 

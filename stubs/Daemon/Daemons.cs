@@ -62,18 +62,13 @@ namespace Briraria.Platform.Daemon.Types
 
         public DaemonDelay Delay { get; } = new();
 
-        /// <summary>Последнее отмеченное состояние демона.</summary>
-        public string InfoMessage { get; private set; }
-
         protected void MarkInfoMessage(string message)
         {
-            InfoMessage = message;
             Logger.LogInformation("{daemon}: {message}", GetType().Name, message);
         }
 
         protected void MarkInfoError(string message)
         {
-            InfoMessage = message;
             Logger.LogError("{daemon}: {message}", GetType().Name, message);
         }
 

@@ -74,9 +74,7 @@ public interface IEntityPropertyMapping
 [Flags]
 public enum HbmPropertyApiAccess
 {
-    None = 0,
-    Read = 1,
-    Write = 2
+    Read = 1
 }
 
 /// <summary>

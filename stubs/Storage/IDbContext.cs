@@ -1,7 +1,6 @@
 // Замена кода платформы Briraria.Platform.Storage: контекст базы данных (EF Core поверх SQLite).
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
-using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;
 
 namespace Briraria.Platform.Storage;
@@ -17,9 +16,6 @@ public interface IDbContext
 
     /// <inheritdoc cref="DbContext.Model"/>
     IModel Model { get; }
-
-    /// <inheritdoc cref="DbContext.Database"/>
-    DatabaseFacade Database { get; }
 
     /// <inheritdoc cref="DbContext.Set{TEntity}()"/>
     DbSet<TEntity> Set<TEntity>() where TEntity : class;
