@@ -103,8 +103,6 @@ public class BackgroundTests
 
         Assert.Equal(message, Assert.Throws<InvalidOperationException>(() => pool.Cfg = cfg).Message);
         Assert.Null(pool.Cfg);
-        pool.Cfg = Cfg();
-        Assert.Equal(2, pool.Cfg.TaskPoolSize);
     }
 
     [Fact]

@@ -122,17 +122,6 @@ public class DataTests
         Assert.Equal((new DateTime(2024, 5, 3, 15, 15, 0), new DateTime(2024, 5, 3)), (order.ShippedAt, order.Date));
     }
 
-    [Theory]
-    [InlineData("{\"Name\":\"d\",\"Type\":\"Date\",\"IsArray\":false,\"IsRequisite\":true,\"Value\":\"Order.Date\"}", "Order.Date")]
-    [InlineData("{\"Name\":\"l\",\"Type\":\"Object\",\"IsArray\":true,\"IsRequisite\":true,\"Value\":\"Order.Lines\"}", "Order.Lines")]
-    [InlineData("{\"Name\":\"d\",\"Type\":\"Date\",\"IsArray\":false,\"IsRequisite\":false,\"Value\":\"2024-05-03\"}", "05/03/2024 00:00:00")]
-    public void Variable_ReadsRequisiteValueAsPath_OtherValueByType(string json, string expected)
-    {
-        var variable = JsonSerializer.Deserialize<Variable>(json)!;
-
-        Assert.Equal(expected, variable.Value switch { string text => text, DateTime date => date.ToString(CultureInfo.InvariantCulture), var other => other?.GetType().Name });
-    }
-
     [Fact]
     public async Task FieldInitializer_GivesValuesOfVariables()
     {

@@ -174,7 +174,7 @@ public class HostTests : IClassFixture<HostTests.Host>
     }
 
     [Fact]
-    public async Task Result_DownloadsAsFileNamedAfterTemplate_OnlyForCompletedJob()
+    public async Task Result_DownloadsAsFileNamedAfterTemplate()
     {
         var client = _host.CreateUserClient();
         var template = await _host.AddTemplateAsync("Акт сверки.rpthtml", ".rpthtml",
@@ -183,14 +183,12 @@ public class HostTests : IClassFixture<HostTests.Host>
             "<briraria-report-body><p>" + Bind("Number", "String") + "</p></briraria-report-body></briraria-report>");
 
         var (done, _) = await PrintHost.PrintAsync(client, Body(template));
-        var (failed, _) = await PrintHost.PrintAsync(client, Body(9999));
         var (response, html) = await DownloadAsync(client, done);
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Equal("text/html", response.Content.Headers.ContentType?.MediaType);
         Assert.Equal("Акт сверки.html", response.Content.Headers.ContentDisposition?.FileNameStar);
         Assert.Contains("<p><span>A-2</span></p><p><span>A-1</span></p>", html);
-        Assert.Equal(HttpStatusCode.NotFound, (await DownloadAsync(client, failed)).Response.StatusCode);
     }
 
     [Fact]
@@ -263,6 +261,8 @@ public class HostTests : IClassFixture<HostTests.Host>
         Assert.Equal(("Customer", false, true), ((string?)properties["Customer"]["objectId"], (bool)properties["Customer"]["isArray"]!, (bool)properties["Customer"]["isNavigation"]!));
         Assert.Equal(("OrderLine", true, true), ((string?)properties["Lines"]["objectId"], (bool)properties["Lines"]["isArray"]!, (bool)properties["Lines"]["isNavigation"]!));
         Assert.Equal((false, true), ((bool)properties["Lines"]["isPolymorph"]!, (bool)properties["Payments"]["isPolymorph"]!));
+        // Внешний ключ связи скрыт самой связью.
+        Assert.DoesNotContain("CustomerId", properties.Keys);
         Assert.Equal("OrderStatus", (string?)properties["Status"]["objectId"]);
         var status = binding["enums"]!.AsArray().Single(e => (string?)e!["id"] == "OrderStatus")!;
         Assert.Equal(["New", "Paid", "Shipped", "Cancelled"], status["values"]!.AsArray().Select(v => (string?)v!["localized"]));
@@ -270,18 +270,19 @@ public class HostTests : IClassFixture<HostTests.Host>
     }
 
     [Fact]
-    public async Task Print_FailsReadably_ForMissingTemplateAndUnknownTemplateType()
+    public async Task Print_FailsReadably_ForMissingTemplateAndUnknownTemplateType_WithoutResult()
     {
         var client = _host.CreateUserClient();
         var unknownType = await _host.AddTemplateAsync("Акт.txt", ".txt", "текст");
 
-        var (_, missing) = await PrintHost.PrintAsync(client, Body(9999));
+        var (failed, missing) = await PrintHost.PrintAsync(client, Body(9999));
         var (_, unsupported) = await PrintHost.PrintAsync(client, Body(unknownType));
 
         Assert.Equal(PrintJobStatus.Failed, missing.Status);
         Assert.Equal(string.Format(Errors.TemplateNotFound, 9999), missing.Error);
         Assert.Equal(PrintJobStatus.Failed, unsupported.Status);
         Assert.Equal(string.Format(Errors.HasNoMatchPrintEngine, ".txt"), unsupported.Error);
+        Assert.Equal(HttpStatusCode.NotFound, (await DownloadAsync(client, failed)).Response.StatusCode);
     }
 
     [Fact]

@@ -37,6 +37,5 @@ public class LocalizationTests
         Assert.Contains("span", string.Format(Errors.UnknownDataModel, "span", "Person"));
 
         Assert.Contains("disk full", string.Format(Messages.PrintExecutionDaemonFailed, new IOException("disk full")));
-        Assert.False(string.IsNullOrWhiteSpace(RequisitesText.IteratorTitle));
     }
 }

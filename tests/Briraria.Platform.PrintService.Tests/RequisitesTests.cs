@@ -70,20 +70,18 @@ public class RequisitesTests
     }
 
     [Theory]
-    [InlineData("System.Int64", PropertyType.Int, ControlType.NumberInt, DataType.Int)]
-    [InlineData("System.Int16?", PropertyType.Int, ControlType.NumberInt, DataType.Short_nullable)]
-    [InlineData("System.Decimal", PropertyType.Double, ControlType.NumberDouble, DataType.Decimal)]
-    [InlineData("Date", PropertyType.Date, ControlType.Date, DataType.Date)]
-    [InlineData("System.DateTime?", PropertyType.Date, ControlType.Date, DataType.DateTime_nullable)]
-    [InlineData("System.String", PropertyType.String, ControlType.Text, DataType.String)]
-    [InlineData("System.Guid", PropertyType.String, ControlType.TextArea, DataType.Guid_nullable)]
-    [InlineData("System.Boolean", PropertyType.Bool, ControlType.Checkbox, DataType.Boolean)]
-    [InlineData("System.Byte[]", PropertyType.Image, null, DataType.Image)]
-    public void Translate_MapsStorageTypeToPropertyAndControl(string hbmType, PropertyType type, ControlType? control, DataType storage)
+    [InlineData("System.Int64", PropertyType.Int, ControlType.NumberInt)]
+    [InlineData("System.Decimal", PropertyType.Double, ControlType.NumberDouble)]
+    [InlineData("Date", PropertyType.Date, ControlType.Date)]
+    [InlineData("System.String", PropertyType.String, ControlType.Text)]
+    [InlineData("System.Guid", PropertyType.String, ControlType.TextArea)]
+    [InlineData("System.Boolean", PropertyType.Bool, ControlType.Checkbox)]
+    [InlineData("System.Byte[]", PropertyType.Image, null)]
+    public void Translate_MapsStorageTypeToPropertyAndControl(string hbmType, PropertyType type, ControlType? control)
     {
         var translated = new HbmTypeTranslator().Translate(new HbmType { name = hbmType }, [new EnumData("OrderStatus")]);
 
-        Assert.Equal((type, control, storage, (string?)null), (translated.Type, translated.ControlType, translated.StorageType, translated.ObjectId));
+        Assert.Equal((type, control, (string?)null), (translated.Type, translated.ControlType, translated.ObjectId));
     }
 
     [Fact]

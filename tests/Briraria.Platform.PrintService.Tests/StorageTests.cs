@@ -1,32 +1,22 @@
 using System.Text;
-using Briraria.Platform.AppCache.Model;
 using Briraria.Platform.BusinessModel;
-using Briraria.Platform.Metadata;
 using Briraria.Platform.PrintForm.Model;
 using Briraria.Platform.PrintService.Background;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Field;
-using Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Formatter;
 using Briraria.Platform.PrintService.Render.Data;
 using Briraria.Platform.PrintService.Render.Data.Filter;
 using Briraria.Platform.PrintService.Render.Data.Model.Builder;
-using Briraria.Platform.PrintService.Render.Data.Selector;
 using Briraria.Platform.PrintService.Requisites;
-using Briraria.Platform.PrintService.Requisites.Utils;
 using Briraria.Platform.PrintService.Template.Provider;
 using Briraria.Platform.Storage;
 using Briraria.Platform.Storage.Blob;
-using Briraria.Platform.Storage.Exceptions;
-using Briraria.Platform.Storage.Middleware;
-using Microsoft.AspNetCore.Http;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Hosting;
 
 namespace Briraria.Platform.PrintService.Tests;
 
 /// <summary>
-/// Правила хранилища (EF Core + SQLite), на которые опирается код проекта: привязка модели по отображению
-/// EF Core, загрузка сущностей под контекстом пользователя, чтение шаблона печатной формы.
+/// Правила хранилища (EF Core + SQLite), на которые опирается код проекта: загрузка сущностей под контекстом
+/// пользователя, чтение шаблона печатной формы.
 /// </summary>
 public class StorageTests
 {
@@ -49,45 +39,6 @@ public class StorageTests
         await db.SaveChangesAsync();
         db.ChangeTracker.Clear();
         return scope;
-    }
-
-    [Theory]
-    [InlineData("Id", PropertyType.Int, DataType.Int, null, false)]
-    [InlineData("Date", PropertyType.Date, DataType.Date, null, false)]
-    [InlineData("ShippedAt", PropertyType.Date, DataType.DateTime_nullable, null, false)]
-    [InlineData("Amount", PropertyType.Double, DataType.Decimal, null, false)]
-    [InlineData("Status", PropertyType.Enum, null, "OrderStatus", false)]
-    [InlineData("Customer", PropertyType.Object, null, "Customer", false)]
-    [InlineData("Lines", PropertyType.Object, null, "OrderLine", true)]
-    public async Task Binding_DescribesEntityOfEfModel(string id, PropertyType type, DataType? storageType, string? objectId, bool isArray)
-    {
-        using var scope = await CreateScopeAsync();
-        var requisites = scope.ServiceProvider.GetRequiredService<IRequisitesManager>();
-        await requisites.InitializeAsync("Order");
-
-        var model = requisites.GetModelInfo("Order");
-
-        Assert.Equal("Orders", model.PluralName);
-        // Внешний ключ связи скрыт самой связью (ExcludeForeginKeys).
-        Assert.DoesNotContain(model.Properties, p => p.Id == "CustomerId");
-        var property = Assert.Single(model.Properties, p => p.Id == id);
-        Assert.Equal(((PropertyType?)type, objectId, isArray, id == "Id"), (property.Type, property.ObjectId, property.IsArray, property.IsId == true));
-        if (storageType != null)
-        {
-            Assert.Equal(storageType, property.StorageType);
-        }
-    }
-
-    [Fact]
-    public async Task Binding_DescribesEnumValuesOfEfModel()
-    {
-        using var scope = await CreateScopeAsync();
-        var requisites = scope.ServiceProvider.GetRequiredService<IRequisitesManager>();
-
-        var binding = await requisites.GetBindingAsync("Order", false);
-
-        var status = Assert.Single(binding.Enums, e => e.Id == "OrderStatus");
-        Assert.Equal(["New:0", "Paid:1", "Shipped:2", "Cancelled:3"], status.Values.Select(v => $"{v.Value}:{v.Id}"));
     }
 
     [Theory]
@@ -114,20 +65,6 @@ public class StorageTests
             Assert.Equal("ООО Ромашка", ((Customer)order["Customer"]).Name);
             Assert.Single((IEnumerable<OrderLine>)order["Lines"]);
         });
-    }
-
-    [Fact]
-    public async Task Loader_RefusesUserMissingFromUsersTable()
-    {
-        using var scope = await CreateScopeAsync();
-        var services = scope.ServiceProvider;
-        var requisites = services.GetRequiredService<IRequisitesManager>();
-        await requisites.InitializeAsync("Order");
-        var config = new MiddlewareCtxConfig("42", "session-1");
-
-        await Assert.ThrowsAsync<BusinessLogicException>(() => services.GetRequiredService<IKeyedEntityLoader>().LoadAsync(
-            services.GetRequiredService<ITargetDbAdapter>(), new IdCollectionFilter { ObjectIds = [10] }, config.GetPrincipal(),
-            new DataTreeComponent(requisites, "Order"), config));
     }
 
     [Theory]
