@@ -33,6 +33,12 @@ public class HostTests : IClassFixture<HostTests.Host>
 
     private const string Meta = "<briraria-meta meta-id=\"{0}\" meta-value='{1}'></briraria-meta>";
 
+    /// <summary>Шаблон над заказами: страница A4, привязка к Order, метаданные <paramref name="metas"/> и тело <paramref name="body"/>.</summary>
+    private static string Report(string body, string metas = "") =>
+        "<briraria-report><briraria-report-meta>" + string.Format(Meta, "layout-page", "{\"Format\":\"A4\"}") +
+        string.Format(Meta, "data-binding", "{\"ModelId\":\"Order\",\"ModelBind\":\"\"}") + metas +
+        "</briraria-report-meta><briraria-report-body>" + body + "</briraria-report-body></briraria-report>";
+
     private static string Bind(string property, string type, string propertyData = "") =>
         $"<span briraria-data-bind briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"{property}\" briraria-data-bind-property-type=\"{type}\"{propertyData}></span>";
 
@@ -125,12 +131,9 @@ public class HostTests : IClassFixture<HostTests.Host>
     {
         var client = _host.CreateUserClient();
         var template = await _host.AddTemplateAsync("Макет.rpthtml", ".rpthtml",
-            "<briraria-report><briraria-report-meta>" + string.Format(Meta, "layout-page", "{\"Format\":\"A4\"}") +
-            string.Format(Meta, "data-binding", "{\"ModelId\":\"Order\",\"ModelBind\":\"\"}") +
-            string.Format(Meta, "data-expressions", "[{\"Id\":\"big\",\"Value\":{\"Type\":\"Greater\",\"Value\":[" +
+            Report("<p>" + Bind("Number", "String") + "</p>", string.Format(Meta, "data-expressions", "[{\"Id\":\"big\",\"Value\":{\"Type\":\"Greater\",\"Value\":[" +
                 "{\"Type\":\"Requisite\",\"Value\":\"Order.Amount\"},{\"Type\":\"Constant\",\"Value\":{\"Type\":\"Double\",\"Value\":1000}}]}}]") +
-            string.Format(Meta, "layout-page-conditional", "{\"ExpressionId\":\"big\",\"Value\":{\"Format\":\"A5\",\"Orientation\":\"Landscape\"}}") +
-            "</briraria-report-meta><briraria-report-body><p>" + Bind("Number", "String") + "</p></briraria-report-body></briraria-report>");
+                string.Format(Meta, "layout-page-conditional", "{\"ExpressionId\":\"big\",\"Value\":{\"Format\":\"A5\",\"Orientation\":\"Landscape\"}}")));
 
         var (id, state) = await PrintHost.PrintAsync(client, new
         {
@@ -146,12 +149,9 @@ public class HostTests : IClassFixture<HostTests.Host>
     {
         var client = _host.CreateUserClient();
         var template = await _host.AddTemplateAsync("Штамп.rpthtml", ".rpthtml",
-            "<briraria-report><briraria-report-meta>" + string.Format(Meta, "layout-page", "{\"Format\":\"A4\"}") +
-            string.Format(Meta, "data-binding", "{\"ModelId\":\"Order\",\"ModelBind\":\"\"}") + "</briraria-report-meta><briraria-report-body>" +
-            "<p>Заказ " + Bind("Number", "String") + "</p>" +
+            Report("<p>Заказ " + Bind("Number", "String") + "</p>" +
             "<div briraria-floating-element briraria-floating-element-position=\"absolute\" style=\"left: 2cm; top: 3cm; width: 5cm; height: 2cm\">Штамп " + Bind("Number", "String") + "</div>" +
-            "<div briraria-floating-element briraria-floating-element-position=\"absolute\" briraria-floating-element-page-index=\"[2]\" style=\"left: 2cm; top: 6cm; width: 5cm; height: 2cm\">Стр. 2</div>" +
-            "</briraria-report-body></briraria-report>");
+            "<div briraria-floating-element briraria-floating-element-position=\"absolute\" briraria-floating-element-page-index=\"[2]\" style=\"left: 2cm; top: 6cm; width: 5cm; height: 2cm\">Стр. 2</div>"));
 
         var (id, state) = await PrintHost.PrintAsync(client, Body(template, ".tiff"));
 
@@ -178,9 +178,7 @@ public class HostTests : IClassFixture<HostTests.Host>
     {
         var client = _host.CreateUserClient();
         var template = await _host.AddTemplateAsync("Акт сверки.rpthtml", ".rpthtml",
-            "<briraria-report><briraria-report-meta>" + string.Format(Meta, "layout-page", "{\"Format\":\"A4\"}") +
-            string.Format(Meta, "data-binding", "{\"ModelId\":\"Order\",\"ModelBind\":\"\"}") + "</briraria-report-meta>" +
-            "<briraria-report-body><p>" + Bind("Number", "String") + "</p></briraria-report-body></briraria-report>");
+            Report("<p>" + Bind("Number", "String") + "</p>"));
 
         var (done, _) = await PrintHost.PrintAsync(client, Body(template));
         var (response, html) = await DownloadAsync(client, done);
@@ -196,10 +194,8 @@ public class HostTests : IClassFixture<HostTests.Host>
     {
         var client = _host.CreateUserClient();
         var template = await _host.AddTemplateAsync("Заказы покупателя.rpthtml", ".rpthtml",
-            "<briraria-report><briraria-report-meta>" + string.Format(Meta, "layout-page", "{\"Format\":\"A4\"}") +
-            string.Format(Meta, "data-binding", "{\"ModelId\":\"Order\",\"ModelBind\":\"\"}") + "</briraria-report-meta>" +
-            "<briraria-report-body><ul><li briraria-data-bind-iterator briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Customer.Orders\">" +
-            Bind("Customer.Orders.Number", "String") + "</li></ul></briraria-report-body></briraria-report>");
+            Report("<ul><li briraria-data-bind-iterator briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Customer.Orders\">" +
+            Bind("Customer.Orders.Number", "String") + "</li></ul>"));
 
         var (id, state) = await PrintHost.PrintAsync(client, Body(template));
 
@@ -213,11 +209,8 @@ public class HostTests : IClassFixture<HostTests.Host>
     {
         var client = _host.CreateUserClient();
         var template = await _host.AddTemplateAsync("Метки.rpthtml", ".rpthtml",
-            "<briraria-report><briraria-report-meta>" + string.Format(Meta, "layout-page", "{\"Format\":\"A4\"}") +
-            string.Format(Meta, "data-binding", "{\"ModelId\":\"Order\",\"ModelBind\":\"\"}") +
-            string.Format(Meta, "data-variables", "[{\"Name\":\"tags\",\"Type\":\"String\",\"IsArray\":true,\"IsRequisite\":false}]") +
-            "</briraria-report-meta><briraria-report-body><ul><li briraria-data-bind-iterator briraria-data-bind-variable=\"tags\">" +
-            "<span briraria-data-bind briraria-data-bind-variable=\"tags\"></span></li></ul></briraria-report-body></briraria-report>");
+            Report("<ul><li briraria-data-bind-iterator briraria-data-bind-variable=\"tags\"><span briraria-data-bind briraria-data-bind-variable=\"tags\"></span></li></ul>",
+                string.Format(Meta, "data-variables", "[{\"Name\":\"tags\",\"Type\":\"String\",\"IsArray\":true,\"IsRequisite\":false}]")));
 
         var (id, state) = await PrintHost.PrintAsync(client, Body(template, variables: new Dictionary<string, string[]> { ["tags"] = ["срочно", "хрупкое"] }));
 
@@ -231,10 +224,8 @@ public class HostTests : IClassFixture<HostTests.Host>
     {
         var client = _host.CreateUserClient();
         var template = await _host.AddTemplateAsync("Оплаты.rpthtml", ".rpthtml",
-            "<briraria-report><briraria-report-meta>" + string.Format(Meta, "layout-page", "{\"Format\":\"A4\"}") +
-            string.Format(Meta, "data-binding", "{\"ModelId\":\"Order\",\"ModelBind\":\"\"}") + "</briraria-report-meta>" +
-            "<briraria-report-body><ul><li briraria-data-bind-iterator briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Payments\">" +
-            Bind("Payments.Kind", "String") + "</li></ul></briraria-report-body></briraria-report>");
+            Report("<ul><li briraria-data-bind-iterator briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Payments\">" +
+            Bind("Payments.Kind", "String") + "</li></ul>"));
 
         var (id, state) = await PrintHost.PrintAsync(client, Body(template));
 
