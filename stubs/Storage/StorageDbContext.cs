@@ -69,7 +69,7 @@ public class StorageDbContext : DbContext, IDbContext, IPrintFormDataContext
         ArgumentNullException.ThrowIfNull(model);
         ArgumentNullException.ThrowIfNull(ids);
         var entityType = Model.GetEntityTypes()
-            .FirstOrDefault(e => typeof(IKeyedEntity).IsAssignableFrom(e.ClrType)
+            .FirstOrDefault(e => typeof(IKeyedEntity).IsAssignableFrom(e.ClrType) && e.BaseType == null
                 && (string.Equals(e.ClrType.Name, model, StringComparison.OrdinalIgnoreCase)
                     || string.Equals(e.GetTableName(), model, StringComparison.OrdinalIgnoreCase)))
             ?? throw new InvalidOperationException($"Модель {model} не найдена в контексте данных.");
