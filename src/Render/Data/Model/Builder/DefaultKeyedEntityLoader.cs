@@ -251,7 +251,7 @@ namespace Briraria.Platform.PrintService.Render.Data.Model.Builder
         /// fills by identity resolution and refuses to include. The path goes on from that record, so
         /// "Lines.Order.Customer" gives "Lines" and "Customer".
         /// </summary>
-        internal static List<string> SplitAtStepsBack(IEntityType entityType, string navigationPath)
+        private static List<string> SplitAtStepsBack(IEntityType entityType, string navigationPath)
         {
             var includePaths = new List<string>();
             var chain = new List<INavigation>();
