@@ -131,17 +131,20 @@ public class TagParsersTests
 
     /// <summary>
     /// Значение switch вычисляемого стиля дает код шаблона: печать не требует его у запроса как значение
-    /// переменной.
+    /// переменной; случай по умолчанию, где бы он ни стоял, замыкает цепочку, а константа с кавычками
+    /// остается текстом.
     /// </summary>
-    [Fact]
-    public async Task CalculatableStyleSwitch_Prints_ByItsExpressionPerOrder()
+    [Theory]
+    [InlineData("color", "{\"ExpressionId\":\"big\",\"Value\":{\"Type\":\"Constant\",\"Value\":\"red\"}},{\"ExpressionId\":\"default\",\"Value\":{\"Type\":\"Constant\",\"Value\":\"green\"}}", "green", "red")]
+    [InlineData("color", "{\"ExpressionId\":\"default\",\"Value\":{\"Type\":\"Constant\",\"Value\":\"green\"}},{\"ExpressionId\":\"big\",\"Value\":{\"Type\":\"Constant\",\"Value\":\"red\"}}", "green", "red")]
+    [InlineData("font-family", "{\"ExpressionId\":\"big\",\"Value\":{\"Type\":\"Constant\",\"Value\":\"\\&quot;Times New Roman\\&quot;, serif\"}},{\"ExpressionId\":\"default\",\"Value\":{\"Type\":\"Constant\",\"Value\":\"Arial\"}}", "Arial", "\"Times New Roman\", serif")]
+    public async Task CalculatableStyleSwitch_Prints_ByItsExpressionPerOrder(string name, string cases, string small, string big)
     {
         using var host = new PrintHost();
         await host.SeedAsync();
         var expressions = "<briraria-meta meta-id=\"data-expressions\" meta-value='[{\"Id\":\"big\",\"Value\":{\"Type\":\"Greater\",\"Value\":[" +
                           "{\"Type\":\"Requisite\",\"Value\":\"Order.Amount\"},{\"Type\":\"Constant\",\"Value\":{\"Type\":\"Double\",\"Value\":1000}}]}}]'/>";
-        var style = "[{\"Name\":\"color\",\"Template\":\"$(c)\",\"Values\":[{\"Name\":\"c\",\"Type\":\"Switch\",\"Value\":[" +
-                    "{\"ExpressionId\":\"big\",\"Value\":{\"Type\":\"Constant\",\"Value\":\"red\"}},{\"ExpressionId\":\"default\",\"Value\":{\"Type\":\"Constant\",\"Value\":\"green\"}}]}]}]";
+        var style = $"[{{\"Name\":\"{name}\",\"Template\":\"$(c)\",\"Values\":[{{\"Name\":\"c\",\"Type\":\"Switch\",\"Value\":[{cases}]}}]}}]";
         var template = await host.AddTemplateAsync("Стиль.rpthtml", ".rpthtml", Template($"<p style-calculatable='{style}'>{Number}</p>", DataBinding + expressions));
         var client = host.CreateUserClient();
 
@@ -149,7 +152,19 @@ public class TagParsersTests
 
         Assert.Equal(PrintJobStatus.Completed, state.Status);
         var html = await client.GetStringAsync($"/api/print/{id}/result");
-        Assert.Contains("<p style='color: green;' ><span>A-2</span></p><p style='color: red;' ><span>A-1</span></p>", html);
+        Assert.Contains($"<p style='{name}: {small};' ><span>A-2</span></p><p style='{name}: {big};' ><span>A-1</span></p>", html);
+    }
+
+    [Fact]
+    public async Task CalculatableStyleSwitch_WithOnlyDefaultCaseInAnyLetterCase_IsRejected()
+    {
+        using var scope = CreateScope();
+        var style = "[{\"Name\":\"color\",\"Template\":\"$(c)\",\"Values\":[{\"Name\":\"c\",\"Type\":\"Switch\",\"Value\":[" +
+                    "{\"ExpressionId\":\"Default\",\"Value\":{\"Type\":\"Constant\",\"Value\":\"green\"}}]}]}]";
+
+        var e = await Assert.ThrowsAsync<InvalidOperationException>(() => ParseAsync(scope, Template($"<p style-calculatable='{style}'>x</p>")));
+
+        Assert.Equal(Errors.CalculatableStyleSwitchCantHasOnlyDefaultCase, e.Message);
     }
 
     /// <summary>

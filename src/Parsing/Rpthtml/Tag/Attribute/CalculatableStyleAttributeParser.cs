@@ -18,6 +18,7 @@ using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute.CalculatableS
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Utils;
 using Briraria.Platform.PrintService.Requisites;
 using Briraria.Platform.PrintService.Requisites.Models;
+using Microsoft.CodeAnalysis.CSharp;
 
 namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
 {
@@ -163,7 +164,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
 
             // A switch whose only case is the default would always give the same value, so at
             // least one real condition is required.
-            if (conditions.Length == 1 && conditions[0].ExpressionId == DefaultExpressionKey)
+            if (conditions.Length == 1 && conditions[0].ExpressionId.Equals(DefaultExpressionKey, StringComparison.InvariantCultureIgnoreCase))
                 throw new InvalidOperationException(Errors.CalculatableStyleSwitchCantHasOnlyDefaultCase);
 
             // The switch result is declared as a variable named after the value and starts empty,
@@ -176,7 +177,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
             var switchDeclarationString = string.Empty;
             variableDeclarationString += $"var {upperValueVar!.Name} = string.Empty;{Environment.NewLine}";
 
-            foreach (var condition in conditions)
+            foreach (var condition in conditions.OrderBy(c => c.ExpressionId.Equals(DefaultExpressionKey, StringComparison.InvariantCultureIgnoreCase)))
             {
                 var caseStyleValue = condition.Value ??
                     throw new InvalidOperationException(string.Format(Errors.CalculatableStyleHasNoValues, calculatableStyleValue.Name));
@@ -194,17 +195,17 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
                             break;
                         }
                     case CaseStyleValueType.Constant:
-                        // A constant is emitted inside a C# string literal without escaping, so
-                        // its text is inserted into the generated code as is.
-                        path = "\"" + caseStyleValue.Value + "\";";
+                        // A constant is emitted as an escaped C# string literal, so its text
+                        // stays a value and never becomes generated code.
+                        path = SymbolDisplay.FormatLiteral(caseStyleValue.Value, true) + ";";
                         break;
                     default:
                         throw new InvalidOperationException(string.Format(Errors.NotSupportedEnumValue,
                             caseStyleValue.Type, nameof(CaseStyleValueType)));
                 }
 
-                // The default case becomes a trailing else. The branch order follows the array, so
-                // a default listed before other cases would precede an else if.
+                // The default case becomes a trailing else. The loop walks it after the other cases,
+                // which keep their array order, so it never precedes an else if.
                 if (condition.ExpressionId.Equals(DefaultExpressionKey, StringComparison.InvariantCultureIgnoreCase))
                     switchDeclarationString += $"else {{{Environment.NewLine}{upperValueVar.Name} = {path}";
                 else
