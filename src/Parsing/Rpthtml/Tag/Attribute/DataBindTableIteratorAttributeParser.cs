@@ -159,8 +159,9 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
                     var arrayValue = await model.CallManager.GetFieldValueAsync(
                                                                     tableIterator.Field,
                                                                     model);
-                    // A null field value leaves tableIteratorItems null.
-                    tableIteratorItems = ((IEnumerable)arrayValue)?.Cast<TTableItem>().ToList();
+                    // A null field value gives an empty list, as the generated code does for the
+                    // first root item.
+                    tableIteratorItems = ((IEnumerable)arrayValue)?.Cast<TTableItem>().ToList() ?? new();
                     // The field value is the raw collection, so the iterator's filter and order
                     // (BuildFieldCallString) are applied here, as the generated code does for the
                     // first root item.
