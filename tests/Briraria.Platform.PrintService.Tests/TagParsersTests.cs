@@ -169,7 +169,8 @@ public class TagParsersTests
 
     /// <summary>
     /// Табличный итератор строк на корневой таблице (по одной в ряд) печатает строки каждого заказа
-    /// отобранными (количество больше 2) и упорядоченными, а не только строки первого заказа.
+    /// отобранными (количество больше 2) и упорядоченными, а не только строки первого заказа; строка
+    /// подвала таблицы печатается целой.
     /// </summary>
     [Theory]
     [InlineData(new long[] { 1, 2 })]
@@ -182,7 +183,7 @@ public class TagParsersTests
                           "{\"Type\":\"Requisite\",\"Value\":\"Order.Lines.Quantity\"},{\"Type\":\"Constant\",\"Value\":{\"Type\":\"Int\",\"Value\":2}}]}}]'/>";
         var table = "<table id=\"t1\" briraria-data-bind-table-iterator briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Lines\" briraria-data-bind-table-iterator-group-count=\"1\"" +
                     " briraria-data-bind-expression=\"q\" briraria-data-bind-iterator-orderby='[{\"PropertyPath\":\"Order.Lines.Product\",\"Direction\":\"Desc\"}]'><tbody><tr><td>" +
-                    "<span briraria-data-bind briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Lines.Product\" briraria-data-bind-property-type=\"String\"></span></td></tr></tbody></table>";
+                    "<span briraria-data-bind briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Lines.Product\" briraria-data-bind-property-type=\"String\"></span></td></tr></tbody><tfoot><tr><td>Итого</td></tr></tfoot></table>";
         var template = await host.AddTemplateAsync("Строки.rpthtml", ".rpthtml", Template(table, DataBinding.Replace("\"ModelBind\":\"\"", "\"ModelBind\":\"t1\"") + expressions));
         var client = host.CreateUserClient();
 
@@ -191,6 +192,7 @@ public class TagParsersTests
         Assert.Equal(PrintJobStatus.Completed, state.Status);
         var html = await client.GetStringAsync($"/api/print/{id}/result");
         Assert.Equal(["Гайка", "Болт"], Regex.Matches(html, "<span>([^<]*)</span>").Select(m => m.Groups[1].Value));
+        Assert.Contains("</tbody><tfoot><tr><td>Итого</td></tr></tfoot></table>", html);
     }
 
     [Fact]

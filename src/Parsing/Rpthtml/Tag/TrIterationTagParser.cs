@@ -54,6 +54,10 @@ public class TrIterationTagParser : TableIterationTagParserBase
         {
             await ApplyBindTagLogicAsync(tag, context, tagReader, destination, callback, cancellationToken);
         }
+        else
+        {
+            await ApplyIterationLogicForTFoot(tag, context, tagReader, destination, iteratorTag, callback, cancellationToken);
+        }
     }
 
     /// <summary>
@@ -201,9 +205,12 @@ public class TrIterationTagParser : TableIterationTagParserBase
 
     private async Task ApplyIterationLogicForTFoot(HtmlTag tag, IDocumentParseContext context, HtmlTagReader tagReader, Stream destination, ITagParseInfo iteratorTag, DocumentParserCallback? callback = null, CancellationToken cancellationToken = default)
     {
+        await destination.WriteAsync(tag.SourceString.ToReadOnlyMemoryBytes(), cancellationToken);
         var content = await ReadTrContent(tag, context, tagReader, destination, callback, cancellationToken);
+        await destination.WriteAsync(content.ToReadOnlyMemoryBytes(), cancellationToken);
         var closingTag = HtmlTag.Build($"</{tag.Name}>");
         AddTagToContext(context, closingTag);
+        await destination.WriteAsync(closingTag.SourceString.ToReadOnlyMemoryBytes(), cancellationToken);
 
         iteratorTag.OutputAttributes.UpdateListItem("TableIeratorTFootRowsKey", content);
     }
