@@ -240,6 +240,10 @@ public class TagParsersTests
         var iterator = context.Structure.Single(t => t.OutputAttributes?.ContainsKey(DataBindIteratorAttributeParserBase.BrirariaDataBindIteratorAttributeName) == true && !t.IsClosing);
         Assert.Equal("<hr/>", iterator.OutputAttributes!["Between"]);
         Assert.Contains("<p>хвост</p>", cshtml);
+        // Без разделителя Border проверка при печати возвращает курсор структуры на место.
+        var position = context.Structure.Position;
+        Assert.Null(DataBindIteratorAttributeParser.TryPrintIteratorBorderDivider(new ParsedModel(scope.ServiceProvider, context), iterator.Order));
+        Assert.Equal(position, context.Structure.Position);
     }
 
     [Fact]

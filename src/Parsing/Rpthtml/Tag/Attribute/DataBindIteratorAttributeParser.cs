@@ -61,6 +61,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
             var hasDivider = tag.OutputAttributes?.TryGetValue(DividerType.Border.ToString(), out dividerString) ?? false;
             if (hasDivider == false || dividerString is not string border)
             {
+                context.Structure.Position = originalPos;
                 return null;
             }
 
