@@ -30,13 +30,11 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute.Utils
                         );
                     }
 
-                    // The recursion runs before the id is marked viewed, so a container that
-                    // refers back to itself, directly or through others, recurses without end.
-                    refExprContainer.Value.Accept(this, state);
-
-                    // Marking the container viewed stops a second reference to it from walking the
-                    // same subtree again.
+                    // Marking the container viewed before the recursion stops a second reference
+                    // to it, including one back from its own subtree, from walking it again.
                     state.ViewedContainers.Add(refExprContainer.Id);
+
+                    refExprContainer.Value.Accept(this, state);
                 }
             }
 
