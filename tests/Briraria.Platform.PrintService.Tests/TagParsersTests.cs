@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 using Briraria.Platform.AppCache.Model;
@@ -257,15 +258,18 @@ public class TagParsersTests
     }
 
     [Theory]
-    [InlineData("transform: rotate(90deg); width: 2cm; height: 1cm", 1, 2, "width: 1.00cm;height: 2.00cm;")]
-    [InlineData("transform: rotate(45deg); width: 2cm; height: 1cm", 2, 1, "width: 2cm;height: 1cm;")]
-    public async Task RotatedImg_IsTurnedItself_AndItsStyleNoLongerTurnsIt(string style, int width, int height, string newStyle)
+    [InlineData("transform: rotate(90deg); width: 2cm; height: 1cm", 1, 2, "width: 1.00cm;height: 2.00cm;", "")]
+    [InlineData("transform: rotate(45deg); width: 2cm; height: 1cm", 2, 1, "width: 2cm;height: 1cm;", "")]
+    [InlineData("transform: rotate(180deg); width: 2cm; height: 1cm", 2, 1, "width: 2cm;height: 1cm;", " ")]
+    public async Task RotatedImg_IsTurnedItself_AndItsStyleNoLongerTurnsIt(string style, int width, int height, string newStyle, string lead)
     {
+        // Служба может работать с русскими региональными настройками: размеры в стиле пишутся с точкой.
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("ru-RU");
         using var scope = CreateScope();
         using var bitmap = new SKBitmap(2, 1);
         var png = Convert.ToBase64String(SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Png, 100).ToArray());
 
-        var (cshtml, _) = await ParseAsync(scope, Template($"<img src=\"data:image/png;base64,{png}\" style=\"{style}\"/>"));
+        var (cshtml, _) = await ParseAsync(scope, Template($"<img src=\"{lead}data:image/png;base64,{png}\" style=\"{style}\"/>"));
 
         var match = Regex.Match(cshtml, "<img src='data:image/png;base64,([^']+)' style='([^']*)'");
         using var rotated = SKBitmap.Decode(Convert.FromBase64String(match.Groups[1].Value));

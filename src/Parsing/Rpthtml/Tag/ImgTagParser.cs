@@ -1,5 +1,6 @@
 namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
 {
+    using System.Globalization;
     using Briraria.Platform.PrintService.Extensions;
     using Briraria.Platform.PrintService.Parsing.HTML.Helpers;
     using Briraria.Platform.PrintService.Parsing.Rpthtml.Document;
@@ -95,13 +96,14 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
                     changedHeight = true;
                 }
 
-                // Sizes are rewritten only when both are known, formatted with two decimals in cm,
-                // for example 3.5 becomes "3.50cm". The turned image swaps its sides, so the width
-                // takes the height and the height the width; each goes back where it came from.
+                // Sizes are rewritten only when both are known, formatted with two decimals in cm
+                // whatever the server locale, for example 3.5 becomes "3.50cm". The turned image
+                // swaps its sides, so the width takes the height and the height the width; each
+                // goes back where it came from.
                 if (width.HasValue && height.HasValue)
                 {
-                    var newWidth = height.Value.ToString("F2") + "cm";
-                    var newHeight = width.Value.ToString("F2") + "cm";
+                    var newWidth = height.Value.ToString("F2", CultureInfo.InvariantCulture) + "cm";
+                    var newHeight = width.Value.ToString("F2", CultureInfo.InvariantCulture) + "cm";
 
                     if (changedWidth)
                     {
@@ -143,9 +145,9 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag
             // 4. если в имеющемся изображении, то сразу поворачиваем
             else
             {
-                // The prefix was checked earlier with Trim, but it is cut from the untrimmed value
-                // here. Leading whitespace would therefore shift the cut.
-                var rotated = ImgFormatterPart.RotateImage(imgSrc.Substring("data:image/png;base64,".Length), rotationDeg_Z.Value);
+                // The prefix was checked earlier with Trim, so it is cut from the trimmed value
+                // too; leading whitespace does not shift the cut.
+                var rotated = ImgFormatterPart.RotateImage(imgSrc.Trim().Substring("data:image/png;base64,".Length), rotationDeg_Z.Value);
                 tag.ReplaceAttributeValue("src", "data:image/png;base64," + rotated);
             }
 
