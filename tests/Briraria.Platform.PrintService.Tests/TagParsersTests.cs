@@ -309,7 +309,9 @@ public class TagParsersTests
     [InlineData("<i briraria-data-bind-iterator-amount briraria-data-bind-iterator-amount-target=\"prev\"></i>", DataBinding, nameof(Errors.DataBindIteratorAmountPrevIsNotFound))]
     [InlineData("<ul><li briraria-data-bind-iterator briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Lines\"><b briraria-data-bind-counter briraria-data-bind-counter-start-value=\"prev\"></b></li></ul>",
         DataBinding, nameof(Errors.CounterStartValuePrevIteratorNotFound))]
-    public async Task TemplateRules_AreChecked(string body, string metas, string errorKey)
+    [InlineData("<span briraria-data-bind briraria-data-bind-model=\"Order\" briraria-data-bind-property=\"Number\" briraria-data-bind-property-type=\"Strng\"></span>",
+        DataBinding, nameof(Errors.NotSupportedEnumValue), "Strng", nameof(PropertyType))]
+    public async Task TemplateRules_AreChecked(string body, string metas, string errorKey, params string[] args)
     {
         using var scope = CreateScope();
 
@@ -321,6 +323,6 @@ public class TagParsersTests
             innermost = innermost.InnerException;
         }
 
-        Assert.Equal(Errors.ResourceManager.GetString(errorKey), innermost.Message);
+        Assert.Equal(string.Format(Errors.ResourceManager.GetString(errorKey)!, args), innermost.Message);
     }
 }

@@ -128,9 +128,9 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
                 {
                     throw new TemplateStructureException(string.Format(Errors.DataBindMustHavePropertyType, tag.Name, propertyAttributeValue));
                 }
-                // Parsing is case-insensitive; an unknown type name throws ArgumentException, not
-                // TemplateStructureException.
-                PropertyType? propertyType = hasPropertyTypeAttribute ? Enum.Parse<PropertyType>(propertyTypeAttributeValue!, true) : null;
+                // Parsing is case-insensitive; an unknown type name, or a number that names no
+                // type, is a template error.
+                PropertyType? propertyType = hasPropertyTypeAttribute ? (Enum.TryParse(propertyTypeAttributeValue, true, out PropertyType parsedType) && Enum.IsDefined(parsedType) ? parsedType : throw new TemplateStructureException(Errors.NotSupportedEnumValue, propertyTypeAttributeValue, nameof(PropertyType))) : null;
 
                 // For example, model "Person" with property "Name" gives "Person.Name". An empty
                 // property gives "Person.".
