@@ -288,10 +288,10 @@ public abstract class DataBindIteratorAttributeParserBase : DataBindAttributePar
     {
         string arrayTree = array.GetStringTree();
         string propertyTree = property.GetStringTree();
-        // This is a prefix test on the string form of the tree, which is only a quick reject. The
-        // parent walk below relies on the property actually descending from the array. If it does
-        // not, Parent eventually becomes null and the loop fails.
-        if (!propertyTree.StartsWith(arrayTree))
+        // This is a prefix test on the string form of the tree, taken on whole path parts, so a
+        // sibling whose name merely begins with the array's name is rejected here too. The parent
+        // walk below relies on the property actually descending from the array.
+        if (!(propertyTree + DataTreeComponent.PathDivider).StartsWith(arrayTree + DataTreeComponent.PathDivider))
         {
             throw new InvalidOperationException(string.Format(Errors.CantApplyOrderByAtProp, propertyTree, arrayTree));
         }
