@@ -23,7 +23,7 @@ public class BrirariaPageNumberTagAsposePdfParser(
         // Any tag whose name is not PageNumberTagName gets the pages-count span, so the page-count
         // tag needs no separate check.
         var toWrite =
-            tag.Name == PageNumberTagName ? "<span id='page-number' />'" : "<span id='pages-count' />'";
+            tag.Name == PageNumberTagName ? "<span id='page-number' />" : "<span id='pages-count' />";
         // The template tag's attributes carry over onto the anchor. The three writes must stay in
         // order so the placeholder span sits inside the anchor.
         await destination.WriteAsync(("<a " + tag.GetAttributesString + " >").ToReadOnlyMemoryBytes(), cancellationToken);
