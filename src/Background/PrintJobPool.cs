@@ -222,10 +222,22 @@ public class PrintJobPool(
                         "Ожидается свободный слот семафора...", toRun.Id);
                     _logger.LogTrace( "Параметры задачи: {jobDescriptor}.", toRun);
                     // Waits no longer than the queue timeout, so a busy pool hands the job back
-                    // rather than holding it.
-                    if (await _semaphore.WaitAsync(
-                        TimeSpan.FromMilliseconds(_cfg!.PrintTaskQueueWaitingTimeoutMilliseconds),
-                        cancellationToken))
+                    // rather than holding it; a job dequeued when the pool is cancelled goes back
+                    // to the queue too.
+                    bool slotTaken;
+                    try
+                    {
+                        slotTaken = await _semaphore.WaitAsync(
+                            TimeSpan.FromMilliseconds(_cfg!.PrintTaskQueueWaitingTimeoutMilliseconds),
+                            cancellationToken);
+                    }
+                    catch (OperationCanceledException)
+                    {
+                        _jobRepository.TryEnqueue(toRun.Id);
+                        throw;
+                    }
+
+                    if (slotTaken)
                     {
                         _logger.LogDebug(
                             "Получен слот семафора. Задача {jobId} отправляется в пул задач .Net...",
@@ -312,6 +324,7 @@ public class PrintJobPool(
         _logger.LogDebug("Создан исполняющий экземпляр задачи {jobId}.", jobDescr.Id);
 
         using var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+        Task? run = null;
         try
         {
             // The deadline comes from the descriptor, so the time spent waiting in the queue
@@ -321,7 +334,8 @@ public class PrintJobPool(
             {
                 // WaitAsync stops waiting when the deadline passes, but the job keeps running
                 // until cts is cancelled in finally.
-                await job.RunAsync(cts.Token).WaitAsync(asyncScopeTimeout, cancellationToken);
+                run = job.RunAsync(cts.Token);
+                await run.WaitAsync(asyncScopeTimeout, cancellationToken);
             }
             else
             {
@@ -356,8 +370,10 @@ public class PrintJobPool(
         finally
         {
             jobDescr.WriteOperationStatistics(_logger);
-            // Stops a job that is still running after a timeout or a failure.
+            // Stops a job that is still running after a timeout or a failure and waits for it to
+            // end, so its service scope is not disposed under it.
             cts.Cancel();
+            if (run != null) await Task.WhenAny(run);
         }
     }
 

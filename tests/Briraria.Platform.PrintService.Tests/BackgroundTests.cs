@@ -7,6 +7,7 @@ using Briraria.Platform.PrintService.Render.Data.Filter;
 using Briraria.Platform.PrintService.Template;
 using Briraria.Platform.Settings.PrintService;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 
 namespace Briraria.Platform.PrintService.Tests;
@@ -75,9 +76,9 @@ public class BackgroundTests
         Assert.Equal(string.Format(Errors.PrintJobTimeoutMustBeLessThanLifespan, "10", "10"), ex.Message);
     }
 
-    private static PrintJobPool Pool() => new(
+    private static PrintJobPool Pool(PrintJobRepository? repository = null) => new(
         new ConfigurationBuilder().AddInMemoryCollection([KeyValuePair.Create("Briraria:Print:JobPoolTasksTotalLimit", (string?)"4")]).Build(),
-        new PrintJobRepository(NullLogger<PrintJobRepository>.Instance), NullLogger<PrintJobPool>.Instance,
+        repository ?? new PrintJobRepository(NullLogger<PrintJobRepository>.Instance), NullLogger<PrintJobPool>.Instance,
         new LoggerScopeLogContext(NullLogger<LoggerScopeLogContext>.Instance));
 
     private static PrintHostCfg Cfg(long poolSize = 2, long timeout = 120, long lifespan = 10, long queueWait = 1000) => new()
@@ -103,6 +104,36 @@ public class BackgroundTests
 
         Assert.Equal(message, Assert.Throws<InvalidOperationException>(() => pool.Cfg = cfg).Message);
         Assert.Null(pool.Cfg);
+    }
+
+    /// <summary>Фабрика пространств, на которой задача держит слот пула, пока тест ее не отпустит.</summary>
+    private sealed class HeldScopeFactory : IServiceScopeFactory
+    {
+        public SemaphoreSlim Entered { get; } = new(0);
+        public SemaphoreSlim Leave { get; } = new(0);
+        public IServiceScope CreateScope() { Entered.Release(); Leave.Wait(); throw new InvalidOperationException(); }
+    }
+
+    [Fact]
+    public async Task Pool_CancelledWhileJobWaitsForSlot_ReturnsTheJobToTheQueue()
+    {
+        var repository = new PrintJobRepository(NullLogger<PrintJobRepository>.Instance);
+        var pool = Pool(repository);
+        pool.Cfg = Cfg(poolSize: 1, queueWait: 60000);
+        var (running, waiting) = (Job(TimeSpan.FromMinutes(1), TimeSpan.FromMinutes(10)), Job(TimeSpan.FromMinutes(1), TimeSpan.FromMinutes(10)));
+        repository.Add(running);
+        repository.Add(waiting);
+        var scopes = new HeldScopeFactory();
+        using var cancellation = new CancellationTokenSource();
+
+        var run = pool.RunAsync(scopes, cancellation.Token);
+        await scopes.Entered.WaitAsync();
+        cancellation.Cancel();
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => run);
+        scopes.Leave.Release();
+
+        Assert.True(repository.TryDequeue(out var requeued));
+        Assert.Equal(waiting, requeued);
     }
 
     [Fact]
