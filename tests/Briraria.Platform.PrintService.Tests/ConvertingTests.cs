@@ -74,6 +74,18 @@ public class ConvertingTests
         return Encoding.UTF8.GetString(output.ToArray()).Split('\n', StringSplitOptions.TrimEntries);
     }
 
+    [Theory]
+    [InlineData("width: calc(100 - 20)", "width: 80")] // unitless operands
+    [InlineData("width: calc(400pt - 20px)", "width: 385pt")] // the second operand is converted to the first one's unit
+    [InlineData("width: calc(2cm + 10mm)", "width: 3cm")]
+    [InlineData("width: calc(2000px - 1000px)", "width: 1000px")] // four-digit second operand
+    public void CalcInStyle_IsComputedInTheFirstOperandsUnit(string style, string expected)
+    {
+        var html = AsposeHelper.TryCalculateCssFunction(new MemoryStream(Encoding.UTF8.GetBytes($"<p style='{style}'>x</p>")), NullLogger.Instance);
+
+        Assert.Equal(expected, html.QuerySelector("p")!.GetAttribute("style"));
+    }
+
     private const string ThreePages = "<p>Один</p><div style='page-break-after: always'></div><p>Два</p><p style='page-break-before: always'>Три</p>";
 
     [Fact]

@@ -6,6 +6,8 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Aspose.Words;
+using Briraria.Platform.PrintService.Parsing.HTML.Enums;
+using Briraria.Platform.PrintService.Parsing.HTML.Helpers;
 using AngleSharp;
 using AngleSharp.Dom;
 using AngleSharp.Html.Dom;
@@ -59,18 +61,21 @@ namespace Briraria.Platform.PrintService.Converting.Aspose
                 // Only binary expressions with whitespace around the operator match; other calc
                 // forms stay in the style unchanged.
                 foreach (Match calc in Regex.Matches(style,
-                             @"calc\(\d+(px)?(cm)?(pt)?\s+(\+)?(\-)?(\\)?(/)?(\*)?\s+[\d].?[\d]?(px)?(cm)?(pt)?\)",
+                             @"calc\(\d+(px)?(cm)?(pt)?(mm)?\s+(\+)?(\-)?(\\)?(/)?(\*)?\s+\d+(\.\d+)?(px)?(cm)?(pt)?(mm)?\)",
                              RegexOptions.Multiline).Cast<Match>())
                 {
                     // Strips the leading "calc(" (five characters) and the closing parenthesis, so
                     // "calc(400pt - 20px)" becomes "400pt - 20px".
                     var elementStyleExpression = calc.Value.Remove(0, 5).TrimEnd(')');
                     // The unit of the first operand is kept for the result, so in "400pt - 20px"
-                    // the result is written in pt and the px of the second operand is dropped.
-                    var cssValue = Regex.Matches(elementStyleExpression, cssValueRe)[0].Value;
-                    // With units removed, "400pt - 20px" becomes "400 - 20", which
-                    // DataTable.Compute evaluates to 380, and the style receives "380pt".
-                    var toCalc = Regex.Replace(elementStyleExpression, cssValueRe, match => "");
+                    // the result is written in pt; unitless operands give a unitless result.
+                    var cssValue = Regex.Match(elementStyleExpression, cssValueRe).Value;
+                    // Operands are converted to that unit and the units removed, so "400pt - 20px"
+                    // becomes "400 - 15", which DataTable.Compute evaluates to 385, and the style
+                    // receives "385pt".
+                    var toCalc = Regex.Replace(elementStyleExpression, @"([\d.]+)" + cssValueRe, match => UnitConverter.Convert(
+                        double.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture), Enum.Parse<MeasureUnit>(match.Groups[2].Value, true),
+                        Enum.Parse<MeasureUnit>(cssValue, true)).ToString(CultureInfo.InvariantCulture));
                     var dt = new DataTable();
                     
                     var result = dt.Compute(toCalc, string.Empty).ToString() ?? "";
