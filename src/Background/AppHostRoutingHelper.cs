@@ -139,7 +139,7 @@ public class AppHostRoutingHelper<TDbContext, TDbContextCaching> : BaseSingleObj
 
 		Logger.LogTrace(
 			"Загружена информация о активных инстансах ФЗ: {activeDaemonsInfo}.",
-			string.Join(", ", activeDaemonInstances.Select(di => $"{{ {di.DaemonInstance.DaemonInstanceIsn}, {di.DaemonInstance.DaemonState} }}")));
+			string.Join(", ", activeDaemonInstances?.Select(di => $"{{ {di.DaemonInstance.DaemonInstanceIsn}, {di.DaemonInstance.DaemonState} }}") ?? []));
 
 		if (!activeDaemonInstances.NullableAny())
 		{
