@@ -263,16 +263,16 @@ public class PrintJobDescriptor
 
             if (!_isExpired)
                 _isExpired = DateTime.UtcNow >= ExpirationTime;
-        }
 
-        // Checked outside the lock; TrySwitchToFailed takes the lock itself and is idempotent for
-        // an already failed job.
-        if (_isTimeouted && Status is PrintJobStatus.Running or PrintJobStatus.Starting or PrintJobStatus.Awaiting)
-        {
-            // withCancellation cancels the run's token so ExecuteAsync stops instead of running
-            // past the limit.
-            TrySwitchToFailed(new PrintFormException(Errors.PrintJobTimeouted, new TimeoutException(),
-                null), true);
+            // Checked under the lock, so the job thread cannot complete the job between the check
+            // and the switch; TrySwitchToFailed takes the same lock again.
+            if (_isTimeouted && Status is PrintJobStatus.Running or PrintJobStatus.Starting or PrintJobStatus.Awaiting)
+            {
+                // withCancellation cancels the run's token so ExecuteAsync stops instead of running
+                // past the limit.
+                TrySwitchToFailed(new PrintFormException(Errors.PrintJobTimeouted, new TimeoutException(),
+                    null), true);
+            }
         }
     }
 
