@@ -620,11 +620,11 @@ namespace Briraria.Platform.PrintService.Converting.Aspose
 
 			foreach (var worksheet in workbook.Worksheets)
 			{
-				// Rows are autofitted before wrap text is applied, so their heights are measured
-				// without wrapping.
-				worksheet.AutoFitRows();
+				// Rows are autofitted after wrap text is applied, so their heights fit the wrapped
+				// text.
 				worksheet.Cells.Style = style;
 				worksheet.Cells.ApplyStyle(style, new AsposeCells::StyleFlag { WrapText = true });
+				worksheet.AutoFitRows();
 
 				worksheet.PageSetup.CustomPaperSize(width, height);
 				worksheet.PageSetup.Orientation = arguments.PageParameters?.Orientation == PageOrientation.Landscape
