@@ -13,7 +13,7 @@ public class ImageBuilder
     public void Build(PrintObject source, Stream destination)
     {
 		source.Measure();
-		SKBitmap bm = new ((int)source.AbsoluteWidth!.Value, (int)source.AbsoluteHeight!.Value, false);
+		using SKBitmap bm = new ((int)source.AbsoluteWidth!.Value, (int)source.AbsoluteHeight!.Value, false);
         using var cnv = new SKCanvas(bm);
         cnv.Clear(SKColors.White);
         source.Draw(cnv, 0, 0);

@@ -15,14 +15,14 @@ public class PrintImageBox : PrintObject
 		if (AbsoluteHeight is not null && AbsoluteWidth is not null)
 			return;
 		(float addWidth, float addHeight) = MeasureAdditionalSpace();
-		var bm = SKBitmap.Decode(Image);
+		using var bm = SKBitmap.Decode(Image);
 		AbsoluteHeight = bm.Height + addHeight;
 		AbsoluteWidth = bm.Width + addWidth;
 	}
 
 	protected override void DrawContent(SKCanvas imageCanvas, float imageWidth, float imageHeight)
 	{
-		var bm = SKBitmap.Decode(Image);
+		using var bm = SKBitmap.Decode(Image);
 		SKBitmap resized;
 
 		float width = bm.Width, height = bm.Height;
@@ -59,11 +59,12 @@ public class PrintImageBox : PrintObject
 		float xImageDrawPoint = 0, yImageDrawPoint = 0;
 		AdjustDrawPointByAlign(ImageAlign, width, height, imageWidth, imageHeight, ref xImageDrawPoint,
 			ref yImageDrawPoint);
-		var paint = new SKPaint();
+		using var paint = new SKPaint();
 		if (Transparency is not null && Transparency >= 0 && Transparency <= 1)
 		{
 			paint.Color = paint.Color.WithAlpha((byte)(255*(Transparency??0)));
 		}
-		imageCanvas.DrawBitmap(resized, xImageDrawPoint, yImageDrawPoint, paint);
+		using (resized)
+			imageCanvas.DrawBitmap(resized, xImageDrawPoint, yImageDrawPoint, paint);
 	}
 }
