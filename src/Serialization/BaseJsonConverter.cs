@@ -19,9 +19,10 @@ namespace Briraria.Platform.PrintService.Serialization
 		where TObj : class
 	{
 		/// <summary>
-		/// Был достигнут конец объекта?
+		/// Был достигнут конец объекта? Свой для каждого потока: экземпляр конвертера общий для всех чтений.
 		/// </summary>
-		protected bool EndReached;
+		[ThreadStatic]
+		protected static bool EndReached;
 
 		/// <summary>
 		/// Команды чтения и десериализации данных в объект.
@@ -60,7 +61,7 @@ namespace Briraria.Platform.PrintService.Serialization
 			}
 
 			// Types without a matching reader method fall through to JsonSerializer.Deserialize;
-			// char is read as a string, so the returned object is a string, not a char.
+			// char is read from a one-character string, nint and nuint from their 64-bit values.
 			return
 					propertyType == typeof(bool) ? reader.GetBoolean() :
 					propertyType == typeof(byte) ? reader.GetByte() :
@@ -69,10 +70,12 @@ namespace Briraria.Platform.PrintService.Serialization
 					propertyType == typeof(ushort) ? reader.GetUInt16() :
 					propertyType == typeof(int) ? reader.GetInt32() :
 					propertyType == typeof(uint) ? reader.GetUInt32() :
-					propertyType == typeof(long) || propertyType == typeof(nint) ? reader.GetInt64() :
-					propertyType == typeof(ulong) || propertyType == typeof(nuint) ? reader.GetUInt64() :
+					propertyType == typeof(long) ? reader.GetInt64() :
+					propertyType == typeof(nint) ? (nint)reader.GetInt64() :
+					propertyType == typeof(ulong) ? reader.GetUInt64() :
+					propertyType == typeof(nuint) ? (nuint)reader.GetUInt64() :
 					propertyType == typeof(decimal) ? reader.GetDecimal() :
-					propertyType == typeof(char) ? reader.GetString() :
+					propertyType == typeof(char) ? char.Parse(reader.GetString()) :
 					propertyType == typeof(float) ? reader.GetSingle() :
 					propertyType == typeof(double) ? reader.GetDouble() :
 					propertyType == typeof(DateTime) ? reader.GetDateTime() :
@@ -161,8 +164,9 @@ namespace Briraria.Platform.PrintService.Serialization
 				throw new JsonException(string.Format(Errors.JsonStartNotFoundOrReadEndedUnexpectedly, GetType().Name, typeToConvert.Name));
 			}
 
-			// EndReached is converter instance state; it is never reset here, so once set it stays
-			// set for later reads by the same instance.
+			// EndReached is reset for each object, so an object that ended early does not cut short
+			// the next one read on this thread.
+			EndReached = false;
 			var value = ApplyReadJsonLogic(ref reader, typeToConvert, options);
 
 			// Если конец не был резолвлен в ApplyReadJsonLogic.

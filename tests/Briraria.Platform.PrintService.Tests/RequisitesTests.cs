@@ -1,12 +1,15 @@
 using System.Text.Json;
 using Briraria.Platform.AppCache.Model;
 using Briraria.Platform.Metadata;
+using Briraria.Platform.PrintService.Expressions;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Formatter;
 using Briraria.Platform.PrintService.Render.Data;
 using Briraria.Platform.PrintService.Requisites;
 using Briraria.Platform.PrintService.Requisites.Models;
 using Briraria.Platform.PrintService.Requisites.Utils;
+using Briraria.Platform.PrintService.Serialization;
 using Briraria.Platform.Storage;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 
 namespace Briraria.Platform.PrintService.Tests;
@@ -157,6 +160,31 @@ public class RequisitesTests
         var variable = JsonSerializer.Deserialize<Variable>(json)!;
 
         Assert.Equal(("n", value, defaultValue), (variable.Name, Describe(variable.Value), Describe(variable.DefaultValue)));
+    }
+
+    [Fact]
+    public void JsonReaderValues_OfCharAndNativeIntegers_KeepTheirTypes()
+    {
+        var reader = new Utf8JsonReader("[\"a\",-5,6]"u8);
+        reader.Read();
+        reader.Read();
+        var c = BaseJsonConverter<Variable>.GetReaderValue<char>(ref reader, JsonSerializerOptions.Default);
+        reader.Read();
+        var n = BaseJsonConverter<Variable>.GetReaderValue<nint>(ref reader, JsonSerializerOptions.Default);
+        reader.Read();
+        var u = BaseJsonConverter<Variable>.GetReaderValue<nuint>(ref reader, JsonSerializerOptions.Default);
+
+        Assert.Equal(('a', (nint)(-5), (nuint)6), (c, n, u));
+    }
+
+    [Fact]
+    public void ConstantConverter_ObjectEndingEarly_LeavesNextObjectWhole()
+    {
+        var options = new JsonSerializerOptions { Converters = { new ExpressionConstantConverter() } };
+
+        var constants = JsonSerializer.Deserialize<ExpressionConstant[]>("""[{"Type":"Int"},{"Type":"Int","ObjectId":null,"IsArray":false,"Value":5}]""", options)!;
+
+        Assert.Equal([null, 5], constants.Select(c => c.Value));
     }
 
     [Fact]
