@@ -57,11 +57,12 @@ public class RequisitesTests
                         Prop("Status", PropertyType.Enum, "OrderStatus"),
                     ]
                 },
-                new Model("Customer"), new Model("Supplier"),
+                new Model("Customer") { Properties = [Prop("Name"), Prop("Supplier", PropertyType.Object, "Supplier")] }, new Model("Supplier"),
             ]
         };
 
         var merged = RequisitesMerger.Merge(main, secondary, ["supplier"]);
+        var alone = RequisitesMerger.Merge(secondary, null, ["supplier"]);
 
         Assert.Equal(["Customer", "Order"], merged.Models.Select(m => m.Id).Order());
         var order = merged.Models.Single(m => m.Id == "Order");
@@ -70,6 +71,10 @@ public class RequisitesTests
         // Main wins: its title stays; its missing type shape comes whole from secondary.
         var number = order.Properties.Single(p => p.Id == "Number");
         Assert.Equal(("Номер", PropertyType.String), (number.Title, number.Type));
+        // Модель одной стороны, как и модель без второго набора, тоже теряет свойства, указывающие на исключенные модели.
+        Assert.Equal(["Name"], merged.Models.Single(m => m.Id == "Customer").Properties.Select(p => p.Id));
+        Assert.Equal(["Customer", "Order"], alone.Models.Select(m => m.Id).Order());
+        Assert.DoesNotContain(alone.Models.SelectMany(m => m.Properties), p => p.ObjectId == "Supplier");
     }
 
     [Theory]

@@ -16,16 +16,19 @@ namespace Briraria.Platform.PrintService.Requisites.Utils
         {
             if (main == null)
                 throw new ArgumentNullException(nameof(main));
-            // With no secondary, a clone is returned, so the caller never shares main's models.
+            // With no secondary, a clone is returned, so the caller never shares main's models;
+            // excluded ids are removed from it as from any merge.
             if (secondary == null)
-                return (BindingData)main.Clone();
+                return excludeModels.NullableAny() ? Merge((BindingData)main.Clone(), new BindingData(), excludeModels) : (BindingData)main.Clone();
 
             var models = MergeCollection(main.Models, secondary.Models, m => m.Id, Merge, excludeModels);
 
+            // Модели только одной стороны не сливаются, поэтому каждая оставшаяся модель сливается
+            // с пустой: так и у нее удаляются свойства, указывающие на исключенные модели.
             return new BindingData
             {
                 Models = models.NullableAny() && excludeModels.NullableAny()
-                    ? models.ExceptBy(excludeModels, m => m.Id, StringComparer.InvariantCultureIgnoreCase).ToArray()
+                    ? models.ExceptBy(excludeModels, m => m.Id, StringComparer.InvariantCultureIgnoreCase).Select(m => Merge(m, new Model(m.Id), excludeModels)).ToArray()
                     : models,
                 Enums = MergeCollection(main.Enums, secondary.Enums, e => e.Id, Merge),
                 Folders = MergeCollection(main.Folders, secondary.Folders, g => g.Name, Merge),
