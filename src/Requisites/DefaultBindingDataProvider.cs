@@ -124,10 +124,9 @@ namespace Briraria.Platform.PrintService.Requisites
             {
                 // deriving of model properties for modelType
                 var derivedVirtuals = DeriveProperties(modelCustomizer.Models, common.Models);
-                // Assigning back mutates the customization object returned by the provider; if a
-                // provider hands out the same instance each time, the derived virtual models would
-                // pile up across calls.
-                modelCustomizer.Models = modelCustomizer.Models.Concat(derivedVirtuals).ToArray();
+                // The derived virtual models are the customization's own instances, changed in
+                // place, so the union adds none of them a second time.
+                modelCustomizer.Models = modelCustomizer.Models.Union(derivedVirtuals).ToArray();
                 common2 = RequisitesMerger.Merge(modelCustomizer, common, modelCustomizer.ExcludeModelTypes);
             }
 
@@ -157,11 +156,11 @@ namespace Briraria.Platform.PrintService.Requisites
             // on every model it walks, and Visible is set back to true further down.
             rootModel.IsTab = true;
 
-            if (!rootModel.Properties.NullableAny())
+            if (!rootModel.Properties.NullableAny() && !additionalStaticModels.Any())
             {
-                // A root without properties has nothing to walk, so enums are dropped. Models is
-                // reset as well, but collection below rebuilds it from the root and the static
-                // models anyway.
+                // A root without properties and with no static models has nothing to walk, so
+                // enums are dropped. Models is reset as well, but collection below rebuilds it from
+                // the root anyway.
                 common2.Models = new[] { rootModel };
                 common2.Enums = null;
             }
@@ -188,7 +187,7 @@ namespace Briraria.Platform.PrintService.Requisites
 
             rootModel.Visible = true;
 
-            var properties = rootModel.Properties.Where(p => p.Type == PropertyType.Enum).ToList();
+            var properties = (rootModel.Properties ?? Array.Empty<ModelProperty>()).Where(p => p.Type == PropertyType.Enum).ToList();
             var enumTypes = models.Where(t => t.Properties.NullableAny(p => p.Type == PropertyType.Enum)).ToArray();
 
             if (enumTypes.Any())

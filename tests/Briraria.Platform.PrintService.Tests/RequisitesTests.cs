@@ -77,6 +77,34 @@ public class RequisitesTests
         Assert.DoesNotContain(alone.Models.SelectMany(m => m.Properties), p => p.ObjectId == "Supplier");
     }
 
+    private sealed class FixedCustomization(params Model[] models) : IBindingCustomizationProvider
+    {
+        public int Order { get; set; }
+
+        public Task<BindingDataCustomization[]> GetBindingCustomizationAsync(string type, CancellationToken cancellationToken = default)
+            => Task.FromResult<BindingDataCustomization[]>([new BindingDataCustomization("Invoice") { Models = models }]);
+
+        public string? GetModelName(string modelId, bool multiple = false) => null;
+    }
+
+    [Fact]
+    public async Task BindingData_CustomizedRootWithoutProperties_AndStaticModels()
+    {
+        using var scope = TestServices.CreateScope();
+        Task<(BindingData? RootBindingData, ExtendedModel[] UnclaimedStaticModels)> GetAsync(params Model[] models) =>
+            ActivatorUtilities.CreateInstance<DefaultBindingDataProvider>(scope.ServiceProvider, new FixedCustomization(models)).GetRequisitesAsync("Invoice");
+
+        var (alone, _) = await GetAsync(new ExtendedModel("Invoice"));
+        var (withStatic, _) = await GetAsync(new ExtendedModel("Invoice") { Properties = [] },
+            new ExtendedModel("Top") { IsStatic = true, Properties = [Prop("Customer", PropertyType.Object, "Customer")] });
+        var (_, statics) = await GetAsync(new ExtendedModel("Invoice") { Properties = [] },
+            new VirtualModel("OrderView") { SourceModelId = "Order", DeriveProperties = true, IsStatic = true });
+
+        Assert.Equal(["Invoice"], alone!.Models.Select(m => m.Id));
+        Assert.Contains("Customer", withStatic!.Models.Select(m => m.Id));
+        Assert.Equal(["OrderView"], statics.Select(m => m.Id));
+    }
+
     [Theory]
     [InlineData("System.Int64", PropertyType.Int, ControlType.NumberInt)]
     [InlineData("System.Decimal", PropertyType.Double, ControlType.NumberDouble)]
