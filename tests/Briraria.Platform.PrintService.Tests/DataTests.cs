@@ -111,6 +111,22 @@ public class DataTests
     }
 
     [Fact]
+    public async Task TemplateDataModel_FailedRequisitesInit_FailsAgainOnRetry()
+    {
+        using var scope = await CreateScopeAsync();
+        var services = scope.ServiceProvider;
+        var requisites = services.GetRequiredService<IRequisitesManager>();
+        await requisites.InitializeAsync("Order");
+        var context = new DocumentParseContext { RootModel = new BindModelData { Name = "Invoice", DataTree = new DataTreeComponent(requisites, "Order") } };
+        // Менеджер реквизитов без данных привязки для Invoice: его инициализация падает при каждом вызове.
+        var model = new TemplateDataModel(new DefaultPrintBody(1, new IdCollectionFilter { ObjectIds = [10] }),
+            services.GetRequiredService<IFieldCallManager>(), ActivatorUtilities.CreateInstance<RequisitesManager>(services), services);
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => model.InitAsync(context, Config));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => model.InitAsync(context, Config));
+    }
+
+    [Fact]
     public async Task TemplateDataModel_ShiftsStoredDateTimesToUserTimeZone_ButNotDates()
     {
         using var scope = await CreateScopeAsync();

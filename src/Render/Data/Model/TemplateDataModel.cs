@@ -117,12 +117,12 @@ namespace Briraria.Platform.PrintService.Render.Data.Model
 				return;
 			}
 
-			// Requisites are initialized for the root model before any path is resolved through
-			// the manager.
-			await _requisitesManager.InitializeAsync(parseContext.RootModel.Name, cancellationToken);
-
 			try
 			{
+				// Requisites are initialized for the root model before any path is resolved through
+				// the manager.
+				await _requisitesManager.InitializeAsync(parseContext.RootModel.Name, cancellationToken);
+
 				if (parseContext.Variables?.Any() ?? false)
 				{
 					var variables = parseContext.Variables
