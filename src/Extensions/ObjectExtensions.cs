@@ -80,14 +80,14 @@ public static class ObjectExtensions
             {
                 throw new InvalidOperationException(Errors.IntPtrNotSupported);
             }
-            // The double path is used only when a double or float exceeds the decimal range, as
-            // Convert.ToDecimal would overflow; e.g. 1e30 goes through double, 1.5 through
-            // decimal.
+            // The double path is used only when a double or float is outside the decimal range or
+            // NaN, as Convert.ToDecimal would overflow; e.g. 1e30, -1e30 and NaN go through
+            // double, 1.5 through decimal.
             if (leftObj.IsFloatingPoint(true) || rightObj.IsFloatingPoint(true))
             {
-                // Only the upper bound is checked, so a value below decimal.MinValue still reaches
-                // Convert.ToDecimal.
-                if (leftObj.IsFloatingPoint(true) && Convert.ToDouble(leftObj) > double.Parse(decimal.MaxValue.ToString()) || rightObj.IsFloatingPoint(true) && Convert.ToDouble(rightObj) > double.Parse(decimal.MaxValue.ToString()))
+                // Both bounds are checked through the absolute value; NaN fails every comparison,
+                // so it takes the double path too.
+                if (leftObj.IsFloatingPoint(true) && !(Math.Abs(Convert.ToDouble(leftObj)) <= double.Parse(decimal.MaxValue.ToString())) || rightObj.IsFloatingPoint(true) && !(Math.Abs(Convert.ToDouble(rightObj)) <= double.Parse(decimal.MaxValue.ToString())))
                 {
                     var doubleLeftValue = Convert.ToDouble(leftObj);
                     var doubleRightValue = Convert.ToDouble(rightObj);

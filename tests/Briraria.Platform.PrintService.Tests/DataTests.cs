@@ -318,6 +318,15 @@ public class DataTests
         Assert.Equal(expected, new DateTime(2024, 5, 2, 23, 0, 0).Compare(new DateTime(2024, 5, 3), op));
     }
 
+    [Theory]
+    [InlineData(-1e30, EqualityOperator.Less, true)] // ниже диапазона decimal
+    [InlineData(double.NegativeInfinity, EqualityOperator.Less, true)]
+    [InlineData(double.NaN, EqualityOperator.Equal, false)]
+    public void Compare_DoublesOutsideDecimalRange_AsDoubles(double left, EqualityOperator op, bool expected)
+    {
+        Assert.Equal(expected, left.Compare(1, op));
+    }
+
     [Fact]
     public void IdCollectionFilter_OrdersByObjectIds_UnknownFirst()
     {
