@@ -95,9 +95,9 @@ public static class HtmlStyleAttributeExtensions
             return false;
         }
 
-        // A missing style or "unset" maps to BorderStyle.None. Any other value must match a
-        // BorderStyle name, ignoring case, or Enum.Parse throws.
-        var parsedStyle = rawStyle is null || string.Equals(rawStyle, "unset", StringComparison.OrdinalIgnoreCase)
+        // A missing or blank style or "unset" maps to BorderStyle.None. Any other value must match
+        // a BorderStyle name, ignoring case, or Enum.Parse throws.
+        var parsedStyle = string.IsNullOrWhiteSpace(rawStyle) || string.Equals(rawStyle, "unset", StringComparison.OrdinalIgnoreCase)
             ? BorderStyle.None
             : Enum.Parse<BorderStyle>(rawStyle, true);
         // A missing width defaults to 0.1, so a border given only a colour or style still gets a

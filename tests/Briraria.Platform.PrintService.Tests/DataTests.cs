@@ -304,6 +304,8 @@ public class DataTests
         "<span briraria-data-bind briraria-data-bind-variable=\"amt\" briraria-data-bind-property-data='{\"HandlerKey\":\"DefaultDoubleFormatter\",\"Args\":{\"Digits\":0,\"Round\":\"ToLower\"}}'></span></p>",
         "<p><span>1235</span><span>1234</span></p><p><span>100</span><span>99</span></p>")]
     [InlineData("<p briraria-data-bind-condition briraria-data-bind-expression=\"n\">2</p>", "<body><p>2</p></body>")]
+    [InlineData("<p>1</p><div briraria-floating-element briraria-floating-element-position=\"absolute\" style=\"left: 2cm; top: 3cm; width: 5cm; height: 2cm; border-style: \">Штамп</div>",
+        "<p>1</p>")] // пустой стиль рамки - как не заданный
     public async Task Print_ValuesOfOrders_ByPathMethodsAndVariables(string body, string expected)
     {
         Assert.Contains(expected, await PrintOrdersAsync(body, 1, 2));
