@@ -40,11 +40,11 @@ public class RequisitesManager : IRequisitesManager
         _customFormatters = (fieldFormatter ?? throw new ArgumentNullException(nameof(fieldFormatter))).GetDescriptors()?.ToList();
         _options = options.Value;
 
-        // Model type names must be unique across providers; empty or null names are ignored, and
-        // any duplicate stops construction.
+        // Model type names must be unique across providers, ignoring case as the lookup does;
+        // empty or null names are ignored, and any duplicate stops construction.
         var wrongProviders = providers.SelectMany(p => p.ModelTypeNames?.Where(mn => !string.IsNullOrEmpty(mn)) ?? [])
             .ToArray()
-            .GroupBy(model => model)
+            .GroupBy(model => model, StringComparer.InvariantCultureIgnoreCase)
             .Where(group => group.Count() > 1)
             .ToList();
 
@@ -190,7 +190,7 @@ public class RequisitesManager : IRequisitesManager
             {
                 var propIdComposition = pathElements.Skip(i).Take(j - i).ToArray();
                 var pathElement = string.Join(".", propIdComposition);
-                prop = currentModel.Properties.SingleOrDefault(p => string.Equals(p.Id, pathElement, StringComparison.InvariantCultureIgnoreCase));
+                prop = currentModel.Properties?.SingleOrDefault(p => string.Equals(p.Id, pathElement, StringComparison.InvariantCultureIgnoreCase));
 
                 if (prop != null && propIdComposition.Length > 1)
                 {

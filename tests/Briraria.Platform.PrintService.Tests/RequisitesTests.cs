@@ -28,9 +28,9 @@ public class RequisitesTests
         public string? TryGetDescription(string tableName, string? columnName = null) => null;
     }
 
-    private sealed class FixedProvider(BindingData data) : IBindingDataProvider
+    private sealed class FixedProvider(BindingData data, string modelType = "Order") : IBindingDataProvider
     {
-        public IReadOnlyList<string> ModelTypeNames => ["Order"];
+        public IReadOnlyList<string> ModelTypeNames => [modelType];
 
         public Task<(BindingData? RootBindingData, ExtendedModel[] UnclaimedStaticModels)> GetRequisitesAsync(string modelType, CancellationToken cancellationToken = default)
             => Task.FromResult<(BindingData?, ExtendedModel[])>((data, []));
@@ -134,8 +134,8 @@ public class RequisitesTests
         {
             Models =
             [
-                new Model("Order") { Properties = [Prop("Number"), Prop("Customer", PropertyType.Object, "Customer")] },
-                new Model("Customer") { Properties = [Prop("Name"), Prop("Address.City")] },
+                new Model("Order") { Properties = [Prop("Number"), Prop("Customer", PropertyType.Object, "Customer"), Prop("Supplier", PropertyType.Object, "Supplier")] },
+                new Model("Customer") { Properties = [Prop("Name"), Prop("Address.City")] }, new Model("Supplier"),
             ]
         };
         var manager = new RequisitesManager(new NoDbAdapter(), new HbmTypeTranslator(), new FieldFormatter(),
@@ -166,6 +166,7 @@ public class RequisitesTests
     [InlineData("Invoice.Number")]
     [InlineData("Order.Missing")]
     [InlineData("Order.Number.Length")]
+    [InlineData("Order.Supplier.Name")] // модель без списка свойств
     public async Task GetDataPathRequisites_UnknownPathThrows(string path)
     {
         var manager = await CreateManagerAsync();
@@ -193,6 +194,13 @@ public class RequisitesTests
         var variable = JsonSerializer.Deserialize<Variable>(json)!;
 
         Assert.Equal(("n", value, defaultValue), (variable.Name, Describe(variable.Value), Describe(variable.DefaultValue)));
+    }
+
+    [Fact]
+    public void Manager_SameModelTypeOfTwoProvidersDifferingInCase_IsRejected()
+    {
+        Assert.Throws<InvalidOperationException>(() => new RequisitesManager(new NoDbAdapter(), new HbmTypeTranslator(), new FieldFormatter(),
+            Options.Create(new RequisitesGenerationOptions()), [new FixedProvider(new BindingData()), new FixedProvider(new BindingData(), "order")]));
     }
 
     [Fact]
