@@ -34,6 +34,15 @@ public class RazorTests
     }
 
     [Fact]
+    public async Task CompiledTemplate_CancelledToken_StopsRendering()
+    {
+        using var template = await _engine.CompileAsync("<p>@Model.InstanceIndex</p>", b => b.Inherits(typeof(RazorEngineTemplateBase)));
+        using var html = new MemoryStream();
+
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => template.RunAsync(html, NewModel(), ct: new CancellationToken(true)));
+    }
+
+    [Fact]
     public void BrokenTemplate_FailsWithCompilerMessages()
     {
         var e = Assert.Throws<RazorEngineException>(() => _engine.Compile("<p>@Model.NoSuchMember</p>"));

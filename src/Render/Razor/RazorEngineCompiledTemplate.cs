@@ -45,7 +45,7 @@ public class RazorEngineCompiledTemplate
     RazorEngineTemplateBase instance = (RazorEngineTemplateBase) Activator.CreateInstance(this._templateType);
     try
     {
-      instance.Init(destination, model, enc);
+      instance.Init(destination, model, enc, ct);
       await instance.ExecuteAsync();
     }
     finally

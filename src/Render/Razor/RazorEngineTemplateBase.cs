@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Briraria.Platform.PrintService.Render.Razor;
@@ -30,12 +31,16 @@ public abstract class RazorEngineTemplateBase : IDisposable
 
   private bool _initialized { get; set; }
 
+  private CancellationToken _cancellationToken { get; set; }
+
   /// <summary>
   /// Must be called before any write. The writer is created here and is disposed with the template.
+  /// После отмены <paramref name="ct"/> следующая запись бросает исключение, и рендер прекращается.
   /// </summary>
-  public void Init(Stream destination, TemplateDataModel model, Encoding enc = null)
+  public void Init(Stream destination, TemplateDataModel model, Encoding enc = null, CancellationToken ct = default)
   {
     this._initialized = true;
+    this._cancellationToken = ct;
     this._destination = destination ?? throw new ArgumentNullException(nameof (destination));
     this.Model = model ?? throw new ArgumentNullException(nameof (model));
     this._destinationWriter = new StreamWriter(destination, enc, -1, leaveOpen: true);
@@ -100,6 +105,7 @@ public abstract class RazorEngineTemplateBase : IDisposable
   public void Write(object obj = null)
   {
     this.ThrowIfNotInitialized();
+    this._cancellationToken.ThrowIfCancellationRequested();
     if (this.BufferEnabled)
       this._buffer.Append(obj);
     else
