@@ -17,6 +17,7 @@ using Briraria.Platform.PrintService.Parsing.Rpthtml.Utils;
 using Briraria.Platform.PrintService.Render.Data;
 using Briraria.Platform.PrintService.Render.Data.Filter;
 using Briraria.Platform.PrintService.Render.Data.Model;
+using Briraria.Platform.PrintService.Render.Data.Model.Builder;
 using Briraria.Platform.PrintService.Requisites;
 using Briraria.Platform.PrintService.Requisites.Models;
 using Briraria.Platform.PrintService.Requisites.Utils;
@@ -124,6 +125,27 @@ public class DataTests
 
         await Assert.ThrowsAsync<InvalidOperationException>(() => model.InitAsync(context, Config));
         await Assert.ThrowsAsync<InvalidOperationException>(() => model.InitAsync(context, Config));
+    }
+
+    private sealed class MandatoryLoader(long order) : IDataLoader
+    {
+        public Guid? Id => null;
+        public bool IsMandatory => true;
+        public long Order => order;
+        public Task LoadAsync(Dictionary<string, object?> loadedData, IDbContext dataContext, IDocumentParseContext parseContext,
+            MiddlewareCtxConfigBase middlewareContextConfig, CancellationToken cancellationToken = default) => Task.CompletedTask;
+    }
+
+    [Fact]
+    public async Task DataLoaderFactory_GivesMandatoryLoadersInTheirOrder()
+    {
+        using var scope = TestServices.CreateScope();
+        var requisites = scope.ServiceProvider.GetRequiredService<IRequisitesManager>();
+        await requisites.InitializeAsync("Order");
+
+        var loaders = new DefaultDataLoaderFactory([new MandatoryLoader(2), new MandatoryLoader(1)]).GetLoaders(new DataTreeComponent(requisites, "Order"));
+
+        Assert.Equal([1L, 2L], loaders.Select(l => l.Order));
     }
 
     [Fact]

@@ -19,9 +19,9 @@ public class DefaultDataLoaderFactory : IDataLoaderFactory
         if (!dataLoaders.NullableAny())
             return;
             
-        // Mandatory loaders without an id sort ahead of those with one; GetLoaders later reorders
-        // the final set by Order.
-        _mandatory = dataLoaders.Where(l => l.IsMandatory).OrderBy(l => l.Id.HasValue).ToList();
+        // Mandatory loaders run in ascending Order, those without an id ahead of those with one
+        // at the same Order; GetLoaders reorders them with the optional ones by Order.
+        _mandatory = dataLoaders.Where(l => l.IsMandatory).OrderBy(l => l.Order).ThenBy(l => l.Id.HasValue).ToList();
             
         var conditional = dataLoaders
             .Where(l => !l.IsMandatory)
