@@ -38,46 +38,51 @@ public static class AbsolutePositionedElementExtensions
 		var arrayItemVar = DataBindIteratorAttributeParserBase.GetArrayItemVar(currentStructure.Current);
 		arrayItemVar.Getter = () => curRootItem;
 
-		//Пользователь может настроить, чтобы фантом не печатался на основании каких-либо переменных
-		var isVisible = true;
-		ExpressionContainer ec;
-		if (!string.IsNullOrWhiteSpace(@default.ConditionId))
+		try
 		{
-			// A condition id that names no expression, or a null expression table, is an error
-			// rather than a silent "visible".
-			if (!(tdm.ParseContext.Expressions?.TryGetValue(@default.ConditionId, out ec) ?? false))
+			//Пользователь может настроить, чтобы фантом не печатался на основании каких-либо переменных
+			var isVisible = true;
+			ExpressionContainer ec;
+			if (!string.IsNullOrWhiteSpace(@default.ConditionId))
 			{
-				throw new InvalidOperationException(string.Format(Errors.ExpressionWithIdNotFound, @default.ConditionId));
+				// A condition id that names no expression, or a null expression table, is an error
+				// rather than a silent "visible".
+				if (!(tdm.ParseContext.Expressions?.TryGetValue(@default.ConditionId, out ec) ?? false))
+				{
+					throw new InvalidOperationException(string.Format(Errors.ExpressionWithIdNotFound, @default.ConditionId));
+				}
+
+				// The condition is evaluated at the tag after the source tag, SourceTagOrder + 1,
+				// while styles below use SourceTagOrder itself.
+				isVisible = await ec.Value.EvaluateAsync(tdm, @default.SourceTagOrder + 1, null, ct);
 			}
 
-			// The condition is evaluated at the tag after the source tag, SourceTagOrder + 1,
-			// while styles below use SourceTagOrder itself.
-			isVisible = await ec.Value.EvaluateAsync(tdm, @default.SourceTagOrder + 1, null, ct);
-		}
-
-		//Учтём все атрибуты, которые могли поменяться, в зависимости от образца данных
-		Dictionary<string, string>? altered = null;
-		// Styles are skipped for hidden elements, and altered then stays null. A style that yields
-		// empty or whitespace is left out, so the default value applies. A repeated style name
-		// makes Add throw.
-		if (isVisible && (@default.CalculatableStyles?.NullableAny() ?? false))
-		{
-			altered = new(StringComparer.InvariantCultureIgnoreCase);
-			foreach (var cs in @default.CalculatableStyles)
+			//Учтём все атрибуты, которые могли поменяться, в зависимости от образца данных
+			Dictionary<string, string>? altered = null;
+			// Styles are skipped for hidden elements, and altered then stays null. A style that yields
+			// empty or whitespace is left out, so the default value applies. A repeated style name
+			// makes Add throw.
+			if (isVisible && (@default.CalculatableStyles?.NullableAny() ?? false))
 			{
-				var newValue = await cs.CalculateAsync(tdm, @default.SourceTagOrder, ct);
-				if (!string.IsNullOrWhiteSpace(newValue))
+				altered = new(StringComparer.InvariantCultureIgnoreCase);
+				foreach (var cs in @default.CalculatableStyles)
 				{
-					altered.Add(cs.Name, newValue);
+					var newValue = await cs.CalculateAsync(tdm, @default.SourceTagOrder, ct);
+					if (!string.IsNullOrWhiteSpace(newValue))
+					{
+						altered.Add(cs.Name, newValue);
+					}
 				}
 			}
+
+			return new AbsolutePositionedElementRendered(@default, isVisible, altered);
 		}
-
-		// The getter is cleared and the position restored only on the normal path. An exception
-		// above leaves both changed.
-		arrayItemVar.Getter = null;
-		currentStructure.Position = currentPosition;
-
-		return new AbsolutePositionedElementRendered(@default, isVisible, altered);
+		finally
+		{
+			// The getter is cleared and the position restored on every path, so an exception
+			// above leaves neither changed.
+			arrayItemVar.Getter = null;
+			currentStructure.Position = currentPosition;
+		}
 	}
 }

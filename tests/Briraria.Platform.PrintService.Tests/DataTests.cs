@@ -149,6 +149,26 @@ public class DataTests
     }
 
     [Fact]
+    public async Task FixedElement_FailedCondition_LeavesStructureAsItWas()
+    {
+        using var scope = await CreateScopeAsync();
+        var model = await BuildModelAsync(scope.ServiceProvider, [10]);
+        var structure = model.ParseContext.Structure;
+        structure.AddOpened("div", blockType: DocumentBlockType.Root);
+        structure.DeclareScope(ScopeType.Root);
+        structure.AddOpened("div");
+        structure.DeclareScope(ScopeType.RootEntity);
+        structure.Position = 1;
+        var item = structure.DeclareArrayItem(model.ParseContext.RootModel.DataTree, "order");
+        structure.Position = 0;
+        var element = new AbsolutePositionedElement(1, 1, 0, 0, 1, 1, PageSelection.All, "x") { ConditionId = "нет" };
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => element.ResolveSettingsAsync(model, model.GetRootEntities<Order>()[0]));
+
+        Assert.Equal((0, null), (structure.Position, item.Getter));
+    }
+
+    [Fact]
     public async Task TemplateDataModel_ShiftsStoredDateTimesToUserTimeZone_ButNotDates()
     {
         using var scope = await CreateScopeAsync();
