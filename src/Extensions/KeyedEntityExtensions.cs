@@ -74,9 +74,9 @@ public static class KeyedEntityExtensions
             }
             else
             {
-                // A non-entity value becomes null through "as", and the recursive call then
-                // returns without visiting.
-                state = AcceptInner(entity[fieldComponent.Name] as IKeyedEntity, visitor, state);
+                // A non-entity value becomes null through "as", and Accept then returns the state
+                // without visiting.
+                state = Accept(entity[fieldComponent.Name] as IKeyedEntity, visitor, state);
             }
         }
         // Restoring Field and the tree leaves the state as the caller passed it, ready for the
