@@ -17,6 +17,7 @@ using Briraria.Platform.PrintService.Parsing.Rpthtml.Utils;
 using Briraria.Platform.PrintService.Render.Data;
 using Briraria.Platform.PrintService.Render.Data.Filter;
 using Briraria.Platform.PrintService.Render.Data.Model;
+using Briraria.Platform.PrintService.Render.Data.Model.Builder;
 using Briraria.Platform.PrintService.Requisites;
 using Briraria.Platform.PrintService.Requisites.Models;
 using Briraria.Platform.PrintService.Requisites.Utils;
@@ -108,6 +109,63 @@ public class DataTests
 
         Assert.IsType<InvalidOperationException>(e.InnerException);
         Assert.Contains("99", e.InnerException.Message);
+    }
+
+    [Fact]
+    public async Task TemplateDataModel_FailedRequisitesInit_FailsAgainOnRetry()
+    {
+        using var scope = await CreateScopeAsync();
+        var services = scope.ServiceProvider;
+        var requisites = services.GetRequiredService<IRequisitesManager>();
+        await requisites.InitializeAsync("Order");
+        var context = new DocumentParseContext { RootModel = new BindModelData { Name = "Invoice", DataTree = new DataTreeComponent(requisites, "Order") } };
+        // Менеджер реквизитов без данных привязки для Invoice: его инициализация падает при каждом вызове.
+        var model = new TemplateDataModel(new DefaultPrintBody(1, new IdCollectionFilter { ObjectIds = [10] }),
+            services.GetRequiredService<IFieldCallManager>(), ActivatorUtilities.CreateInstance<RequisitesManager>(services), services);
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => model.InitAsync(context, Config));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => model.InitAsync(context, Config));
+    }
+
+    private sealed class MandatoryLoader(long order) : IDataLoader
+    {
+        public Guid? Id => null;
+        public bool IsMandatory => true;
+        public long Order => order;
+        public Task LoadAsync(Dictionary<string, object?> loadedData, IDbContext dataContext, IDocumentParseContext parseContext,
+            MiddlewareCtxConfigBase middlewareContextConfig, CancellationToken cancellationToken = default) => Task.CompletedTask;
+    }
+
+    [Fact]
+    public async Task DataLoaderFactory_GivesMandatoryLoadersInTheirOrder()
+    {
+        using var scope = TestServices.CreateScope();
+        var requisites = scope.ServiceProvider.GetRequiredService<IRequisitesManager>();
+        await requisites.InitializeAsync("Order");
+
+        var loaders = new DefaultDataLoaderFactory([new MandatoryLoader(2), new MandatoryLoader(1)]).GetLoaders(new DataTreeComponent(requisites, "Order"));
+
+        Assert.Equal([1L, 2L], loaders.Select(l => l.Order));
+    }
+
+    [Fact]
+    public async Task FixedElement_FailedCondition_LeavesStructureAsItWas()
+    {
+        using var scope = await CreateScopeAsync();
+        var model = await BuildModelAsync(scope.ServiceProvider, [10]);
+        var structure = model.ParseContext.Structure;
+        structure.AddOpened("div", blockType: DocumentBlockType.Root);
+        structure.DeclareScope(ScopeType.Root);
+        structure.AddOpened("div");
+        structure.DeclareScope(ScopeType.RootEntity);
+        structure.Position = 1;
+        var item = structure.DeclareArrayItem(model.ParseContext.RootModel.DataTree, "order");
+        structure.Position = 0;
+        var element = new AbsolutePositionedElement(1, 1, 0, 0, 1, 1, PageSelection.All, "x") { ConditionId = "нет" };
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => element.ResolveSettingsAsync(model, model.GetRootEntities<Order>()[0]));
+
+        Assert.Equal((0, null), (structure.Position, item.Getter));
     }
 
     [Fact]
@@ -288,6 +346,8 @@ public class DataTests
         "<span briraria-data-bind briraria-data-bind-variable=\"amt\" briraria-data-bind-property-data='{\"HandlerKey\":\"DefaultDoubleFormatter\",\"Args\":{\"Digits\":0,\"Round\":\"ToLower\"}}'></span></p>",
         "<p><span>1235</span><span>1234</span></p><p><span>100</span><span>99</span></p>")]
     [InlineData("<p briraria-data-bind-condition briraria-data-bind-expression=\"n\">2</p>", "<body><p>2</p></body>")]
+    [InlineData("<p>1</p><div briraria-floating-element briraria-floating-element-position=\"absolute\" style=\"left: 2cm; top: 3cm; width: 5cm; height: 2cm; border-style: \">Штамп</div>",
+        "<p>1</p>")] // пустой стиль рамки - как не заданный
     public async Task Print_ValuesOfOrders_ByPathMethodsAndVariables(string body, string expected)
     {
         Assert.Contains(expected, await PrintOrdersAsync(body, 1, 2));
@@ -300,6 +360,15 @@ public class DataTests
     public void Compare_Dates_ByTheirTime(EqualityOperator op, bool expected)
     {
         Assert.Equal(expected, new DateTime(2024, 5, 2, 23, 0, 0).Compare(new DateTime(2024, 5, 3), op));
+    }
+
+    [Theory]
+    [InlineData(-1e30, EqualityOperator.Less, true)] // ниже диапазона decimal
+    [InlineData(double.NegativeInfinity, EqualityOperator.Less, true)]
+    [InlineData(double.NaN, EqualityOperator.Equal, false)]
+    public void Compare_DoublesOutsideDecimalRange_AsDoubles(double left, EqualityOperator op, bool expected)
+    {
+        Assert.Equal(expected, left.Compare(1, op));
     }
 
     [Fact]

@@ -1,12 +1,15 @@
 using System.Text.Json;
 using Briraria.Platform.AppCache.Model;
 using Briraria.Platform.Metadata;
+using Briraria.Platform.PrintService.Expressions;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Formatter;
 using Briraria.Platform.PrintService.Render.Data;
 using Briraria.Platform.PrintService.Requisites;
 using Briraria.Platform.PrintService.Requisites.Models;
 using Briraria.Platform.PrintService.Requisites.Utils;
+using Briraria.Platform.PrintService.Serialization;
 using Briraria.Platform.Storage;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 
 namespace Briraria.Platform.PrintService.Tests;
@@ -25,9 +28,9 @@ public class RequisitesTests
         public string? TryGetDescription(string tableName, string? columnName = null) => null;
     }
 
-    private sealed class FixedProvider(BindingData data) : IBindingDataProvider
+    private sealed class FixedProvider(BindingData data, string modelType = "Order") : IBindingDataProvider
     {
-        public IReadOnlyList<string> ModelTypeNames => ["Order"];
+        public IReadOnlyList<string> ModelTypeNames => [modelType];
 
         public Task<(BindingData? RootBindingData, ExtendedModel[] UnclaimedStaticModels)> GetRequisitesAsync(string modelType, CancellationToken cancellationToken = default)
             => Task.FromResult<(BindingData?, ExtendedModel[])>((data, []));
@@ -54,11 +57,12 @@ public class RequisitesTests
                         Prop("Status", PropertyType.Enum, "OrderStatus"),
                     ]
                 },
-                new Model("Customer"), new Model("Supplier"),
+                new Model("Customer") { Properties = [Prop("Name"), Prop("Supplier", PropertyType.Object, "Supplier")] }, new Model("Supplier"),
             ]
         };
 
         var merged = RequisitesMerger.Merge(main, secondary, ["supplier"]);
+        var alone = RequisitesMerger.Merge(secondary, null, ["supplier"]);
 
         Assert.Equal(["Customer", "Order"], merged.Models.Select(m => m.Id).Order());
         var order = merged.Models.Single(m => m.Id == "Order");
@@ -67,6 +71,38 @@ public class RequisitesTests
         // Main wins: its title stays; its missing type shape comes whole from secondary.
         var number = order.Properties.Single(p => p.Id == "Number");
         Assert.Equal(("Номер", PropertyType.String), (number.Title, number.Type));
+        // Модель одной стороны, как и модель без второго набора, тоже теряет свойства, указывающие на исключенные модели.
+        Assert.Equal(["Name"], merged.Models.Single(m => m.Id == "Customer").Properties.Select(p => p.Id));
+        Assert.Equal(["Customer", "Order"], alone.Models.Select(m => m.Id).Order());
+        Assert.DoesNotContain(alone.Models.SelectMany(m => m.Properties), p => p.ObjectId == "Supplier");
+    }
+
+    private sealed class FixedCustomization(params Model[] models) : IBindingCustomizationProvider
+    {
+        public int Order { get; set; }
+
+        public Task<BindingDataCustomization[]> GetBindingCustomizationAsync(string type, CancellationToken cancellationToken = default)
+            => Task.FromResult<BindingDataCustomization[]>([new BindingDataCustomization("Invoice") { Models = models }]);
+
+        public string? GetModelName(string modelId, bool multiple = false) => null;
+    }
+
+    [Fact]
+    public async Task BindingData_CustomizedRootWithoutProperties_AndStaticModels()
+    {
+        using var scope = TestServices.CreateScope();
+        Task<(BindingData? RootBindingData, ExtendedModel[] UnclaimedStaticModels)> GetAsync(params Model[] models) =>
+            ActivatorUtilities.CreateInstance<DefaultBindingDataProvider>(scope.ServiceProvider, new FixedCustomization(models)).GetRequisitesAsync("Invoice");
+
+        var (alone, _) = await GetAsync(new ExtendedModel("Invoice"));
+        var (withStatic, _) = await GetAsync(new ExtendedModel("Invoice") { Properties = [] },
+            new ExtendedModel("Top") { IsStatic = true, Properties = [Prop("Customer", PropertyType.Object, "Customer")] });
+        var (_, statics) = await GetAsync(new ExtendedModel("Invoice") { Properties = [] },
+            new VirtualModel("OrderView") { SourceModelId = "Order", DeriveProperties = true, IsStatic = true });
+
+        Assert.Equal(["Invoice"], alone!.Models.Select(m => m.Id));
+        Assert.Contains("Customer", withStatic!.Models.Select(m => m.Id));
+        Assert.Equal(["OrderView"], statics.Select(m => m.Id));
     }
 
     [Theory]
@@ -98,8 +134,8 @@ public class RequisitesTests
         {
             Models =
             [
-                new Model("Order") { Properties = [Prop("Number"), Prop("Customer", PropertyType.Object, "Customer")] },
-                new Model("Customer") { Properties = [Prop("Name"), Prop("Address.City")] },
+                new Model("Order") { Properties = [Prop("Number"), Prop("Customer", PropertyType.Object, "Customer"), Prop("Supplier", PropertyType.Object, "Supplier")] },
+                new Model("Customer") { Properties = [Prop("Name"), Prop("Address.City")] }, new Model("Supplier"),
             ]
         };
         var manager = new RequisitesManager(new NoDbAdapter(), new HbmTypeTranslator(), new FieldFormatter(),
@@ -130,6 +166,7 @@ public class RequisitesTests
     [InlineData("Invoice.Number")]
     [InlineData("Order.Missing")]
     [InlineData("Order.Number.Length")]
+    [InlineData("Order.Supplier.Name")] // модель без списка свойств
     public async Task GetDataPathRequisites_UnknownPathThrows(string path)
     {
         var manager = await CreateManagerAsync();
@@ -157,6 +194,38 @@ public class RequisitesTests
         var variable = JsonSerializer.Deserialize<Variable>(json)!;
 
         Assert.Equal(("n", value, defaultValue), (variable.Name, Describe(variable.Value), Describe(variable.DefaultValue)));
+    }
+
+    [Fact]
+    public void Manager_SameModelTypeOfTwoProvidersDifferingInCase_IsRejected()
+    {
+        Assert.Throws<InvalidOperationException>(() => new RequisitesManager(new NoDbAdapter(), new HbmTypeTranslator(), new FieldFormatter(),
+            Options.Create(new RequisitesGenerationOptions()), [new FixedProvider(new BindingData()), new FixedProvider(new BindingData(), "order")]));
+    }
+
+    [Fact]
+    public void JsonReaderValues_OfCharAndNativeIntegers_KeepTheirTypes()
+    {
+        var reader = new Utf8JsonReader("[\"a\",-5,6]"u8);
+        reader.Read();
+        reader.Read();
+        var c = BaseJsonConverter<Variable>.GetReaderValue<char>(ref reader, JsonSerializerOptions.Default);
+        reader.Read();
+        var n = BaseJsonConverter<Variable>.GetReaderValue<nint>(ref reader, JsonSerializerOptions.Default);
+        reader.Read();
+        var u = BaseJsonConverter<Variable>.GetReaderValue<nuint>(ref reader, JsonSerializerOptions.Default);
+
+        Assert.Equal(('a', (nint)(-5), (nuint)6), (c, n, u));
+    }
+
+    [Fact]
+    public void ConstantConverter_ObjectEndingEarly_LeavesNextObjectWhole()
+    {
+        var options = new JsonSerializerOptions { Converters = { new ExpressionConstantConverter() } };
+
+        var constants = JsonSerializer.Deserialize<ExpressionConstant[]>("""[{"Type":"Int"},{"Type":"Int","ObjectId":null,"IsArray":false,"Value":5}]""", options)!;
+
+        Assert.Equal([null, 5], constants.Select(c => c.Value));
     }
 
     [Fact]
