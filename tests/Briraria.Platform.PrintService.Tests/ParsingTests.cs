@@ -7,10 +7,20 @@ using Briraria.Platform.PrintService.IO;
 using Briraria.Platform.PrintService.Parsing.HTML.Enums;
 using Briraria.Platform.PrintService.Parsing.HTML.Helpers;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure.Scope;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Field;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Formatter;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Formatter.Double;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Formatter.String;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Utils;
 using Briraria.Platform.PrintService.Render.Data;
+using Briraria.Platform.PrintService.Render.Data.Model;
 using Briraria.Platform.PrintService.Render.Data.Model.Builder;
 using Briraria.Platform.PrintService.Requisites;
+using Briraria.Platform.PrintService.Requisites.Models;
+using Briraria.Platform.PrintService.Requisites.Utils;
 using Briraria.Platform.PrintService.Template;
 using Briraria.Platform.Storage;
 using Microsoft.Extensions.Configuration;
@@ -195,5 +205,14 @@ public class ParsingTests
         Assert.DoesNotContain("'", serialized);
         Assert.Equal(text, HtmlSerializer.DeserializeTextFromAttribute(serialized));
         Assert.Equal(["a", "b"], HtmlSerializer.DeserializeFromAttribute<string[]>("[&quot;a&quot;,&quot;b&quot;]"));
+    }
+
+    [Fact]
+    public void FormatterModifiers_CompareByKeyAndArguments()
+    {
+        var modifier = new FormatterFieldModifier(DoubleBindFormatterPart.Key, "{}");
+
+        Assert.True(modifier == new FormatterFieldModifier(DoubleBindFormatterPart.Key, "{}"));
+        Assert.True(modifier != null);
     }
 }

@@ -42,7 +42,7 @@ public class FormatterFieldModifier : IFieldModifier, IEquatable<IFieldModifier>
 	/// Equals.
 	/// </summary>
 	public static bool operator ==(FormatterFieldModifier x, object y) =>
-		x != null
+		x is not null
 			? x.Equals(y)
 			: y == null;
 
