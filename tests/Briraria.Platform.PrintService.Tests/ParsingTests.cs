@@ -208,6 +208,18 @@ public class ParsingTests
     }
 
     [Fact]
+    public void DocumentStructure_TagInFirstRootScope_FindsItAndDeclaresUnnamedValue()
+    {
+        var structure = new DocumentStructure();
+        structure.AddOpened("body", blockType: DocumentBlockType.Root);
+        structure.DeclareScope(ScopeType.Root);
+        structure.AddOpened("p");
+
+        Assert.Equal(ScopeType.Root, structure.FindParentScopeBy(ScopeType.Root)?.Type);
+        Assert.Equal("sum_0_Value", structure.DeclareValue(new PrecodedFieldPointer("sum", PropertyType.Double, "sum")).Name);
+    }
+
+    [Fact]
     public void FormatterModifiers_CompareByKeyAndArguments()
     {
         var modifier = new FormatterFieldModifier(DoubleBindFormatterPart.Key, "{}");

@@ -303,7 +303,7 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure
         /// </summary>
         public IScopeInfo FindParentScopeMatching(Func<IScopeInfo, bool> predicate, bool excludeScopesOfCurrent = true)
         {
-            if (Current.Scope == null || excludeScopesOfCurrent && Current.Scope.Parent == null) return null;
+            if (Current.Scope == null || excludeScopesOfCurrent && Current.DeclaredScopes.NullableAny() && Current.Scope.Parent == null) return null;
 
             // A tag that declared a Root scope has nothing above it to search, so only its own
             // declared scopes can match, and only when they are not excluded.
@@ -782,9 +782,9 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure
             {
                 Container = container;
                 // The generated name is Field.BuildUniqueName over the visible variables of a
-                // comparable kind, followed by "_" and the postfix. The adjusted list is computed
-                // before the null check, so it must never be called with a null visible list.
-                Name = name ?? $"{Container._fields[fieldIndex].BuildUniqueName(AdjustVisibleList(visible))}_{NamePostfix}";
+                // comparable kind, followed by "_" and the postfix. With no visible variables yet
+                // (null) there is nothing to adjust, and BuildUniqueName takes null as none.
+                Name = name ?? $"{Container._fields[fieldIndex].BuildUniqueName(visible == null ? null : AdjustVisibleList(visible))}_{NamePostfix}";
                 FieldOrder = fieldIndex;
                 SourceOrder = sourceIndex;
             }
