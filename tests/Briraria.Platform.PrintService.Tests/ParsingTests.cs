@@ -227,4 +227,27 @@ public class ParsingTests
         Assert.True(modifier == new FormatterFieldModifier(DoubleBindFormatterPart.Key, "{}"));
         Assert.True(modifier != null);
     }
+
+    private class NoDefaultsFormatterPart : FieldFormatterPartBase<string>
+    {
+        public override CustomFormatter Descriptor => new() { Id = "NoDefaults" };
+
+        public override Task<object> InvokeAsync(TemplateDataModel model, object fieldValue, int tagOrder, string propertyData) =>
+            Task.FromResult(fieldValue);
+    }
+
+    [Fact]
+    public async Task FieldFormatter_DefaultsAndArguments()
+    {
+        var formatter = new FieldFormatter([new NoDefaultsFormatterPart(), new DoubleBindFormatterPart(), new SubstringBindFormatterPart()]);
+        var field = new PrecodedFieldPointer("sum", PropertyType.Double, "sum");
+
+        formatter.ModifyField(HtmlTag.Build("<span>"), new DocumentParseContext(), field);
+
+        Assert.Equal(DoubleBindFormatterPart.Key, Assert.Single(field.Modifiers).Key);
+        // Отрицательная длина подстроки ограничивается нулем.
+        Assert.Equal("", await formatter.InvokeAsync(null, "abcdef", 0, SubstringBindFormatterPart.Key, "{\"StartIndex\":1,\"Length\":-1}"));
+        // Форматер без частей возвращает значение как есть.
+        Assert.Equal(5, await new FieldFormatter().InvokeAsync(null, 5, 0));
+    }
 }

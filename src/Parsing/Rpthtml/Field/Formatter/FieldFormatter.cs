@@ -107,7 +107,7 @@ public partial class FieldFormatter : IFieldProcessor {
 		}
 		// Only the first part that is a default for the type is applied, in dictionary order.
 		var applicableDefaultFormatter = _parts.NullableAny()
-			? _parts.Values.FirstOrDefault(p => p.DefaultForTypes.Contains(field.Type.Value))
+			? _parts.Values.FirstOrDefault(p => p.DefaultForTypes.NullableAny(t => t == field.Type.Value))
 			: null;
 		if (applicableDefaultFormatter == null) {
 			return;
@@ -177,8 +177,8 @@ public partial class FieldFormatter : IFieldProcessor {
 		var valueType = fieldValue is Enum || fieldValue.GetType().GetNullableUnderlyingOrThis().BaseType == typeof(Enum)
 			? typeof(Enum)
 			: fieldValue.GetType().GetNullableUnderlyingOrThis();
-		var part = _parts.FirstOrDefault(p =>
-			p.Value.DefaultForTypes.NullableAny(dft => dft.ToSystemType() == valueType));
+		var part = _parts?.FirstOrDefault(p =>
+			p.Value.DefaultForTypes.NullableAny(dft => dft.ToSystemType() == valueType)) ?? default;
 		var val = part.Value == null
 			? fieldValue
 			: await part.Value.InvokeAsync(model, fieldValue, tagOrder, null);

@@ -49,8 +49,8 @@ public class SubstringBindFormatterPart : IFieldFormatterPart {
 			return Task.FromResult(fieldValue);
 		}
 		// Arguments are clamped rather than rejected. A negative start becomes 0, a start past the
-		// end gives "", and a length that overruns means the rest of the string. So "abcdef" with
-		// start 4 and length 10 gives "ef".
+		// end gives "", a negative length gives "", and a length that overruns means the rest of the
+		// string. So "abcdef" with start 4 and length 10 gives "ef".
 		if (args.StartIndex < 0) {
 			args.StartIndex = 0;
 		}
@@ -60,6 +60,6 @@ public class SubstringBindFormatterPart : IFieldFormatterPart {
 		if (args.Length != null && args.StartIndex + args.Length > fieldStr.Length) {
 			args.Length = null;
 		}
-		return Task.FromResult((object)fieldStr.Substring(args.StartIndex, args.Length ?? (fieldStr.Length - args.StartIndex)));
+		return Task.FromResult((object)fieldStr.Substring(args.StartIndex, Math.Max(0, args.Length ?? (fieldStr.Length - args.StartIndex))));
 	}
 }
