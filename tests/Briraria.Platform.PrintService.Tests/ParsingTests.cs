@@ -142,6 +142,24 @@ public class ParsingTests
     }
 
     [Fact]
+    public void HtmlTag_WrittenQuotes_ReadBackByTheTagReader()
+    {
+        var tag = HtmlTag.Build("<p style=\"a\" title='say \"hi\"'>");
+
+        tag.ReplaceAttributeValue("style", "font-family: 'X'");
+        tag.AddAttribute("lang", "it's");
+
+        var read = HtmlTag.Build(tag.SourceString).Attributes;
+        Assert.Equal(("font-family: 'X'", "it's"), (read["style"], read["lang"]));
+        Assert.Equal("say \"hi\"", HtmlTag.Build($"<a {tag.GetAttributesString}>").Attributes["title"]);
+        var source = tag.SourceString;
+        Assert.Throws<ArgumentException>(() => tag.AddAttribute("lang", "x"));
+        Assert.Equal(source, tag.SourceString);
+        tag.TryRemoveAttribute("style");
+        Assert.DoesNotContain("font-family", tag.SourceString);
+    }
+
+    [Fact]
     public void HtmlTag_BuildFromString_UsesGivenEncoding()
     {
         var tag = HtmlTag.Build("<p title=\"Привет\">", Encoding.Unicode);

@@ -498,8 +498,9 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Utils
                 return;
             }
 
-            // The new value is always written in single quotes and is not escaped.
-            string newAttributeString = attributeKey + "='" + newValue + "'";
+            // The new value is always written in single quotes; a single quote in it is written as
+            // \', which Build reads back as '.
+            string newAttributeString = attributeKey + "='" + newValue?.Replace("'", "\\'") + "'";
 
             var regex = GetRegexForAttrOperation(attributeKey);
 
@@ -548,16 +549,19 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Utils
                 throw new InvalidOperationException(string.Format(Errors.ClosingTagMustntHaveAttributes, Name));
             }
 
-            // Only the final ">" (or "/>") of SourceString is replaced. Dictionary.Add then throws
-            // if the key already exists, but by then SourceString has already been changed.
-            SourceString = IsOpened ? SourceString[..^1] + $" {key}='{value}' >" : SourceString[..^2] + $" {key}='{value}' />";
+            // Dictionary.Add throws if the key already exists, before SourceString is changed. Only
+            // the final ">" (or "/>") of SourceString is replaced; a single quote in the value is
+            // written as \', as in ReplaceAttributeValue.
             _attributes.Add(key, value);
+            value = value?.Replace("'", "\\'");
+            SourceString = IsOpened ? SourceString[..^1] + $" {key}='{value}' >" : SourceString[..^2] + $" {key}='{value}' />";
         }
 
         /// <summary>
-        /// Строка всех аттрибутов. Если есть, аттрибуты разделены пробелом.
+        /// Строка всех аттрибутов. Если есть, аттрибуты разделены пробелом; двойная кавычка в значении
+        /// пишется как \", так ее читает Build.
         /// </summary>
-        public string GetAttributesString => string.Join(" ", _attributes.Select(a => a.Key + "=\"" + a.Value + "\""));
+        public string GetAttributesString => string.Join(" ", _attributes.Select(a => a.Key + "=\"" + a.Value?.Replace("\"", "\\\"") + "\""));
 
         /// <summary>
         /// Тег является комментарием.
@@ -572,10 +576,11 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Utils
         {
             if (_attributes[attrKey] != null)
             {
-                // The value is matched literally, in the same quotes (or none) on both sides. The
-                // name must follow whitespace, so "id" does not match inside "grid"; callers
-                // replace the first match only.
-                return new Regex($"\\s+{Regex.Escape(attrKey)}\\s*=\\s*(?<q>'|`|\"|){Regex.Escape(_attributes[attrKey])}\\k<q>\\s*");
+                // The value is matched literally, in the same quotes (or none) on both sides; a
+                // single quote in it may be written as \', as ReplaceAttributeValue and AddAttribute
+                // write it. The name must follow whitespace, so "id" does not match inside "grid";
+                // callers replace the first match only.
+                return new Regex($"\\s+{Regex.Escape(attrKey)}\\s*=\\s*(?<q>'|`|\"|){Regex.Escape(_attributes[attrKey]).Replace("'", @"\\?'")}\\k<q>\\s*");
             }
 
             // Bare key: the name must follow whitespace and be followed by whitespace, '/' or '>',
