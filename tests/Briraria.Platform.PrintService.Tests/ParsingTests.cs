@@ -177,6 +177,13 @@ public class ParsingTests
         Assert.Equal(new SKColor(r, g, b, a), color);
     }
 
+    [Fact]
+    public void ColorHelper_UnsetInAnyCase_IsNoColour()
+    {
+        Assert.True(ColorHelper.TryParse("Unset", out var color));
+        Assert.Null(color);
+    }
+
     [Theory]
     [InlineData("2px dotted", BorderStyle.Dotted, false)]
     [InlineData("0", BorderStyle.None, false)]

@@ -35,7 +35,7 @@ public static class ColorHelper
     /// "unset" counts as a colour keyword even though it maps to no SKColor.
     /// </summary>
     public static bool IsColorKeyword(string keyword) =>
-        KnownColors.ContainsKey(keyword) || UnsetColorKeys.Contains(keyword);
+        KnownColors.ContainsKey(keyword) || UnsetColorKeys.Contains(keyword, StringComparer.OrdinalIgnoreCase);
 
     /// <summary>
     /// Attempts to parse the specified string as a color and returns a value indicating whether the operation
@@ -163,7 +163,7 @@ public static class ColorHelper
             return false;
         }
 
-        if (UnsetColorKeys.Contains(colorName))
+        if (UnsetColorKeys.Contains(colorName, StringComparer.OrdinalIgnoreCase))
         {
             return true;
         }
