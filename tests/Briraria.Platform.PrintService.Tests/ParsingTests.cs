@@ -275,4 +275,31 @@ public class ParsingTests
         // Форматер без частей возвращает значение как есть.
         Assert.Equal(5, await new FieldFormatter().InvokeAsync(null, 5, 0));
     }
+
+    private class FirstParser : IExactTagParser
+    {
+        public virtual Type LinkedParser => null;
+        public virtual ActivationType? LinkActivation => null;
+        public bool MandatoryLink => false;
+        public bool CanParse(HtmlTag tag, IDocumentParseContext context) => false;
+        public Task ParseAsync(HtmlTag tag, IDocumentParseContext context, HtmlTagReader tagReader, Stream destination,
+            DocumentParserCallback callback = null, CancellationToken cancellationToken = default) => Task.CompletedTask;
+    }
+
+    private class BeforeFirstParser : FirstParser
+    {
+        public override Type LinkedParser => typeof(FirstParser);
+        public override ActivationType? LinkActivation => ActivationType.Before;
+    }
+
+    private class AlsoBeforeFirstParser : BeforeFirstParser;
+
+    [Fact]
+    public void OrderTagParsers_LinkToTakenEndOfChain_NamesThatEnd()
+    {
+        var e = Assert.Throws<InvalidOperationException>(() =>
+            DocumentParser.OrderTagParsers([new FirstParser(), new BeforeFirstParser(), new AlsoBeforeFirstParser()]));
+
+        Assert.StartsWith($"У парсера тегов «{nameof(FirstParser)}»", e.Message);
+    }
 }

@@ -237,7 +237,7 @@ public class DocumentParser : IDocumentParser
 
                     if (lastLinkType is not null)
                     {
-                        throw new InvalidOperationException(string.Format(Errors.TagParserWithTooMuchLinksOfType, firstParserInList.GetType().Name, ActivationType.After,
+                        throw new InvalidOperationException(string.Format(Errors.TagParserWithTooMuchLinksOfType, lastParserInList.GetType().Name, ActivationType.After,
                             $"{currentParser.GetType().Name}, {currentParsersList[^2].GetType().Name}"));
                     }
 
