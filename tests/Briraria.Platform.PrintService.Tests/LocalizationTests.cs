@@ -1,5 +1,7 @@
 using System.Reflection;
 using Briraria.Platform.PrintService.Localization;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Formatter;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Briraria.Platform.PrintService.Tests;
@@ -37,5 +39,15 @@ public class LocalizationTests
         Assert.Contains("span", string.Format(Errors.UnknownDataModel, "span", "Person"));
 
         Assert.Contains("disk full", string.Format(Messages.PrintExecutionDaemonFailed, new IOException("disk full")));
+    }
+
+    // The designer lists each formatter under its own name, not under the title of one of its arguments.
+    [Fact]
+    public void FormattersAreNamedApartFromTheirArguments()
+    {
+        using var scope = TestServices.CreateScope();
+
+        Assert.All(scope.ServiceProvider.GetRequiredService<FieldFormatter>().GetDescriptors(),
+            d => Assert.DoesNotContain(d.Name, d.Arguments?.Select(a => a.Title) ?? []));
     }
 }
