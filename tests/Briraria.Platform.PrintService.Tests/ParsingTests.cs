@@ -7,10 +7,20 @@ using Briraria.Platform.PrintService.IO;
 using Briraria.Platform.PrintService.Parsing.HTML.Enums;
 using Briraria.Platform.PrintService.Parsing.HTML.Helpers;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Document;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Document.Structure.Scope;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Field;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Formatter;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Formatter.Double;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Field.Formatter.String;
+using Briraria.Platform.PrintService.Parsing.Rpthtml.Tag;
 using Briraria.Platform.PrintService.Parsing.Rpthtml.Utils;
 using Briraria.Platform.PrintService.Render.Data;
+using Briraria.Platform.PrintService.Render.Data.Model;
 using Briraria.Platform.PrintService.Render.Data.Model.Builder;
 using Briraria.Platform.PrintService.Requisites;
+using Briraria.Platform.PrintService.Requisites.Models;
+using Briraria.Platform.PrintService.Requisites.Utils;
 using Briraria.Platform.PrintService.Template;
 using Briraria.Platform.Storage;
 using Microsoft.Extensions.Configuration;
@@ -132,6 +142,24 @@ public class ParsingTests
     }
 
     [Fact]
+    public void HtmlTag_WrittenQuotes_ReadBackByTheTagReader()
+    {
+        var tag = HtmlTag.Build("<p style=\"a\" title='say \"hi\"'>");
+
+        tag.ReplaceAttributeValue("style", "font-family: 'X'");
+        tag.AddAttribute("lang", "it's");
+
+        var read = HtmlTag.Build(tag.SourceString).Attributes;
+        Assert.Equal(("font-family: 'X'", "it's"), (read["style"], read["lang"]));
+        Assert.Equal("say \"hi\"", HtmlTag.Build($"<a {tag.GetAttributesString}>").Attributes["title"]);
+        var source = tag.SourceString;
+        Assert.Throws<ArgumentException>(() => tag.AddAttribute("lang", "x"));
+        Assert.Equal(source, tag.SourceString);
+        tag.TryRemoveAttribute("style");
+        Assert.DoesNotContain("font-family", tag.SourceString);
+    }
+
+    [Fact]
     public void HtmlTag_BuildFromString_UsesGivenEncoding()
     {
         var tag = HtmlTag.Build("<p title=\"Привет\">", Encoding.Unicode);
@@ -147,6 +175,13 @@ public class ParsingTests
     {
         Assert.True(ColorHelper.TryParse(input, out var color));
         Assert.Equal(new SKColor(r, g, b, a), color);
+    }
+
+    [Fact]
+    public void ColorHelper_UnsetInAnyCase_IsNoColour()
+    {
+        Assert.True(ColorHelper.TryParse("Unset", out var color));
+        Assert.Null(color);
     }
 
     [Theory]
@@ -195,5 +230,76 @@ public class ParsingTests
         Assert.DoesNotContain("'", serialized);
         Assert.Equal(text, HtmlSerializer.DeserializeTextFromAttribute(serialized));
         Assert.Equal(["a", "b"], HtmlSerializer.DeserializeFromAttribute<string[]>("[&quot;a&quot;,&quot;b&quot;]"));
+    }
+
+    [Fact]
+    public void DocumentStructure_TagInFirstRootScope_FindsItAndDeclaresUnnamedValue()
+    {
+        var structure = new DocumentStructure();
+        structure.AddOpened("body", blockType: DocumentBlockType.Root);
+        structure.DeclareScope(ScopeType.Root);
+        structure.AddOpened("p");
+
+        Assert.Equal(ScopeType.Root, structure.FindParentScopeBy(ScopeType.Root)?.Type);
+        Assert.Equal("sum_0_Value", structure.DeclareValue(new PrecodedFieldPointer("sum", PropertyType.Double, "sum")).Name);
+    }
+
+    [Fact]
+    public void FormatterModifiers_CompareByKeyAndArguments()
+    {
+        var modifier = new FormatterFieldModifier(DoubleBindFormatterPart.Key, "{}");
+
+        Assert.True(modifier == new FormatterFieldModifier(DoubleBindFormatterPart.Key, "{}"));
+        Assert.True(modifier != null);
+    }
+
+    private class NoDefaultsFormatterPart : FieldFormatterPartBase<string>
+    {
+        public override CustomFormatter Descriptor => new() { Id = "NoDefaults" };
+
+        public override Task<object> InvokeAsync(TemplateDataModel model, object fieldValue, int tagOrder, string propertyData) =>
+            Task.FromResult(fieldValue);
+    }
+
+    [Fact]
+    public async Task FieldFormatter_DefaultsAndArguments()
+    {
+        var formatter = new FieldFormatter([new NoDefaultsFormatterPart(), new DoubleBindFormatterPart(), new SubstringBindFormatterPart()]);
+        var field = new PrecodedFieldPointer("sum", PropertyType.Double, "sum");
+
+        formatter.ModifyField(HtmlTag.Build("<span>"), new DocumentParseContext(), field);
+
+        Assert.Equal(DoubleBindFormatterPart.Key, Assert.Single(field.Modifiers).Key);
+        // Отрицательная длина подстроки ограничивается нулем.
+        Assert.Equal("", await formatter.InvokeAsync(null, "abcdef", 0, SubstringBindFormatterPart.Key, "{\"StartIndex\":1,\"Length\":-1}"));
+        // Форматер без частей возвращает значение как есть.
+        Assert.Equal(5, await new FieldFormatter().InvokeAsync(null, 5, 0));
+    }
+
+    private class FirstParser : IExactTagParser
+    {
+        public virtual Type LinkedParser => null;
+        public virtual ActivationType? LinkActivation => null;
+        public bool MandatoryLink => false;
+        public bool CanParse(HtmlTag tag, IDocumentParseContext context) => false;
+        public Task ParseAsync(HtmlTag tag, IDocumentParseContext context, HtmlTagReader tagReader, Stream destination,
+            DocumentParserCallback callback = null, CancellationToken cancellationToken = default) => Task.CompletedTask;
+    }
+
+    private class BeforeFirstParser : FirstParser
+    {
+        public override Type LinkedParser => typeof(FirstParser);
+        public override ActivationType? LinkActivation => ActivationType.Before;
+    }
+
+    private class AlsoBeforeFirstParser : BeforeFirstParser;
+
+    [Fact]
+    public void OrderTagParsers_LinkToTakenEndOfChain_NamesThatEnd()
+    {
+        var e = Assert.Throws<InvalidOperationException>(() =>
+            DocumentParser.OrderTagParsers([new FirstParser(), new BeforeFirstParser(), new AlsoBeforeFirstParser()]));
+
+        Assert.StartsWith($"У парсера тегов «{nameof(FirstParser)}»", e.Message);
     }
 }
