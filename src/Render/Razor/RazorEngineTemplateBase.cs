@@ -35,7 +35,7 @@ public abstract class RazorEngineTemplateBase : IDisposable
 
   /// <summary>
   /// Must be called before any write. The writer is created here and is disposed with the template.
-  /// После отмены <paramref name="ct"/> следующая запись бросает исключение, и рендер прекращается.
+  /// Once <paramref name="ct"/> is cancelled, the next write throws and the render stops.
   /// </summary>
   public void Init(Stream destination, TemplateDataModel model, Encoding enc = null, CancellationToken ct = default)
   {

@@ -130,7 +130,11 @@ namespace Briraria.Platform.PrintService.Parsing.Rpthtml.Tag.Attribute
                 }
                 // Parsing is case-insensitive; an unknown type name, or a number that names no
                 // type, is a template error.
-                PropertyType? propertyType = hasPropertyTypeAttribute ? (Enum.TryParse(propertyTypeAttributeValue, true, out PropertyType parsedType) && Enum.IsDefined(parsedType) ? parsedType : throw new TemplateStructureException(Errors.NotSupportedEnumValue, propertyTypeAttributeValue, nameof(PropertyType))) : null;
+                PropertyType? propertyType = hasPropertyTypeAttribute
+                    ? (Enum.TryParse(propertyTypeAttributeValue, true, out PropertyType parsedType) && Enum.IsDefined(parsedType)
+                        ? parsedType
+                        : throw new TemplateStructureException(Errors.NotSupportedEnumValue, propertyTypeAttributeValue, nameof(PropertyType)))
+                    : null;
 
                 // For example, model "Person" with property "Name" gives "Person.Name". An empty
                 // property gives "Person.".
